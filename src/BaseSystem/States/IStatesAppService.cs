@@ -1,0 +1,10 @@
+using Abp.Application.Services.Dto;
+using WeOnlineApp.BaseSystem.States.Dto;
+using IwbZero.AppServiceBase;
+
+namespace WeOnlineApp.BaseSystem.States
+{
+    public interface IStatesAppService : IIwbAsyncCrudAppService<StateDto, int, IwbPagedRequestDto, StateCreateDto, StateUpdateDto>
+    {
+    }
+}
