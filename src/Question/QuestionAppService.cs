@@ -84,6 +84,7 @@ namespace WeOnlineApp.Question
             //绑定列表
             foreach (var item in tmpBank)
             {
+                tmpR.Add(new SelectListItem() { Value = item.Id, Text = item.Title });
             }
 
             //返回
@@ -101,6 +102,7 @@ namespace WeOnlineApp.Question
             var tmpR = "<option value=\"\" selected>请选择...</option>";
             foreach (var item in tmpBank)
             {
+                tmpR += "<option value=\"" + System.Net.WebUtility.HtmlEncode(item.Id) + "\">" + System.Net.WebUtility.HtmlEncode(item.Title) + "</option>";
             }
             return tmpR;
         }

@@ -12,9 +12,7 @@ using Abp.Domain.Entities;
 using Abp.Domain.Repositories;
 using IwbZero.AppServiceBase;
 using IwbZero.ToolCommon.StringModel;
-using IwbZero.ToolCommon.Validation;
 using IwbZero.Auditing;
-using IwbZero.ToolCommon.ParseUtils;
 using IwbZero.ToolCommon;
 using Microsoft.AspNet.SignalR;
 using WeOnlineApp.Configuration.Cache;
@@ -23,11 +21,7 @@ using Abp.Application.Services;
 using Abp.Application.Services.Dto;
 using WeOnlineApp.Configuration;
 using Abp.Auditing;
-using WeEngine.Base;
 using WeEngine.CommonDto;
-using WeEngine.ScreenComponents;
-using WeEngine.SceneDto;
-using WeOnlineApp.EvalResultEx.Dto;
 using System.Text.RegularExpressions;
 
 namespace WeOnlineApp.TrainingCampPlay

@@ -10,24 +10,17 @@ using System.Linq;
 using System.Threading.Tasks;
 using WeOnlineApp.TrainingCamp;
 using WeOnlineApp.TrainingCampPlay.Dto;
-using WeEngine.ToolApi;
 using System.Linq.Expressions;
 using WeEngine.Packages;
 using WeOnlineApp.Configuration;
 using WeOnlineApp.Configuration.Cache;
-using WeEngine.ModelInfo.ExtendModelInfo;
 using WeEngine.ModelInfo;
 using WeEngine.CommonDto;
 using WeOnlineApp.Authorization.Users;
 using IwbZero.AppServiceBase;
 using IwbZero.Auditing;
-using IwbZero.ResponseUnits.ExceptionEx;
 using IwbZero.ToolCommon.StringModel;
-using WeEngine;
-using IwbZero.ToolCommon.Exceptions;
-using WeEngine.CommonDto.WebSocketDto;
 using WeEngine.CommonDto.PortraitDto;
-using IwbZero.ToolCommon.DateModel;
 using WeEngine.CommonDto.ReportDto;
 
 namespace WeOnlineApp.TrainingCampPlay
@@ -54,7 +47,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 LogCommand = cmd, //命令
                 LogMessage = logMsg, //信息
                 RoleName = role, //角色
-                LogType = logType ?? (int)EnumTrainingLogType.RecordSuccess, //日志类型：默认操作记录
+                LogType = logType ?? (int)CampPlayLogType.RecordSuccess, //日志类型：默认操作记录
                 LogScore = score, //得分
                 UserId = AbpSession.UserId ?? 0, //所属用户
                 UserName = AbpSession.UserName, //用户名称
@@ -252,7 +245,7 @@ namespace WeOnlineApp.TrainingCampPlay
         private async Task<ReportSceneDto> GetPlaySceneInfoWithBehavior(string no, string scenePath, PackageDataNode fullRunNode)
         {
             var info = new ReportSceneDto();
-            var scene = fullRunNode.Children.SelectMany(a => a.Children).SelectMany(a => a.Children).SelectMany(b => b.SceneNodes).SelectMany(c => c.Children).FirstOrDefault(a => a.Path == scenePath);
+            var scene = fullRunNode.Children.SelectMany(a => a.Children).SelectMany(a => a.Children).SelectMany(a => a.Children).SelectMany(b => b.SceneNodes).SelectMany(c => c.Children).FirstOrDefault(a => a.Path == scenePath);
             info.InstructorTS = scene?.Name;//导调台词
             return await Task.FromResult(info);
         }
@@ -334,7 +327,27 @@ namespace WeOnlineApp.TrainingCampPlay
             return result;
         }
 
-
+        /// <summary>
+        /// 报告：补充演练及培训营信息
+        /// </summary>
+        private PlayReportDto MapReport(PlayReportDto report, string no)
+        {
+            var play = Repository.GetAllIncluding(a => a.CampInfo).FirstOrDefault(a => a.Id == no);
+            if (report == null || play == null) return report;
+            report.Id = play.Id;
+            report.Name = play.Name;
+            report.CampNo = play.CampNo;
+            report.CampName = play.CampInfo?.Name;
+            report.PackageName = play.CampInfo?.PackageName;
+            report.PlayModel = play.PlayModel;
+            report.PlayRoleNames = play.PlayRoleNames;
+            report.Purposes = play.CampInfo?.Purposes;
+            report.Organizer = play.CampInfo?.Organizer;
+            report.StartDate = play.StartDate;
+            report.EndDate = play.EndDate;
+            report.TrainingMinute = play.TrainingMinute;
+            return report;
+        }
 
         #endregion
 

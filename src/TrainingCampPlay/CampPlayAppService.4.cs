@@ -9,13 +9,11 @@ using Abp.Domain.Entities;
 using Abp.Domain.Entities.Auditing;
 using Abp.Domain.Repositories;
 using Abp.Linq.Extensions;
-using CalrivexZero.AppServiceBase;
-using CalrivexZero.Auditing;
-using CalrivexZero.MultiTenancy;
-using CalrivexZero.ToolCommon.StringModel;
+using IwbZero.AppServiceBase;
+using IwbZero.Auditing;
+using IwbZero.ToolCommon.StringModel;
 using WeOnlineApp.Authorization;
 using WeOnlineApp.Configuration.Cache;
-using WeOnlineApp.SignalR;
 using WeOnlineApp.TrainingCamp;
 using WeOnlineApp.TrainingCampPlay.Dto;
 
@@ -24,14 +22,14 @@ namespace WeOnlineApp.TrainingCampPlay
 	/// <summary>
 	/// 演练信息服务
 	/// </summary>
-	/// <seealso cref="CalrivexZero.AppServiceBase.CalrivexAsyncCrudAppService{WeOnlineApp.TrainingCamp.CampPlayInfo, WeOnlineApp.TrainingCampPlay.Dto.CampPlayDto, System.String, CalrivexZero.AppServiceBase.CalrivexPagedRequestDto, WeOnlineApp.TrainingCampPlay.Dto.CampPlayCreateDto, WeOnlineApp.TrainingCampPlay.Dto.CampPlayUpdateDto}" />
+	/// <seealso cref="IwbZero.AppServiceBase.IwbAsyncCrudAppService{WeOnlineApp.TrainingCamp.CampPlayInfo, WeOnlineApp.TrainingCampPlay.Dto.CampPlayDto, System.String, IwbZero.AppServiceBase.IwbPagedRequestDto, WeOnlineApp.TrainingCampPlay.Dto.CampPlayCreateDto, WeOnlineApp.TrainingCampPlay.Dto.CampPlayUpdateDto}" />
 	/// <seealso cref="WeOnlineApp.TrainingCampPlay.ICampPlayAppService" />
 	[AbpAuthorize()]
 	[AuditLog("演练营信息", "")]
-	public partial class CampPlayAppService : CalrivexAsyncCrudAppService<CampPlayInfo,
+	public partial class CampPlayAppService : IwbAsyncCrudAppService<CampPlayInfo,
 		CampPlayDto,
 		string,
-		CalrivexPagedRequestDto,
+		IwbPagedRequestDto,
 		CampPlayCreateDto,
 		CampPlayUpdateDto>,
 		ICampPlayAppService
@@ -46,9 +44,9 @@ namespace WeOnlineApp.TrainingCampPlay
 			#region 业务逻辑，此处写入业务逻辑代码
 			//获取数据唯一编码
 			input.Id = await AppGuidManager.GetNextRecordIdAsync(DataLibType.CampPlayInfo);
-			input.PlayState = (int)PlayStateEnum.New;
+			input.PlayState = (int)PlayStateType.Ready;
 			input.InvitationCode = await GenerateCode();
-			if (input.PlayModel == (int)PlayModelEnum.TraineeTrain)
+			if (input.PlayModel == (int)PlayModel.单机演练)
 			{
 				input.IsPublic = false;
 			}
@@ -59,7 +57,7 @@ namespace WeOnlineApp.TrainingCampPlay
 				CampNo = result.CampNo,
 				PlayUserId = AbpSession.UserId.GetValueOrDefault(),
 				PlayNo = result.Id,
-				PlayerState = (int)PlayerStateEnum.New,
+				PlayerState = (int)PlayUserStateType.Play,
 				PlayerType = 1,
 				Role = "房主",
 			};
@@ -90,7 +88,7 @@ namespace WeOnlineApp.TrainingCampPlay
 				return;
 			}
 
-			user.PlayerState = (int)PlayerStateEnum.LevelOut;
+			user.PlayerState = (int)PlayUserStateType.End;
 			user.Role = "";
 
 			await PuRepository.UpdateAsync(user);
@@ -117,9 +115,9 @@ namespace WeOnlineApp.TrainingCampPlay
 			{
 				CampNo = play.CampNo,
 				PlayNo = input.Id,
-				LogType = (int)LogTypeEnum.Chat,
+				LogType = (int)CampPlayLogType.Chat,
 				LogCommand = "聊天信息",
-				LogState = (int)ActionStateEnum.Tested,
+				LogState = (int)LogStateType.Draft,
 				LogScore = 0,
 				LogMessage = input.Msg,
 				RoundIndex = play.RoundIndex,
@@ -129,7 +127,7 @@ namespace WeOnlineApp.TrainingCampPlay
 			logInfo = await PlRepository.InsertAsync(logInfo);
 			//推送至组成员
 			await CurrentUnitOfWork.SaveChangesAsync();
-			CalrivexHubContext.Clients.Group(play.InvitationCode).getChat(
+			IwbHubContext.Clients.Group(play.InvitationCode).getChat(
 				JsonObjectHelper.Obj2String(new
 				{
 					Id = logInfo.Id,

@@ -8,7 +8,6 @@ using WeOnlineApp.Configuration.Cache;
 using IwbZero.AppServiceBase;
 using IwbZero.Auditing;
 using IwbZero.ToolCommon.StringModel;
-using WeOnlineApp.SignalRHub;
 using WeOnlineApp.TrainingCamp;
 using WeOnlineApp.TrainingCamp.Dto;
 using WeOnlineApp.TrainingCampPlay.Dto;
@@ -40,9 +39,9 @@ namespace WeOnlineApp.TrainingCampPlay
                 return;
             }
 
-            if (play.PlayerType == (int)IPlayerType.Creator)
+            if (play.PlayerType == (int)PlayUserType.Creator)
             {
-                if (playInfo.PlayState == (int) IPlayState.Preparing)
+                if (playInfo.PlayState == (int) PlayStateType.Ready)
                 {
                     // Participant rows are removed before the drill itself, matching them by the
                     // drill's Id (not the invitation code), so none are left pointing at a deleted
@@ -63,7 +62,7 @@ namespace WeOnlineApp.TrainingCampPlay
                     // A running drill is not deleted when its organiser leaves; it is ended
                     // through Stop and the method returns here, so the leave notice below is never
                     // sent to the group.
-                    await Stop(playInfo, (int)IPlayState.MatterEnd);
+                    await Stop(playInfo, (int)PlayStateType.Run);
                 }
                 return;
             }
@@ -71,9 +70,9 @@ namespace WeOnlineApp.TrainingCampPlay
             {
                 // A participant who was still preparing when the drill ended keeps the row, marked
                 // Exit; in every other state the row is deleted.
-                if (playInfo.PlayState == (int) IPlayState.MatterEnd && play.PlayerState == (int) IPlayerState.Prepare)
+                if (playInfo.PlayState == (int) PlayStateType.Run && play.PlayerState == (int) PlayUserStateType.Ready)
                 {
-                    play.PlayerState = (int) IPlayerState.Exit;
+                    play.PlayerState = (int) PlayUserStateType.End;
                     await PuRepository.UpdateAsync(play);
                 }
                 else

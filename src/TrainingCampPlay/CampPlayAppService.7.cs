@@ -16,8 +16,6 @@ using Abp.Authorization;
 using Microsoft.AspNet.SignalR;
 using WeOnlineApp.Authorization.Roles;
 using WeOnlineApp.TrainingCampPlay.Dto;
-using WeOnlineApp.TrainingCampPlayGroup;
-using WeOnlineApp.TrainingCampPlayGroup.Dto;
 using IwbZero.ToolCommon.StringModel;
 using System.Threading.Tasks;
 using WeEngine.CommonDto.PortraitDto;

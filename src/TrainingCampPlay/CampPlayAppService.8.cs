@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
 using Abp.Application.Services.Dto;
@@ -16,7 +15,6 @@ using Microsoft.AspNet.SignalR;
 using System.Threading;
 using WeOnlineApp.MqttClient;
 using Abp.Timing;
-using IwbZero.CacheManage;
 using WeEngine.CommonDto;
 using IwbZero.ToolCommon;
 using LinqKit;
@@ -60,36 +58,6 @@ namespace WeOnlineApp.TrainingCampPlay
             log = await PlRepository.InsertAsync(log);
             await CurrentUnitOfWork.SaveChangesAsync();
             return log;
-        }
-
-        /// <summary>
-        /// 写日志
-        /// </summary>
-        /// <param name="play">演练信息</param>
-        /// <param name="cmd">行为说明</param>
-        /// <param name="logMsg">日志信息</param>
-        /// <param name="role">角色</param>
-        /// <param name="score">分值</param>
-        private async Task WriteLog(CampPlayInfo play, string cmd, string logMsg, string role, decimal score,int? logType)
-        {
-            // Without a logType the entry gets type 1. UserId.Value needs a logged-in session.
-            CampPlayLogInfo log = new CampPlayLogInfo() 
-            {
-                CampNo = play.CampNo,
-                PlayNo = play.Id,
-                LogType = logType.HasValue? logType.Value:1,
-                LogCommand = cmd,
-                LogState = 1,
-                LogScore = score,
-                RoleName = role,
-                LogMessage = logMsg,
-                RoundIndex = play.RoundIndex,
-                UserId = AbpSession.UserId.Value,
-                UserName = AbpSession.UserName
-            };
-            
-            log = await PlRepository.InsertAsync(log);
-            await CurrentUnitOfWork.SaveChangesAsync();
         }
 
         /// <summary>

@@ -11,20 +11,13 @@ using IwbZero;
 using System.Threading.Tasks;
 using WeOnlineApp.TrainingCamp;
 using WeOnlineApp.TrainingCampPlay.Dto;
-using WeOnlineApp.TrainingCampCenter.Dto;
 using Abp.Domain.Uow;
 using WeEngine.CommonDto;
 using Abp.Extensions;
-using WeEngine.ReferencedScore;
 using WeEngine.CommonDto.PortraitDto;
 using WeEngine.CommonDto.ReportDto;
-using WeEngine.ScoreManager.Models;
-using WeEngine.ScoreManager.ScoreExpress;
-using WeOnlineApp.TrainingPackageManage.Analysis;
 using System.Data.Entity;
-using WeOnlineApp.TrainingCampPlaySignalR;
 using System;
-using WeRun.Services.Hub;
 
 namespace WeOnlineApp.TrainingCampPlay
 {

@@ -116,7 +116,7 @@ namespace WeOnlineApp.TrainingCampPlay
         public override async Task Create(CampPlayCreateDto input)
         {
             input.Id = await AppGuidManager.GetNextRecordIdAsync(DataLibType.LocalData);
-            input.PlayState = (int)PlayState.Play;
+            input.PlayState = (int)PlayStateType.Ready;
             input.InvitationCode = await GenerateCode(0);
             await CreateEntity(input);
         }
@@ -129,7 +129,7 @@ namespace WeOnlineApp.TrainingCampPlay
         public async Task<string> CreatePlay(CampPlayCreateDto input)
         {
             input.Id = await AppGuidManager.GetNextRecordIdAsync(DataLibType.LocalData);
-            input.PlayState = (int)PlayState.Play;
+            input.PlayState = (int)PlayStateType.Ready;
             input.InvitationCode = await GenerateCode(0);
             if (input.PlayModel == (int)PlayModel.单机演练)
             {
@@ -141,8 +141,8 @@ namespace WeOnlineApp.TrainingCampPlay
                 CampNo = playDto.CampNo,
                 PlayUserId = AbpSession.UserId.GetValueOrDefault(),
                 PlayNo = playDto.Id,
-                PlayerState = (int)PlayUserState.Play,
-                PlayerType = (int)PlayUserType.Leader,
+                PlayerState = (int)PlayUserStateType.Play,
+                PlayerType = (int)PlayUserType.Creator,
                 Role = "房主"
             });
             await UnitOfWorkManager.Current.SaveChangesAsync();
@@ -257,8 +257,8 @@ namespace WeOnlineApp.TrainingCampPlay
         /// <returns></returns>
         public async Task<string> GetRunPlay()
         {
-            var result = (await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserState.ExitOpPeriod &&
-                                                                      m.PlayerState != (int)PlayUserState.ExitEndPlay &&
+            var result = (await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserStateType.End &&
+                                                                      m.PlayerState != (int)PlayUserStateType.OverTime &&
                                                                       m.PlayUserId == AbpSession.UserId))?.PlayNo;
             return result;
         }
@@ -330,8 +330,8 @@ namespace WeOnlineApp.TrainingCampPlay
                 return;
             }
             var hasUser =
-                await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserState.ExitOpPeriod &&
-                                                            m.PlayerState != (int)PlayUserState.ExitEndPlay &&
+                await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserStateType.End &&
+                                                            m.PlayerState != (int)PlayUserStateType.OverTime &&
                                                             m.PlayUserId == AbpSession.UserId);
             if (hasUser != null)
             {
@@ -344,7 +344,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 CampNo = play.CampNo,
                 PlayUserId = AbpSession.UserId.GetValueOrDefault(),
                 PlayNo = play.Id,
-                PlayerState = (int)PlayUserState.Play,
+                PlayerState = (int)PlayUserStateType.Play,
                 PlayerType = (int)PlayUserType.Member
             };
             await PuRepository.InsertAsync(playUser);
@@ -372,7 +372,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 CheckErrors("您还未加入到演练！");
                 return;
             }
-            playUser.PlayerState = (int)PlayUserState.Ready;
+            playUser.PlayerState = (int)PlayUserStateType.Ready;
             playUser.Role = input.Role;
             await PuRepository.UpdateAsync(playUser);
             await UnitOfWorkManager.Current.SaveChangesAsync();
@@ -394,7 +394,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 CheckErrors("您还未加入到演练！");
                 return;
             }
-            playUser.PlayerState = (int)PlayUserState.Play;
+            playUser.PlayerState = (int)PlayUserStateType.Play;
             playUser.Role = "";
             await PuRepository.UpdateAsync(playUser);
             await UnitOfWorkManager.Current.SaveChangesAsync();
@@ -435,7 +435,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 return false;
             }
 
-            if (play.PlayState != (int)PlayState.OnThePlay)
+            if (play.PlayState != (int)PlayStateType.Run)
             {
                 CheckErrors("演练未运行，不能重启！");
             }
@@ -469,7 +469,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 return;
             }
 
-            if (play.PlayState != (int)PlayState.OnThePlay)
+            if (play.PlayState != (int)PlayStateType.Run)
             {
                 CheckErrors("演练未运行或结束！");
             }
@@ -517,7 +517,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 return;
             }
 
-            if (play.PlayState != (int)PlayState.OnThePlay)
+            if (play.PlayState != (int)PlayStateType.Run)
             {
                 CheckErrors("演练未运行或结束！");
             }

@@ -6,7 +6,7 @@ using Abp.Extensions;
 using Abp.Linq.Extensions;
 using Abp.Runtime.Security;
 
-using CalrivexZero.Authorization.Base.Users;
+using IwbZero.Authorization.Base.Users;
 
 using WeOnlineApp.Authorization.Accounts.Dto;
 using WeOnlineApp.Authorization.Users;
@@ -18,7 +18,7 @@ namespace WeOnlineApp.Authorization.Accounts
     /// <summary>
     /// Account endpoints for tenant lookup and self-registration.
     /// </summary>
-    public class AccountAppService : CalrivexAppServiceBase, IAccountAppService
+    public class AccountAppService : IwbAppServiceBase, IAccountAppService
     {
         private readonly UserRegistrationManager _userRegistrationManager;
 

@@ -11,7 +11,7 @@ namespace WeOnlineApp.BaseSystem.AppGuids
     /// 编号管理
     /// </summary>
     [AbpAuthorize]
-    public class SysAppGuidAppService : CalrivexAppServiceBase, ISysAppGuidAppService
+    public class SysAppGuidAppService : IwbAppServiceBase, ISysAppGuidAppService
     {
         /// <summary>
         /// 构造函数

@@ -7,8 +7,8 @@ using Abp.Auditing;
 using Abp.Authorization;
 using Abp.Domain.Repositories;
 using Abp.Runtime.Caching;
-using CalrivexZero.AppServiceBase;
-using CalrivexZero.Authorization.Base.SystemInfo;
+using IwbZero.AppServiceBase;
+using IwbZero.Authorization.Base.SystemInfo;
 using WeOnlineApp.BaseInfo;
 using WeOnlineApp.CommonManager.AttachFiles;
 using Abp.Application.Services.Dto;
@@ -20,7 +20,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
     /// 附件信息管理
     /// </summary>
     [AbpAuthorize]
-    public class AttachFilesAppService : CalrivexAsyncCrudAppService<SysAttachFile, AttachFileDto, int, CalrivexPagedRequestDto>, IAttachFilesAppService
+    public class AttachFilesAppService : IwbAsyncCrudAppService<SysAttachFile, AttachFileDto, int, IwbPagedRequestDto>, IAttachFilesAppService
     {
         public AttachFilesAppService(ICacheManager cacheManager, IRepository<SysAttachFile, int> repository)
             : base(repository, "AttachNo")
@@ -149,7 +149,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
         /// <param name="input"></param>
         /// <returns></returns>
         [DisableAuditing]
-        public override async Task<PagedResultDto<AttachFileDto>> GetAll(CalrivexPagedRequestDto input)
+        public override async Task<PagedResultDto<AttachFileDto>> GetAll(IwbPagedRequestDto input)
         {
             // The permission is checked before any query runs.
             CheckGetAllPermission();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Web.Mvc;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using WeOnlineApp.CommonManager.AttachFiles;
 using WeOnlineApp.BaseSystem.AttachFile.Dto;
 
@@ -10,7 +10,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
     /// <summary>
     /// 附件信息管理
     /// </summary>
-    public interface IAttachFilesAppService : ICalrivexZeroAsyncCrudAppService<AttachFileDto, int, CalrivexPagedRequestDto>
+    public interface IAttachFilesAppService : IIwbZeroAsyncCrudAppService<AttachFileDto, int, IwbPagedRequestDto>
     {
         /// <summary>
         /// 文件上传

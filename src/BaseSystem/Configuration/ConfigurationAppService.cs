@@ -9,7 +9,7 @@ namespace WeOnlineApp.BaseSystem.Configuration
     /// Requires a logged-in user, since the setting is stored per user.
     /// </summary>
     [AbpAuthorize]
-    public class ConfigurationAppService : CalrivexAppServiceBase, IConfigurationAppService
+    public class ConfigurationAppService : IwbAppServiceBase, IConfigurationAppService
     {
         public ConfigurationAppService() : base(null)
         {

@@ -65,7 +65,7 @@ namespace WeOnlineApp.BaseSystem.ExQuery
                 TotalLogin = await _userLoginRepository.CountAsync(a => a.Result == UserLoginResult.Success),             //累计登录
                 TodayLogin = await _userLoginRepository.CountAsync(a => a.Result == UserLoginResult.Success && a.CreationTime >= today),        //今日登录
                 Online = await _userLoginRepository.CountAsync(a => a.Result == UserLoginResult.Success && a.CreationTime >= onlineTime),        //目前在线
-                Playing = await _cpuRepository.CountAsync(a => a.PlayerState == CampPlayUserState.PlayingIn)   //正在训练
+                Playing = await _cpuRepository.CountAsync(a => a.PlayerState == (int)PlayUserStateType.Playing)   //正在训练
             };
             // Online is raised to at least Playing, since a player can still be in a session after
             // their login ages out. Example: Online 3, Playing 5 gives 5.
@@ -73,16 +73,16 @@ namespace WeOnlineApp.BaseSystem.ExQuery
 
             var statisticCamp = new StatisticCampDto
             {
-                CampCount = await _campRepository.CountAsync(a => a.CampState == CampState.Amount),   //训练营考场数量，已发布的
-                PlayCount = await _campPlayRepository.CountAsync(a => a.PlayState == CampPlayState.PlayingIn || a.PlayState == CampPlayState.PlayFinished || a.PlayState == CampPlayState.PlayForcedStop),    //作答次数,进行中结束
-                PlayerTotalCount = await _cpuRepository.CountAsync(a => a.PlayerState == CampPlayUserState.PlayingIn || a.PlayerState == CampPlayUserState.PlayFinished || a.PlayerState == CampPlayUserState.PlayForcedStop),    //作答人数
-                TodayPlayCount = await _campPlayRepository.CountAsync(a => (a.PlayState == CampPlayState.PlayingIn || a.PlayState == CampPlayState.PlayFinished || a.PlayState == CampPlayState.PlayForcedStop) && a.CreationTime >= today),    //今日作答次数
-                TodayPlayerTotalCount = await _cpuRepository.CountAsync(a => (a.PlayerState == CampPlayUserState.PlayingIn || a.PlayerState == CampPlayUserState.PlayFinished || a.PlayerState == CampPlayUserState.PlayForcedStop) && a.CreationTime >= today),    //今日作答人数
+                CampCount = await _campRepository.CountAsync(a => a.CampState == 2),   //训练营考场数量，已发布的
+                PlayCount = await _campPlayRepository.CountAsync(a => a.PlayState == (int)PlayStateType.Run || a.PlayState == (int)PlayStateType.OverTime || a.PlayState == (int)PlayStateType.Interrupt),    //作答次数,进行中结束
+                PlayerTotalCount = await _cpuRepository.CountAsync(a => a.PlayerState == (int)PlayUserStateType.Playing || a.PlayerState == (int)PlayUserStateType.OverTime || a.PlayerState == (int)PlayUserStateType.End),    //作答人数
+                TodayPlayCount = await _campPlayRepository.CountAsync(a => (a.PlayState == (int)PlayStateType.Run || a.PlayState == (int)PlayStateType.OverTime || a.PlayState == (int)PlayStateType.Interrupt) && a.CreationTime >= today),    //今日作答次数
+                TodayPlayerTotalCount = await _cpuRepository.CountAsync(a => (a.PlayerState == (int)PlayUserStateType.Playing || a.PlayerState == (int)PlayUserStateType.OverTime || a.PlayerState == (int)PlayUserStateType.End) && a.CreationTime >= today),    //今日作答人数
             };
             // Only running sessions are listed. Url is added after ToListAsync because building it
             // in memory cannot be translated to SQL.
             var playingInfo = await _campPlayRepository.GetAll()
-                .Where(a => a.PlayState == CampPlayState.PlayingIn)
+                .Where(a => a.PlayState == (int)PlayStateType.Run)
                 .Select(a => new PlayingCampDto { No = a.Id, Name = a.Name }).ToListAsync();
             return new StatisticDto
             {

@@ -1,16 +1,16 @@
 using System.Threading.Tasks;
 using WeOnlineApp.BaseSystem.Functions.Dto;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 
 namespace WeOnlineApp.BaseSystem.Functions
 {
     /// <summary>
     /// 功能管理
     /// </summary>
-    public interface IFunctionsAppService : ICalrivexZeroAsyncCrudAppService<
+    public interface IFunctionsAppService : IIwbZeroAsyncCrudAppService<
         FunctionDto,
         int,
-        CalrivexPagedRequestDto,
+        IwbPagedRequestDto,
         FunctionCreateDto,
         FunctionUpdateDto>
     {

@@ -9,7 +9,6 @@ using WeOnlineApp.Basic.SubjectCategory;
 using WeOnlineApp.BaseSystem.Query.Dto;
 using WeOnlineApp.BaseSystem.Users.Dto;
 using WeOnlineApp.Configuration.Cache;
-using WeOnlineApp.Runtime.Enum;
 using WeOnlineApp.TrainingCamp.Dto;
 using WeOnlineApp.TrainingCampPlay.Dto;
 using WeEngine.Packages;

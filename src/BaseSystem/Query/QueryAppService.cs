@@ -8,8 +8,8 @@ using Abp.Runtime.Caching;
 using Abp.Web.Models;
 using AutoMapper;
 using AutoMapper.QueryableExtensions;
-using CalrivexZero.AppServiceBase;
-using CalrivexZero.Authorization.Base.Users;
+using IwbZero.AppServiceBase;
+using IwbZero.Authorization.Base.Users;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -30,8 +30,8 @@ using WeOnlineApp.Configuration.Cache;
 using WeOnlineApp.TrainingCamp;
 using WeOnlineApp.TrainingCamp.Dto;
 using WeOnlineApp.TrainingCampPlay.Dto;
-using CalrivexZero.ToolCommon.LogHelpers;
-using CalrivexZero.ToolCommon.StringModel;
+using IwbZero.ToolCommon.LogHelpers;
+using IwbZero.ToolCommon.StringModel;
 using System.Threading;
 using Abp.Auditing;
 
@@ -39,7 +39,7 @@ namespace WeOnlineApp.BaseSystem.Query
 {
     [AllowAnonymous]
     [DisableAuditing]
-    public class QueryAppService : CalrivexAppServiceBase, IQueryAppService
+    public class QueryAppService : IwbAppServiceBase, IQueryAppService
     {
         #region Construtors
         public QueryAppService(
@@ -300,7 +300,7 @@ namespace WeOnlineApp.BaseSystem.Query
         /// </summary>
         /// <param name="input"></param>
         [DisableAuditing]
-        public async Task<PagedResultDto<UserDto>> QueryUsers(CalrivexPagedRequestDto input)
+        public async Task<PagedResultDto<UserDto>> QueryUsers(IwbPagedRequestDto input)
         {
             var query = UserRepository.GetAll().Where(a => a.IsActive);
             query = ApplyFilter(query, input);
@@ -750,7 +750,7 @@ namespace WeOnlineApp.BaseSystem.Query
                     sceneNoDto = new ScenePathDto
                     {
                         hasChange = false,
-                        PathList = list.Select(a => a.Id).ToList()
+                        PathList = list.Select(a => a.Path).ToList()
                     };
                     await cache.SetAsync("SceneNos-" + no, sceneNoDto);
                     await cache.SetAsync("SceneInfos-" + no, list);
@@ -997,7 +997,7 @@ namespace WeOnlineApp.BaseSystem.Query
         {
             if (input.Id.IsEmpty() || input.Id == "#" || input.Id == "0")
             {
-                input.Id = CalrivexConsts.SubjectCategoryRootNo;
+                input.Id = IwbConsts.SubjectCategoryRootNo;
                 LogHelper.LogDebug(this, input.Id);
             }
             var jtrs = new List<JsTreeDto>();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Web.Mvc;
 using WeOnlineApp.Authorization;
 using WeOnlineApp.Authorization.Roles;
@@ -13,15 +12,12 @@ using Abp.Runtime.Caching;
 using IwbZero.AppServiceBase;
 using IwbZero.Authorization.Base.Users;
 using IwbZero.Auditing;
-using IwbZero.Extensions;
 using WeOnlineApp.Authorization.Users;
 using WeOnlineApp.BaseInfo;
 using WeOnlineApp.BaseSystem.Roles.Dto;
 using WeOnlineApp.BaseSystem.Users.Dto;
 using WeOnlineApp.CommonManager;
 using WeOnlineApp.CommonManager.States;
-using WeOnlineApp.Extensions;
-using WeOnlineApp.Users;
 using UserManager = WeOnlineApp.Authorization.Users.UserManager;
 
 namespace WeOnlineApp.BaseSystem.Roles
@@ -109,6 +105,20 @@ namespace WeOnlineApp.BaseSystem.Roles
 
             return MapToEntityDto(role);
         }
+        /// <summary>
+        /// 得到角色下的用户
+        /// </summary>
+        /// <param name="roleName">角色名（或规范化的角色名）</param>
+        [DisableAuditing]
+        public async Task<List<long>> GetUsersInRoleAsync(string roleName)
+        {
+            var query = from ur in UserRoleRepository.GetAll()
+                        join r in Repository.GetAll() on ur.RoleId equals r.Id
+                        where r.Name == roleName || r.NormalizedName == roleName
+                        select ur.UserId;
+            return await AsyncQueryableExecuter.ToListAsync(query);
+        }
+
         /// <summary>
         /// 获取全部
         /// </summary>

@@ -2,7 +2,7 @@ using Abp.Auditing;
 using System;
 using System.Threading.Tasks;
 
-using CalrivexZero.Runtime.Session;
+using IwbZero.Runtime.Session;
 
 using WeOnlineApp.BaseSystem.Sessions.Dto;
 
@@ -11,7 +11,7 @@ namespace WeOnlineApp.BaseSystem.Sessions
     /// <summary>
     /// Passes null to the base constructor.
     /// </summary>
-    public class SessionAppService : CalrivexAppServiceBase, ISessionAppService
+    public class SessionAppService : IwbAppServiceBase, ISessionAppService
     {
         public SessionAppService() : base(null)
         {

@@ -14,20 +14,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Abp.Authorization.Permissions;
 using Abp.Auditing;
-using CalrivexZero.ToolCommon.LogHelpers;
+using IwbZero.ToolCommon.LogHelpers;
 using WeOnlineApp.CommonManager.AttachFiles;
-using System.Linq.Dynamic;
 using WeOnlineApp.BaseSystem.Settings.Dto;
 using WeOnlineApp.Configuration;
-using CalrivexZero.AppServiceBase;
-using CalrivexZero.Authorization.Base.SystemInfo;
-using WeOnlineApp.Localization;
-using WeOnlineApp.Authorization.Base.SystemInfo;
-using CalrivexZero.Auditing;
-using CalrivexZero.EntityFrameworkCore;
-using CalrivexZero.ToolCommon.StringModel;
+using IwbZero.AppServiceBase;
+using IwbZero.Authorization.Base.SystemInfo;
+using IwbZero.Auditing;
+using IwbZero.Localization;
+using IwbZero.ToolCommon.StringModel;
 
 namespace WeOnlineApp.BaseSystem.Settings
 {
@@ -37,7 +33,7 @@ namespace WeOnlineApp.BaseSystem.Settings
     [AbpAuthorize]
     [AuditLog("系统配置", "配置")]
     public class SettingsAppService :
-        CalrivexAsyncCrudAppService<SysSetting, SettingDto, long, CalrivexPagedRequestDto, SettingCreateDto, SettingUpdateDto>,
+        IwbAsyncCrudAppService<SysSetting, SettingDto, long, IwbPagedRequestDto, SettingCreateDto, SettingUpdateDto>,
         ISettingsAppService
     {
         private ILocalizationConfiguration Configuration { get; }
@@ -149,9 +145,9 @@ namespace WeOnlineApp.BaseSystem.Settings
                 ThrowError("NoPermissionOperation");
             if (string.IsNullOrEmpty(id))
             {
-                // An empty or null id clears every cache in CalrivexCacheNames.RefreshList; any
+                // An empty or null id clears every cache in IwbCacheNames.RefreshList; any
                 // other id clears only the cache with that name.
-                foreach (var item in CalrivexCacheNames.RefreshList)
+                foreach (var item in IwbCacheNames.RefreshList)
                 {
                     await CacheManager.GetCache(item).ClearAsync();
                 }
@@ -176,15 +172,15 @@ namespace WeOnlineApp.BaseSystem.Settings
             //Refresh languages
             foreach (var source in Configuration.Sources)
             {
-                // Only the source named "CalrivexZero" is reloaded; every other localization source
+                // Only the source named "IwbZero" is reloaded; every other localization source
                 // is left as loaded at startup.
-                if (source.Name == "CalrivexZero")
+                if (source.Name == "IwbZero")
                 {
                     if (source is IDictionaryBasedLocalizationSource dictionaryBasedSource)
                     {
                         foreach (var patchSource in Configuration.Sources.Extensions.Where(e => e.SourceName == source.Name).ToList())
                         {
-                            var xmlFileLocalizationDictionaryProvider = patchSource.DictionaryProvider as CalrivexXmlFileLocalizationDictionaryProvider;
+                            var xmlFileLocalizationDictionaryProvider = patchSource.DictionaryProvider as IwbXmlFileLocalizationDictionaryProvider;
                             if (xmlFileLocalizationDictionaryProvider != null)
                             {
                                 // Refresh must run before the loop below so that Extend merges the
@@ -233,7 +229,7 @@ namespace WeOnlineApp.BaseSystem.Settings
         /// </summary>
         [DisableAuditing]
         [AbpAuthorize("Pages.SystemMg.SettingMg.Query")]
-        public override async Task<PagedResultDto<SettingDto>> GetAll(CalrivexPagedRequestDto input)
+        public override async Task<PagedResultDto<SettingDto>> GetAll(IwbPagedRequestDto input)
         {
             CheckGetAllPermission();
             int totalCount;

@@ -4,7 +4,7 @@ using IwbZero.AppServiceBase;
 
 namespace WeOnlineApp.BaseSystem.States
 {
-    public interface IStatesAppService : IIwbAsyncCrudAppService<StateDto, int, IwbPagedRequestDto, StateCreateDto, StateUpdateDto>
+    public interface IStatesAppService : IIwbZeroAsyncCrudAppService<StateDto, int, IwbPagedRequestDto, StateCreateDto, StateUpdateDto>
     {
     }
 }

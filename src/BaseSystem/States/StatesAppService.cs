@@ -4,7 +4,6 @@ using Abp.Authorization;
 using Microsoft.AspNet.Identity;
 using IwbZero.Auditing;
 using WeOnlineApp.Authorization.Users;
-using WeOnlineApp.IoC;
 using Abp.Domain.Repositories;
 using Abp.Runtime.Caching;
 using WeOnlineApp.BaseInfo;

@@ -13,19 +13,14 @@ using Microsoft.AspNet.Identity;
 using WeOnlineApp.Authorization;
 using WeOnlineApp.Authorization.Users;
 using WeOnlineApp.BaseInfo;
-using WeOnlineApp.CommonManager.GuidManager;
 using WeOnlineApp.BaseSystem.Roles.Dto;
 using WeOnlineApp.BaseSystem.Users.Dto;
 using WeOnlineApp.BaseSystem.Users;
-using IwbZero.Authorization.Base;
 using IwbZero.Authorization.Base.Users;
 using WeOnlineApp.CommonManager.States;
-using WeOnlineApp.Enums.User;
 using System.Web.WebPages;
 using Abp.Domain.Repositories;
 using Abp.Runtime.Caching;
-using IwbZero.Extensions;
-using IwbZero.TreeUtility;
 using IwbZero.Auditing;
 using Abp.Application.Services.Dto;
 using IwbZero.AppServiceBase;
@@ -34,7 +29,7 @@ using IwbZero.Authorization.Base.SystemInfo;
 namespace WeOnlineApp.BaseSystem.Users
 {
 
-    [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg)]
+    [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg)]
     [AuditLog("系统用户", "用户")]
     public class UsersAppService : IwbAsyncCrudAppService<User, UserDto,
         long, IwbPagedRequestDto, UserCreateDto, UserUpdateDto>, IUsersAppService
@@ -107,7 +102,7 @@ namespace WeOnlineApp.BaseSystem.Users
             return true;
         }
 
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_ResetPassword)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_ResetPassword)]
         [AuditLog("重置密码", "")]
         public async Task ResetPassword(EntityDto<long> input)
         {
@@ -133,7 +128,7 @@ namespace WeOnlineApp.BaseSystem.Users
         /// <summary>
         /// 解除账户锁定
         /// </summary>
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_ResetLock)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_ResetLock)]
 
         [AuditLog("解除登陆锁定", "")]
 
@@ -155,7 +150,7 @@ namespace WeOnlineApp.BaseSystem.Users
             await UserManager.UnLockUserLogin(user);
         }
 
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_Auth)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Auth)]
 
         [AuditLog("用户权限配置", "")]
 
@@ -185,7 +180,7 @@ namespace WeOnlineApp.BaseSystem.Users
         }
 
         [DisableAuditing]
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_Auth)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Auth)]
         public async Task<PermissionAuthDto> GetPermissions(long userId)
         {
             var permissions = (await GetAllPermissions()).Items;
@@ -272,7 +267,7 @@ namespace WeOnlineApp.BaseSystem.Users
         }
 
         [DisableAuditing]
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_Query)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Query)]
         public override async Task<PagedResultDto<UserDto>> GetAll(IwbPagedRequestDto input)
         {
             var query = CreateFilteredQuery(input);
@@ -300,7 +295,7 @@ namespace WeOnlineApp.BaseSystem.Users
             return query;
         }
 
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_Create)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Create)]
         public override async Task Create(UserCreateDto input)
         {
             if (input.UserType <= AbpSession.UserType && AbpSession.UserName != "admin" &&
@@ -326,7 +321,7 @@ namespace WeOnlineApp.BaseSystem.Users
 
             await CurrentUnitOfWork.SaveChangesAsync(); //To get new user's id.
         }
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_Update)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Update)]
 
         public override async Task Update(UserUpdateDto input)
         {
@@ -359,7 +354,7 @@ namespace WeOnlineApp.BaseSystem.Users
             await CacheManager.GetCache("UserInfoCache").SetAsync(input.Id.ToString(),
                 Repository.FirstOrDefault(input.Id));
         }
-        [AbpAuthorize(AppPermissions.Pages_SystemMg_UserMg_Delete)]
+        [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Delete)]
 
         public override async Task Delete(EntityDto<long> input)
         {

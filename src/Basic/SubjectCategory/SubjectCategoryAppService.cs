@@ -11,12 +11,12 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Net;
 
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using WeOnlineApp.Basic.SubjectCategory.Dto;
 using System.Threading.Tasks;
 using Abp.Runtime.Caching;
 using Abp.Auditing;
-using CalrivexZero.Auditing;
+using IwbZero.Auditing;
 using System.Web.Mvc;
 
 namespace WeOnlineApp.Basic.SubjectCategory
@@ -26,7 +26,7 @@ namespace WeOnlineApp.Basic.SubjectCategory
     /// </summary>
     [AbpAuthorize]
     [AuditLog("场景类别")]
-    public class SubjectCategoryAppService : CalrivexAsyncCrudAppService<SubjectCategoryInfo, SubjectCategoryDto, string, CalrivexPagedRequestDto, SubjectCategoryCreateDto, SubjectCategoryUpdateDto>, ISubjectCategoryAppService
+    public class SubjectCategoryAppService : IwbAsyncCrudAppService<SubjectCategoryInfo, SubjectCategoryDto, string, IwbPagedRequestDto, SubjectCategoryCreateDto, SubjectCategoryUpdateDto>, ISubjectCategoryAppService
     {
         /*  主键设置  */
         protected override bool KeyIsAuto { get; set; } = false;
@@ -120,7 +120,7 @@ namespace WeOnlineApp.Basic.SubjectCategory
     
 
         [DisableAuditing]
-        public override async Task<PagedResultDto<SubjectCategoryDto>> GetAll(CalrivexPagedRequestDto input)
+        public override async Task<PagedResultDto<SubjectCategoryDto>> GetAll(IwbPagedRequestDto input)
         {
             var query = CreateFilteredQuery(input);
 
@@ -198,7 +198,7 @@ namespace WeOnlineApp.Basic.SubjectCategory
             return await base.GetEntityByNo(no);
         }
 
-        protected override IQueryable<SubjectCategoryInfo> ApplySorting(IQueryable<SubjectCategoryInfo> query, CalrivexPagedRequestDto input)
+        protected override IQueryable<SubjectCategoryInfo> ApplySorting(IQueryable<SubjectCategoryInfo> query, IwbPagedRequestDto input)
         {
             // The request's sorting is ignored. Rows come highest Sort first.
             return query.OrderByDescending(a => a.Sort);

@@ -1,7 +1,7 @@
 using System;
 using Abp.Application.Services.Dto;
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 
 namespace WeOnlineApp.Question.Dto
 {
@@ -12,7 +12,7 @@ namespace WeOnlineApp.Question.Dto
     /// </summary>
     [AutoMapTo(typeof(QuestionAnswerInfo))]
     [AutoMapFrom(typeof(QuestionAnswerInfo))]
-    public class AnswerDto : CalrivexEntityDto
+    public class AnswerDto : IwbEntityDto
     {
         /// <summary>
         /// 编码

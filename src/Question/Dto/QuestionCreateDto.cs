@@ -1,6 +1,6 @@
 using System;
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using System.ComponentModel.DataAnnotations;
 
 namespace WeOnlineApp.Question.Dto
@@ -11,7 +11,7 @@ namespace WeOnlineApp.Question.Dto
     /// before mapping.
     /// </summary>
     [AutoMapTo(typeof(QuestionInfo))]
-    public class QuestionCreateDto : CalrivexEntityDto
+    public class QuestionCreateDto : IwbEntityDto
     {
         /// <summary>
         /// 场景类别编码

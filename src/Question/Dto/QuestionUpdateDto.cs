@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using Abp.Application.Services.Dto;
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 
 namespace WeOnlineApp.Question.Dto
 {

@@ -1,8 +1,7 @@
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using System;
 using System.ComponentModel.DataAnnotations;
-using WeOnlineApp.Core;
 
 namespace WeOnlineApp.TrainingCamp.Dto
 {
@@ -11,7 +10,7 @@ namespace WeOnlineApp.TrainingCamp.Dto
     /// its value is dropped.
     /// </summary>
     [AutoMapTo(typeof(CampInfo))]
-    public class CampCreateDto : CalrivexEntityDto
+    public class CampCreateDto : IwbEntityDto
     {
         [Required]
         [StringLength(50)]

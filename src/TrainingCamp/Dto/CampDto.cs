@@ -1,8 +1,7 @@
 using Abp.Application.Services.Dto;
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using System;
-using WeOnlineApp.Core;
 
 namespace WeOnlineApp.TrainingCamp.Dto
 {

@@ -1,9 +1,8 @@
 using Abp.Application.Services.Dto;
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using System;
 using System.ComponentModel.DataAnnotations;
-using WeOnlineApp.Core;
 
 namespace WeOnlineApp.TrainingCamp.Dto
 {

@@ -1,7 +1,6 @@
 using Abp.Application.Services.Dto;
 using System.Collections.Generic;
 using WeEngine.CommonDto.WeInfo;
-using WeOnlineApp.Core;
 
 namespace WeOnlineApp.TrainingCamp.Dto
 {

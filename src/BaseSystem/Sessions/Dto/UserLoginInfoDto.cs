@@ -1,6 +1,6 @@
 using Abp.Application.Services.Dto;
 using Abp.AutoMapper;
-using CalrivexZero.Runtime.Session;
+using IwbZero.Runtime.Session;
 using System.Collections.Generic;
 using WeOnlineApp.Authorization.Users;
 
@@ -58,7 +58,7 @@ namespace WeOnlineApp.BaseSystem.Sessions.Dto
         /// Returns null when no one is logged in. Surname and Id are not set here, and Name takes
         /// the session's RealName.
         /// </summary>
-        public static UserLoginInfoDto GetCurrentUser(this ICalrivexSession abpSession)
+        public static UserLoginInfoDto GetCurrentUser(this IIwbSession abpSession)
         {
             if (!abpSession.UserId.HasValue)
             {

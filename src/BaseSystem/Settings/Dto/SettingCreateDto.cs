@@ -1,5 +1,5 @@
 using Abp.AutoMapper;
-using CalrivexZero.Authorization.Base.SystemInfo;
+using IwbZero.Authorization.Base.SystemInfo;
 using System.ComponentModel.DataAnnotations;
 
 namespace WeOnlineApp.BaseSystem.Settings.Dto

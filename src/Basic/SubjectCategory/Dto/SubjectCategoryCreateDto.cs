@@ -1,6 +1,6 @@
 using System;
 using Abp.AutoMapper;
-using CalrivexZero.AppServiceBase;
+using IwbZero.AppServiceBase;
 using System.ComponentModel.DataAnnotations;
 
 namespace WeOnlineApp.Basic.SubjectCategory.Dto
@@ -9,7 +9,7 @@ namespace WeOnlineApp.Basic.SubjectCategory.Dto
     /// CategoryPath is overwritten by Create, so any value a client sends is discarded.
     /// </summary>
     [AutoMapTo(typeof(SubjectCategoryInfo))]
-    public class SubjectCategoryCreateDto : CalrivexEntityDto
+    public class SubjectCategoryCreateDto : IwbEntityDto
     {
         /// <summary>
         /// 父级编码

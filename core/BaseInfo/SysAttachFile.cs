@@ -1,0 +1,8 @@
+using IwbZero.Authorization.Base.SystemInfo;
+
+namespace WeOnlineApp.BaseInfo
+{
+    public class SysAttachFile : SysAttachFileBase
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace WeOnlineApp
+{
+    /// <summary>Kinds of record for which AppGuidManager issues ids (each has its own prefix).</summary>
+    public enum DataLibType
+    {
+        Bas = 1,
+        CommonType = 2,
+        Question = 3,
+        Train = 4,
+        CampPlayInfo = 5,
+        LocalData = 6
+    }
+
+}

@@ -1,0 +1,43 @@
+using Abp.Application.Services.Dto;
+using Abp.AutoMapper;
+using WeOnlineApp.BaseInfo;
+
+namespace WeOnlineApp.BaseSystem.Functions.Dto
+{
+    /// <summary>
+    /// 功能菜单
+    /// </summary>
+    [AutoMap(typeof(SysFunction))]
+    public class FunctionDto : EntityDto<int>
+    {
+        public string FunctionNo { get; set; }
+
+        public string ParentNo { get; set; }
+
+        public string FunctionName { get; set; }
+
+        public string PermissionName { get; set; }
+
+        public int FunctionType { get; set; }
+
+        public string FunctionPath { get; set; }
+
+        public string Action { get; set; }
+
+        public string Controller { get; set; }
+
+        public string Url { get; set; }
+
+        public string Icon { get; set; }
+
+        public string Class { get; set; }
+
+        public string Script { get; set; }
+
+        public int Sort { get; set; }
+
+        public int Depth { get; set; }
+
+        public bool NeedAuth { get; set; }
+    }
+}

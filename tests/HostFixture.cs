@@ -1,0 +1,147 @@
+using System;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.AspNetCore.Http.Connections;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using WeOnlineApp.Web;
+using Xunit;
+
+namespace WeOnlineApp.Tests
+{
+    /// <summary>
+    /// The real host on a fresh data folder (new SQLite file), plus the WeEngine stand-in server
+    /// (started here unless something already listens on its port). ABP keeps one IoC container per
+    /// process, so every test class shares this one instance through the "host" collection.
+    /// </summary>
+    public class HostFixture : WebApplicationFactory<Program>
+    {
+        public static readonly string RepoRoot = typeof(HostFixture).Assembly
+            .GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RepoRoot").Value;
+
+        public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "weonlineapp-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly Process _server;
+
+        public HostFixture()
+        {
+            // The host reads App.config through ConfigurationManager; under the test runner the
+            // entry assembly is testhost, so point it at the web project's copy.
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(AppContext.BaseDirectory, "WeOnlineApp.Web.dll.config"));
+            if (PortOpen(5081)) return;
+            var project = Path.Combine(RepoRoot, "stubs", "WeEngineServer");
+            _server = Process.Start(new ProcessStartInfo("dotnet", $"run --project \"{project}\"") { WorkingDirectory = project, UseShellExecute = false });
+            for (var i = 0; i < 240 && !(PortOpen(5081) && PortOpen(18830)); i++)
+            {
+                if (_server.HasExited) throw new Exception("stubs/WeEngineServer exited with " + _server.ExitCode);
+                Thread.Sleep(500);
+            }
+        }
+
+        private static bool PortOpen(int port)
+        {
+            using var client = new TcpClient();
+            try { client.Connect("127.0.0.1", port); return true; }
+            catch (SocketException) { return false; }
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder) => builder.UseSetting("DataFolder", DataFolder);
+
+        /// <summary>A client with its own cookie jar, signed in as the given user.</summary>
+        public async Task<HttpClient> SignInAsync(string user = "admin", string password = "123qwe", string tenancyName = "Default")
+        {
+            var client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+            var login = await LoginAsync(client, user, password, tenancyName);
+            Assert.True((bool)login["success"], login.ToString());
+            return client;
+        }
+
+        public static async Task<JObject> LoginAsync(HttpClient client, string user, string password, string tenancyName = "Default") =>
+            await SendAsync(client, HttpMethod.Post, "/Account/Login", new { tenancyName, usernameOrEmailAddress = user, password });
+
+        /// <summary>
+        /// Calls /api/services/app/{service}/{method} (e.g. "session/getCurrentLoginInformations") with ABP's
+        /// conventional verb for the method name, and returns the response's JSON: ABP's {result, success, error}.
+        /// </summary>
+        public static Task<JObject> CallAsync(HttpClient client, string serviceMethod, object input = null, HttpMethod verb = null)
+        {
+            var method = serviceMethod.Split('/').Last().ToLowerInvariant();
+            verb ??= method.StartsWith("get") ? HttpMethod.Get
+                : method.StartsWith("update") || method.StartsWith("put") ? HttpMethod.Put
+                : method.StartsWith("delete") || method.StartsWith("remove") ? HttpMethod.Delete
+                : HttpMethod.Post;
+            return SendAsync(client, verb, "/api/services/app/" + serviceMethod, input);
+        }
+
+        public static async Task<JObject> SendAsync(HttpClient client, HttpMethod verb, string url, object input)
+        {
+            var request = new HttpRequestMessage(verb, url);
+            if (input != null && (verb == HttpMethod.Get || verb == HttpMethod.Delete))
+            {
+                var query = new StringBuilder();
+                Flatten(JToken.FromObject(input), "", query);
+                request.RequestUri = new Uri(url + "?" + query.ToString().TrimStart('&'), UriKind.Relative);
+            }
+            else if (input != null)
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(input), Encoding.UTF8, "application/json");
+            }
+            var response = await client.SendAsync(request);
+            var text = await response.Content.ReadAsStringAsync();
+            try { return JObject.Parse(text); }
+            catch (JsonReaderException) { throw new Exception($"{(int)response.StatusCode} {verb} {url}: {text}"); }
+        }
+
+        private static void Flatten(JToken token, string prefix, StringBuilder query)
+        {
+            if (token is JObject obj)
+                foreach (var p in obj.Properties()) Flatten(p.Value, prefix == "" ? p.Name : prefix + "." + p.Name, query);
+            else if (token is JArray array)
+                for (var i = 0; i < array.Count; i++) Flatten(array[i], $"{prefix}[{i}]", query);
+            else if (token.Type != JTokenType.Null)
+                query.Append('&').Append(Uri.EscapeDataString(prefix)).Append('=').Append(Uri.EscapeDataString(((JValue)token).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+        }
+
+        /// <summary>Runs SQL on the host's database (parameters @p0, @p1, ...) and returns the first cell.</summary>
+        public object Sql(string sql, params object[] args)
+        {
+            using var connection = new SQLiteConnection($"Data Source={Path.Combine(DataFolder, "WeOnlineApp.db")}");
+            connection.Open();
+            using var command = new SQLiteCommand(sql, connection);
+            for (var i = 0; i < args.Length; i++) command.Parameters.AddWithValue("@p" + i, args[i]);
+            return command.ExecuteScalar();
+        }
+
+        /// <summary>A SignalR connection to /signalr through the test server.</summary>
+        public async Task<HubConnection> ConnectHubAsync()
+        {
+            var connection = new HubConnectionBuilder()
+                .WithUrl(new Uri(Server.BaseAddress, "signalr"), HttpTransportType.LongPolling, o => o.HttpMessageHandlerFactory = _ => Server.CreateHandler())
+                .Build();
+            await connection.StartAsync();
+            return connection;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            if (_server != null && !_server.HasExited) _server.Kill(true);
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<HostFixture>
+    {
+    }
+}
