@@ -10,5 +10,4 @@ namespace WeOnlineApp
         CampPlayInfo = 5,
         LocalData = 6
     }
-
 }

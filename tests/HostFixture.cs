@@ -132,6 +132,52 @@ namespace WeOnlineApp.Tests
             return connection;
         }
 
+        /// <summary>Creates a camp (state 1) on the given package through CampAppService; returns its number.</summary>
+        public async Task<string> CreateCampAsync(HttpClient admin, string packageNo = "PKG001")
+        {
+            var name = "camp-" + Guid.NewGuid().ToString("N");
+            var created = await CallAsync(admin, "camp/create", new { name, packageNo, packageName = packageNo, organizer = "tests" });
+            Assert.True((bool)created["success"], created.ToString());
+            return (string)Sql("SELECT Id FROM CampInfo WHERE Name = @p0", name);
+        }
+
+        /// <summary>Creates a camp on package PKG001, tags it (T01,T02) and activates it (state 2); returns its number.</summary>
+        public async Task<string> CreateActiveCampAsync(HttpClient admin)
+        {
+            var no = await CreateCampAsync(admin);
+            var tagged = await CallAsync(admin, "camp/behaviorTag", new { campNo = no, behaviorTagNos = "T01,T02" });
+            Assert.True((bool)tagged["success"], tagged.ToString());
+            var activated = await CallAsync(admin, "camp/changeState", new { id = no, campState = 2 });
+            Assert.True((bool)activated["success"], activated.ToString());
+            return no;
+        }
+
+        public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        /// <summary>Registers a new user "Reg" in tenant 1 (password Pass123!) and returns a client signed in as them.</summary>
+        public async Task<HttpClient> SignInNewUserAsync()
+        {
+            var client = CreateClient();
+            client.DefaultRequestHeaders.Add("Abp-TenantId", "1");
+            var userName = Unique("u");
+            Ok(await CallAsync(client, "account/register", new { name = "Reg", surname = "User", userName, emailAddress = userName + "@example.com", password = "Pass123!" }));
+            return await SignInAsync(userName, "Pass123!");
+        }
+
+        /// <summary>Asserts ABP's success flag and returns the response.</summary>
+        public static JObject Ok(JObject response)
+        {
+            Assert.True((bool)response["success"], response.ToString());
+            return response;
+        }
+
+        /// <summary>Asserts a refusal whose message contains the text.</summary>
+        public static void Refused(JObject response, string text)
+        {
+            Assert.False((bool)response["success"], response.ToString());
+            Assert.Contains(text, (string)response["error"]["message"]);
+        }
+
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);

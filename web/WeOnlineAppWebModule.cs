@@ -1,7 +1,11 @@
 using System.Reflection;
 using Abp.AspNetCore;
 using Abp.AspNetCore.Configuration;
+using Abp.Configuration.Startup;
+using Abp.Dependency;
 using Abp.Modules;
+using Abp.MultiTenancy;
+using WeOnlineApp.Web.MultiTenancy;
 
 namespace WeOnlineApp.Web
 {
@@ -12,6 +16,7 @@ namespace WeOnlineApp.Web
         {
             // The application services become /api/services/app/{service}/{method}.
             Configuration.Modules.AbpAspNetCore().CreateControllersForAppServices(typeof(WeOnlineAppApplicationModule).Assembly);
+            Configuration.ReplaceService<ITenantStore, TenantStore>(DependencyLifeStyle.Transient);
         }
 
         public override void Initialize()

@@ -325,7 +325,7 @@ namespace WeOnlineApp.Question
                 SubjectCategoryName = entity.SubjectCategory.CategoryName,
                 IsFavorite = await QfRepository.CountAsync(a => a.QuestionNo == entity.Id && a.UserId == AbpSession.UserId) > 0,
                 Camp = entity.Camp,
-                CampName = entity.Camp.Name,
+                CampName = entity.Camp?.Name,
                 ContentInfo = entity.ContentInfo,
                 Answers = entity.AnswerInfos.Where(a => a.AnswerNo == null).OrderByDescending(a => a.AnswerState).ThenByDescending(a => a.Id)
                     .Skip(0).Take(5).Select(AnswerDtoMap).ToList(),

@@ -377,6 +377,7 @@ namespace WeOnlineApp.TrainingCampPlay
             if (await Repository.CountAsync(a => a.InvitationCode == code) > 0 && count < 5) //控制在5次内
             {
                 count++;
+                await Task.Delay(1000); // the code comes from the clock's seconds: retry in the next second
                 return await GenerateCode(count);
             }
             if (count >= 5) CheckErrors("邀请码生成失败！");

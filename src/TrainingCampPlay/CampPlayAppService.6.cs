@@ -28,6 +28,7 @@ namespace WeOnlineApp.TrainingCampPlay
         /// <param name="scenePath"></param>
         /// <param name="fullRunNode"></param>
         /// <returns></returns>
+        [Microsoft.AspNetCore.Mvc.HttpPost] // the run node (variables are Hashtables) comes in the body
         public async Task<ReportSceneDto> GetScene(string no, string scenePath, PackageDataNode fullRunNode)
         {
             var info = await Repository.FirstOrDefaultAsync(a => a.Id == no);

@@ -156,6 +156,7 @@ namespace WeOnlineApp.TrainingCampPlay
             IwbHubContext.Clients.Group(entity.InvitationCode).getPlayStop(new {id= entity.Id }.Obj2String());
         }
 
+        [Abp.Application.Services.RemoteService(false)]
         public async Task<CampPlayLogInfo> SubmitCMD(CampPlayLogInfo log, CampPlayInfo play, string scenePath)
         {
             // State 2 marks the log as submitted before the scene command is sent.

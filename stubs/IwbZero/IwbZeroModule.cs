@@ -1,4 +1,4 @@
-// Stands in for the IwbZero framework: its ABP module, putting the Iwb session and the setting store
+// Stands in for the IwbZero framework: its ABP module, putting the Iwb session, the setting store and definitions
 // in place of ABP's defaults.
 using Abp.Configuration;
 using Abp.Configuration.Startup;
@@ -18,6 +18,7 @@ namespace IwbZero
             Configuration.ReplaceService(typeof(IAbpSession), () => IocManager.IocContainer.Register(
                 Component.For<IAbpSession, IIwbSession>().ImplementedBy<IwbSession>().LifestyleSingleton()));
             Configuration.ReplaceService<ISettingStore, IwbSettingStore>(DependencyLifeStyle.Transient);
+            Configuration.ReplaceService<ISettingDefinitionManager, IwbSettingDefinitionManager>();
         }
     }
 }

@@ -1,12 +1,9 @@
-using System;
-using System.Security.Claims;
 using System.Threading.Tasks;
 using Abp.Auditing;
 using Abp.Configuration;
 using Abp.Domain.Repositories;
 using Abp.Domain.Services;
 using Abp.Domain.Uow;
-using Abp.Runtime.Security;
 using Abp.Runtime.Session;
 using Abp.Timing;
 using IwbZero.Authorization.Base.Users;
@@ -15,21 +12,19 @@ using WeOnlineApp.MultiTenancy;
 
 namespace WeOnlineApp.Authorization.Users
 {
-    /// <summary>Outcome of a login: the result type and, on success, the user, tenant and identity.</summary>
+    /// <summary>Outcome of a login: the result type and, on success, the user and tenant.</summary>
     public class LoginResult
     {
-        public LoginResult(IwbLoginResultType result, Tenant tenant = null, User user = null, ClaimsIdentity identity = null)
+        public LoginResult(IwbLoginResultType result, Tenant tenant = null, User user = null)
         {
             Result = result;
             Tenant = tenant;
             User = user;
-            Identity = identity;
         }
 
         public IwbLoginResultType Result { get; }
         public Tenant Tenant { get; }
         public User User { get; }
-        public ClaimsIdentity Identity { get; }
     }
 
     /// <summary>
@@ -57,7 +52,10 @@ namespace WeOnlineApp.Authorization.Users
         public IAbpSession AbpSession { get; set; } = NullAbpSession.Instance;
         public IClientInfoProvider ClientInfoProvider { get; set; } = NullClientInfoProvider.Instance;
 
-        /// <summary>Runs in the caller's unit of work (or its own). Without a tenancy name the login is in the current session's tenant (the host when none).</summary>
+        /// <summary>
+        /// Runs in the caller's unit of work (or its own). Without a tenancy name the login is in the
+        /// current session's tenant (the host when none).
+        /// </summary>
         public async Task<LoginResult> LoginAsync(string userNameOrEmailAddress, string plainPassword, string tenancyName = null)
         {
             using (var uow = UnitOfWorkManager.Begin())
@@ -137,19 +135,15 @@ namespace WeOnlineApp.Authorization.Users
             {
                 return new LoginResult(IwbLoginResultType.UserIsNotActive, tenant, user);
             }
-            if (!user.IsEmailConfirmed && await SettingManager.GetSettingValueAsync<bool>("Abp.Zero.UserManagement.IsEmailConfirmationRequiredForLogin"))
+            // read for the tenant signed into, not for the (anonymous) session of the request
+            if (!user.IsEmailConfirmed && await (tenantId.HasValue
+                    ? SettingManager.GetSettingValueForTenantAsync<bool>("Abp.Zero.UserManagement.IsEmailConfirmationRequiredForLogin", tenantId.Value)
+                    : SettingManager.GetSettingValueForApplicationAsync<bool>("Abp.Zero.UserManagement.IsEmailConfirmationRequiredForLogin")))
             {
                 return new LoginResult(IwbLoginResultType.UserEmailIsNotConfirmed, tenant, user);
             }
 
-            var identity = new ClaimsIdentity("Identity.Application");
-            identity.AddClaim(new Claim(AbpClaimTypes.UserId, user.Id.ToString()));
-            identity.AddClaim(new Claim(AbpClaimTypes.UserName, user.UserName));
-            if (user.TenantId.HasValue)
-            {
-                identity.AddClaim(new Claim(AbpClaimTypes.TenantId, user.TenantId.Value.ToString()));
-            }
-            return new LoginResult(IwbLoginResultType.Success, tenant, user, identity);
+            return new LoginResult(IwbLoginResultType.Success, tenant, user);
         }
     }
 }

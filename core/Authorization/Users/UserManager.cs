@@ -41,7 +41,7 @@ namespace WeOnlineApp.Authorization.Users
             return await FindByIdAsync(userId) ?? throw new UserFriendlyException("There is no user with id: " + userId);
         }
 
-        /// <summary>Creates the user; an empty password means the setting SYSTEMUSERPASSWORD.</summary>
+        /// <summary>Creates the user; without a password, a user with no hash gets the setting SYSTEMUSERPASSWORD.</summary>
         public async Task<IdentityResult> CreateAsync(User user, string password = null)
         {
             var result = await CheckDuplicateUsernameOrEmailAddressAsync(null, user.UserName, user.EmailAddress);

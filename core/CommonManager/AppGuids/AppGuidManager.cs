@@ -28,26 +28,27 @@ namespace WeOnlineApp.CommonManager.AppGuids
             { DataLibType.Question, "QUES" },
             { DataLibType.Train, "CAMP" },
             { DataLibType.CampPlayInfo, "PLAY" },
-            { DataLibType.LocalData, "LOC" }
+            { DataLibType.LocalData, "PLAY" } // src issues play ids from both CampPlayInfo and LocalData
         };
 
-        private readonly Dictionary<DataLibType, (string Stamp, int Seq)> _last = new Dictionary<DataLibType, (string, int)>();
+        private readonly Dictionary<string, (string Stamp, int Seq)> _last = new Dictionary<string, (string, int)>();
         private readonly object _fileLock = new object();
 
         public string GetNextRecordId(DataLibType type)
         {
             lock (_last)
             {
+                var prefix = Prefixes[type]; // one sequence per prefix
                 var stamp = Clock.Now.ToString("yyyyMMddHHmmss");
                 var seq = 1;
-                if (_last.TryGetValue(type, out var last) && string.CompareOrdinal(last.Stamp, stamp) >= 0)
+                if (_last.TryGetValue(prefix, out var last) && string.CompareOrdinal(last.Stamp, stamp) >= 0)
                 {
                     // same second (or the clock went back): continue the last sequence
                     stamp = last.Stamp;
                     seq = last.Seq + 1;
                 }
-                _last[type] = (stamp, seq);
-                return Prefixes[type] + stamp + seq.ToString("D4");
+                _last[prefix] = (stamp, seq);
+                return prefix + stamp + seq.ToString("D4");
             }
         }
 

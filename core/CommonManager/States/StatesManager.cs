@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Net;
 using System.Threading.Tasks;
 using System.Web.Mvc;
@@ -18,7 +17,7 @@ namespace WeOnlineApp.CommonManager.States
 
         Task<List<SelectListItem>> GetSelectListAsync(string tableName, string columnName);
 
-        Task<string> GetSelectListStrAsync(string tableName, string columnName, Expression<Func<SysState, bool>> predicate = null);
+        Task<string> GetSelectListStrAsync(string tableName, string columnName, Func<SysState, bool> predicate = null);
     }
 
     public class StatesManager : DomainService, IStatesManager
@@ -41,16 +40,16 @@ namespace WeOnlineApp.CommonManager.States
                 .Select(s => new SelectListItem { Text = s.DisplayValue, Value = s.CodeValue }).ToList();
         }
 
-        public async Task<string> GetSelectListStrAsync(string tableName, string columnName, Expression<Func<SysState, bool>> predicate = null)
+        public async Task<string> GetSelectListStrAsync(string tableName, string columnName, Func<SysState, bool> predicate = null)
         {
             return string.Concat((await GetStatesAsync(tableName, columnName, predicate)).Select(s =>
                 $"<option value=\"{WebUtility.HtmlEncode(s.CodeValue)}\">{WebUtility.HtmlEncode(s.DisplayValue)}</option>"));
         }
 
-        private async Task<List<SysState>> GetStatesAsync(string tableName, string columnName, Expression<Func<SysState, bool>> predicate)
+        private async Task<List<SysState>> GetStatesAsync(string tableName, string columnName, Func<SysState, bool> predicate)
         {
             var list = await _stateRepository.GetAllListAsync(s => s.TableName == tableName && s.ColumnName == columnName);
-            return (predicate == null ? list : list.Where(predicate.Compile())).OrderBy(s => s.Id).ToList();
+            return (predicate == null ? list : list.Where(predicate)).OrderBy(s => s.Id).ToList();
         }
     }
 
@@ -62,7 +61,7 @@ namespace WeOnlineApp.CommonManager.States
 
         public Task<List<SelectListItem>> GetSelectListAsync(string tableName, string columnName) => Task.FromResult(new List<SelectListItem>());
 
-        public Task<string> GetSelectListStrAsync(string tableName, string columnName, Expression<Func<SysState, bool>> predicate = null) => Task.FromResult("");
+        public Task<string> GetSelectListStrAsync(string tableName, string columnName, Func<SysState, bool> predicate = null) => Task.FromResult("");
     }
 
     public static class StatesManagerEx

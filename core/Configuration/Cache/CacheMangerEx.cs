@@ -120,7 +120,7 @@ namespace WeOnlineApp.Configuration.Cache
             return cacheManager.GetCache("SceneInfoCache").GetAsync($"A-{campNo}-{sceneNo}", async () =>
             {
                 var map = await sceneMapRepository.FirstOrDefaultAsync(m => m.CampNo == campNo && m.SceneNo == sceneNo);
-                var nos = map?.AttachNos?.Split(',', StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
+                var nos = map?.AttachNos?.Split(',', StringSplitOptions.RemoveEmptyEntries).ToList() ?? new List<string>();
                 return await attachRepository.GetAllListAsync(a => nos.Contains(a.AttachNo));
             });
         }

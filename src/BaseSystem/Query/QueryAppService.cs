@@ -239,6 +239,7 @@ namespace WeOnlineApp.BaseSystem.Query
         /// <summary>
         /// 获取培训营状态
         /// </summary>
+        [Microsoft.AspNetCore.Mvc.NonAction]
         public async Task<string> GetCampStateSelectStr()
         {
             var str = await StatesManager.GetSelectListStrAsync("Camp", "State");
@@ -251,7 +252,7 @@ namespace WeOnlineApp.BaseSystem.Query
         /// <param name="states"></param>
         public async Task<string> GetCampStateSelectStr(params string[] states)
         {
-            var str = await StatesManager.GetSelectListStrAsync("Camp", "State", a => states.Contains(a.CodeValue));
+            var str = await StatesManager.GetSelectListStrAsync("Camp", "State", a => states.Length == 0 || states.Contains(a.CodeValue));
             str = "<option  value=\"\" selected >请选择培训营状态.</option>" + str;
             return str;
         }
@@ -388,6 +389,7 @@ namespace WeOnlineApp.BaseSystem.Query
         {
             var currDate = DateTime.Now;
             var nowDate = currDate.Date;
+            var defaultEnd = currDate.AddDays(10);
             var query = from p in CampRepository.GetAll().Where(a => a.CampState == 2 && a.StartDate <= nowDate && a.EndDate >= nowDate)
                         select new PlayDto
                         {
@@ -396,7 +398,7 @@ namespace WeOnlineApp.BaseSystem.Query
                             PackageName = p.PackageName,
                             MaxTrainingMinute = p.MaxTrainingMinute,
                             SubjectPoint = p.SubjectPoint  ,
-                            EndDate = p.EndDate ?? DateTime.Now.AddDays(10)
+                            EndDate = p.EndDate ?? defaultEnd
                         };
 
             return await query.ToListAsync();

@@ -111,10 +111,12 @@ namespace WeOnlineApp.Basic.SubjectCategory
         /// </summary>
         /// <param name="input"></param>
         /// <returns></returns>
-        public override Task Delete(EntityDto<string> input)
+        public override async Task Delete(EntityDto<string> input)
         {
-            // Passing true is meant to delete the child categories as well.
-            return base.DeleteEntity(input, true);
+            var entity = await GetEntityById(input.Id);
+            await base.DeleteEntity(input, true);
+            // The child categories go too: their paths start with this one's path and a comma.
+            await Repository.DeleteAsync(a => a.CategoryPath.StartsWith(entity.CategoryPath + ","));
         }
 
     

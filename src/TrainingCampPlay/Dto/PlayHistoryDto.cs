@@ -12,6 +12,7 @@ namespace WeOnlineApp.TrainingCampPlay.Dto
     /// <summary>
     /// 演练基本数据传输
     /// </summary>
+    [AutoMapFrom(typeof(WeOnlineApp.TrainingCamp.CampPlayInfo))]
     public class PlayHistoryDto : EntityDto<string>
     {
 

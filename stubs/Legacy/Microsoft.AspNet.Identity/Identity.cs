@@ -8,24 +8,16 @@ namespace Microsoft.AspNet.Identity
 {
     public class IdentityResult
     {
-        public IdentityResult(params string[] errors) : this((IEnumerable<string>)errors) { }
-
-        public IdentityResult(IEnumerable<string> errors)
+        private IdentityResult(bool succeeded, IEnumerable<string> errors)
         {
-            Errors = (errors ?? Enumerable.Empty<string>()).ToList();
-            Succeeded = false;
+            Succeeded = succeeded;
+            Errors = errors.ToList();
         }
 
-        protected IdentityResult(bool success)
-        {
-            Succeeded = success;
-            Errors = new string[0];
-        }
-
-        public bool Succeeded { get; private set; }
-        public IEnumerable<string> Errors { get; private set; }
-        public static IdentityResult Success { get; } = new IdentityResult(true);
-        public static IdentityResult Failed(params string[] errors) => new IdentityResult(errors);
+        public bool Succeeded { get; }
+        public IEnumerable<string> Errors { get; }
+        public static IdentityResult Success { get; } = new IdentityResult(true, new string[0]);
+        public static IdentityResult Failed(params string[] errors) => new IdentityResult(false, errors ?? new string[0]);
     }
 
     public enum PasswordVerificationResult
@@ -35,13 +27,7 @@ namespace Microsoft.AspNet.Identity
         SuccessRehashNeeded = 2
     }
 
-    public interface IPasswordHasher
-    {
-        string HashPassword(string password);
-        PasswordVerificationResult VerifyHashedPassword(string hashedPassword, string providedPassword);
-    }
-
-    public class PasswordHasher : IPasswordHasher
+    public class PasswordHasher
     {
         private static readonly CoreHasher Hasher = new CoreHasher();
 

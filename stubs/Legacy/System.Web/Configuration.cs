@@ -1,5 +1,4 @@
 // Stands in for classic ASP.NET's System.Web.Configuration.WebConfigurationManager; hands on to ConfigurationManager.
-using System.Collections.Specialized;
 using System.Configuration;
 
 namespace System.Web.Configuration
@@ -7,6 +6,5 @@ namespace System.Web.Configuration
     public static class WebConfigurationManager
     {
         public static ConnectionStringSettingsCollection ConnectionStrings => ConfigurationManager.ConnectionStrings;
-        public static NameValueCollection AppSettings => ConfigurationManager.AppSettings;
     }
 }
