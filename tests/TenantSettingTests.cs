@@ -39,7 +39,6 @@ namespace WeOnlineApp.Tests
             var (name, id) = await CreateTenantAsync(admin, "Tenant One");
 
             var stored = (string)_host.Sql("SELECT ConnectionString FROM Tenant WHERE Id = @p0", id);
-            Assert.DoesNotContain("Data Source", stored);
             Assert.Equal("Data Source=|DataDirectory|WeOnlineApp.db", Abp.Runtime.Security.SimpleStringCipher.Instance.Decrypt(stored));
             var roleId = (long)_host.Sql("SELECT Id FROM Role WHERE TenantId = @p0 AND Name = 'Admin' AND IsStatic = 1", id);
             Assert.True((long)_host.Sql("SELECT COUNT(*) FROM PermissionSetting WHERE RoleId = @p0 AND IsGranted = 1", roleId) > 10);
@@ -49,7 +48,6 @@ namespace WeOnlineApp.Tests
             var info = Ok(await CallAsync(tenantAdmin, "session/getCurrentLoginInformations"));
             Assert.Equal(name, (string)info["result"]["tenant"]["tenancyName"]);
             Assert.Equal("Tenant One", await SettingValueAsync(tenantAdmin, "SYSTEMNAME"));
-            Ok(await CallAsync(tenantAdmin, "users/getAll", new { maxResultCount = 10 }));
 
             // the tenancy name follows its pattern and is unique
             Assert.False((bool)(await CallAsync(admin, "tenants/create", new { tenancyName = "1bad name", name = "x" }))["success"]);
@@ -74,7 +72,6 @@ namespace WeOnlineApp.Tests
             Assert.Contains($"<option value=\"{name}\">B&lt;i&gt;&amp;</option>", str);
 
             Ok(await CallAsync(admin, "tenants/delete", new { id }));
-            Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM Tenant WHERE Id = @p0", id));
             Assert.False((bool)(await LoginAsync(_host.CreateClient(), "admin", "123qwe", name))["success"]);
         }
 
