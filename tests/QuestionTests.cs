@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
@@ -16,18 +17,10 @@ namespace WeOnlineApp.Tests
 
         public QuestionTests(HostFixture host) => _host = host;
 
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         private static JToken Ok(JObject response)
         {
             Assert.True((bool)response["success"], response.ToString());
             return response["result"];
-        }
-
-        private static void Refused(JObject response, string text)
-        {
-            Assert.False((bool)response["success"], response.ToString());
-            Assert.Contains(text, (string)response["error"]["message"]);
         }
 
         private long Number(string sql, string id) => Convert.ToInt64(_host.Sql(sql, id));

@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
@@ -15,16 +16,6 @@ namespace WeOnlineApp.Tests
         private readonly HostFixture _host;
 
         public SystemDataTests(HostFixture host) => _host = host;
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        private static void Ok(JObject response) => Assert.True((bool)response["success"], response.ToString());
-
-        private static void Refused(JObject response, string text)
-        {
-            Assert.False((bool)response["success"], response.ToString());
-            Assert.Contains(text, (string)response["error"]["message"]);
-        }
 
         [Fact]
         public async Task States_are_created_read_listed_and_updated_by_admin()
