@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WeOnlineApp.Tests.HostFixture;
@@ -17,8 +16,6 @@ namespace WeOnlineApp.Tests
         private readonly HostFixture _host;
 
         public CampPlayEndTests(HostFixture host) => _host = host;
-
-        private static async Task<JToken> Result(Task<JObject> call) => Ok(await call)["result"];
 
         private static Task<JObject> Post(HttpClient client, string method, string query, object body = null) =>
             SendAsync(client, HttpMethod.Post, $"/api/services/app/campPlay/{method}?{query}", body);
@@ -37,15 +34,6 @@ namespace WeOnlineApp.Tests
                 await Result(CallAsync(clients[i], "campPlay/ready", new { id, role = "R01" }));
             }
             return (creator, id, code, clients);
-        }
-
-        private async Task<BlockingCollection<string>> ListenAsync(string group, string method)
-        {
-            var hub = await _host.ConnectHubAsync();
-            var got = new BlockingCollection<string>();
-            hub.On<string>(method, m => got.Add(m));
-            await hub.InvokeAsync("JoinGroup", group);
-            return got;
         }
 
         private static void Pushed(BlockingCollection<string> got, string text) =>
@@ -70,8 +58,8 @@ namespace WeOnlineApp.Tests
             {
                 // a ready play: the member's row, then the play and its rows are deleted
                 var (creator, id, code, members) = await NewPlayAsync(1);
-                var userExit = await ListenAsync(code, "getUserExit");
-                var creatorExit = await ListenAsync(code, "getCreatorExit");
+                var userExit = await _host.ListenAsync(code, "getUserExit");
+                var creatorExit = await _host.ListenAsync(code, "getCreatorExit");
                 Refused(await Post(await _host.SignInAsync(), method, "no=" + id), "您还未参加演练");
                 await Result(Post(members[0], method, "no=" + id));
                 Pushed(userExit, id);
@@ -83,8 +71,8 @@ namespace WeOnlineApp.Tests
                 // a running play: the ready member is ended, the creator interrupts the play
                 (creator, id, code, members) = await NewPlayAsync(2);
                 _host.Sql("UPDATE CampPlayInfo SET PlayState = 2, StartDate = @p1 WHERE Id = @p0", id, DateTime.Now.AddMinutes(-30));
-                userExit = await ListenAsync(code, "getUserExit");
-                var stop = await ListenAsync(code, "getPlayStop");
+                userExit = await _host.ListenAsync(code, "getUserExit");
+                var stop = await _host.ListenAsync(code, "getPlayStop");
                 await Result(Post(members[0], method, "no=" + id));
                 Pushed(userExit, id);
                 Assert.Equal("1,8,2", PlayerStates(id));
@@ -99,14 +87,14 @@ namespace WeOnlineApp.Tests
         {
             var (_, id, code, members) = await NewPlayAsync(1);
             _host.Sql("UPDATE CampPlayInfo SET StartDate = @p1 WHERE Id = @p0", id, DateTime.Now.AddMinutes(-30));
-            var stop = await ListenAsync(code, "getPlayStop");
+            var stop = await _host.ListenAsync(code, "getPlayStop");
             Refused(await Post(await _host.SignInAsync(), "overtimeExitPlay", "no=" + id), "您还未参加演练");
             await Result(Post(members[0], "overtimeExitPlay", "no=" + id));
             Pushed(stop, id);
             AssertEnded(id, 8, "1,9", 29.9m);
 
             var (creator, second, code2, _) = await NewPlayAsync(1);
-            stop = await ListenAsync(code2, "getPlayStop");
+            stop = await _host.ListenAsync(code2, "getPlayStop");
             await Result(Post(creator, "stop", $"no={second}&type=2"));
             Pushed(stop, second);
             AssertEnded(second, 9, "1,8", 0);

@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Concurrent;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.SignalR.Client;
 using MQTTnet;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -40,22 +38,6 @@ namespace WeOnlineApp.Tests
         private long Logs(string id, string command, string message = "") =>
             (long)_host.Sql("SELECT COUNT(*) FROM CampPlayLogInfo WHERE PlayNo = @p0 AND LogCommand = @p1 AND IFNULL(LogMessage, '') = @p2", id, command, message);
 
-        /// <summary>Joins the hub group and collects what arrives as the given client method.</summary>
-        private async Task<BlockingCollection<JObject>> ListenAsync(string group, string method)
-        {
-            var hub = await _host.ConnectHubAsync();
-            var got = new BlockingCollection<JObject>();
-            hub.On<string>(method, m => got.Add(JObject.Parse(m)));
-            await hub.InvokeAsync("JoinGroup", group);
-            return got;
-        }
-
-        private static JObject Next(BlockingCollection<JObject> got)
-        {
-            Assert.True(got.TryTake(out var item, TimeSpan.FromSeconds(10)), "nothing pushed");
-            return item;
-        }
-
         [Fact]
         public async Task Start_runs_only_a_ready_play_and_logs_an_engine_refusal()
         {
@@ -91,7 +73,7 @@ namespace WeOnlineApp.Tests
         public async Task NextRound_and_NextFlowNode_move_a_running_play_on_and_tell_the_group()
         {
             var (admin, id, code) = await NewPlayAsync(true);
-            var disabled = await ListenAsync(code, "getDisabledLog");
+            var disabled = await _host.ListenAsync(code, "getDisabledLog");
             var draft = await WriteCmdAsync(admin, id);
             var submitted = await WriteCmdAsync(admin, id, submit: true);
             _host.Sql("UPDATE CampPlayLogInfo SET RoundIndex = 0 WHERE Id = @p0", await WriteCmdAsync(admin, id));
@@ -143,8 +125,8 @@ namespace WeOnlineApp.Tests
         public async Task Role_commands_are_written_submitted_and_updated()
         {
             var (admin, id, code) = await NewPlayAsync(true);
-            var cmdLogs = await ListenAsync(code, "getCmdLog");
-            var submits = await ListenAsync(code, "getCmdLogSubmit");
+            var cmdLogs = await _host.ListenAsync(code, "getCmdLog");
+            var submits = await _host.ListenAsync(code, "getCmdLogSubmit");
 
             var draft = await WriteCmdAsync(admin, id);
             Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampPlayLogInfo WHERE Id = @p0 AND LogState = 1 AND RoundIndex = 1 AND RoleName = 'R01' AND LogMessage = 'evacuate'", draft));
@@ -185,7 +167,7 @@ namespace WeOnlineApp.Tests
         public async Task Chat_and_SendChatMessage_log_the_message_and_push_it_to_the_group()
         {
             var (admin, id, code) = await NewPlayAsync(false);
-            var chats = await ListenAsync(code, "getChat");
+            var chats = await _host.ListenAsync(code, "getChat");
             Ok(await CallAsync(admin, "campPlay/chat", new { id, msg = "hello" }));
             Assert.Equal("hello", (string)Next(chats)["Word"]);
             Ok(await CallAsync(admin, "campPlay/sendChatMessage", new { id, msg = "again" }));
@@ -200,7 +182,7 @@ namespace WeOnlineApp.Tests
         public async Task StartFeedback_subscribes_and_a_published_scene_reaches_the_group()
         {
             var topic = Unique("topic-");
-            var pushed = await ListenAsync(topic, "getPushScene");
+            var pushed = await _host.ListenAsync(topic, "getPushScene");
             using var publisher = new MqttClientFactory().CreateMqttClient();
             await publisher.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", 18830).WithClientId(Unique("test-")).Build());
             var anonymous = _host.CreateClient();

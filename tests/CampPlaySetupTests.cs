@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WeOnlineApp.Tests.HostFixture;
@@ -16,8 +15,6 @@ namespace WeOnlineApp.Tests
         private readonly HostFixture _host;
 
         public CampPlaySetupTests(HostFixture host) => _host = host;
-
-        private static async Task<JToken> Result(Task<JObject> call) => Ok(await call)["result"];
 
         /// <summary>A new user (with no play) creates a play on a new active camp; returns the client, the play id and code.</summary>
         private async Task<(HttpClient Creator, string Id, string Code)> NewPlayAsync(string method = "createPlay", int playModel = 2)
@@ -89,14 +86,11 @@ namespace WeOnlineApp.Tests
         public async Task Join_adds_a_member_tells_the_group_and_refuses_a_user_with_an_unfinished_play()
         {
             var (creator, id, code) = await NewPlayAsync();
-            await using var hub = await _host.ConnectHubAsync();
-            var told = new TaskCompletionSource<string>();
-            hub.On<string>("GetUserChange", m => told.TrySetResult(m));
-            await hub.InvokeAsync("JoinGroup", code);
+            var told = await _host.ListenAsync(code, "GetUserChange");
 
             var member = await _host.SignInNewUserAsync();
             await Result(CallAsync(member, "campPlay/join", new { id }));
-            var change = JObject.Parse(await told.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+            var change = Next(told);
             Assert.Equal(id, (string)change["playNo"]);
             Assert.Equal(2, (int)change["playerType"]);
             Assert.Equal(1, (int)change["playerState"]);
@@ -121,15 +115,12 @@ namespace WeOnlineApp.Tests
             var (_, id, code) = await NewPlayAsync();
             var member = await _host.SignInNewUserAsync();
             await Result(CallAsync(member, "campPlay/join", new { id }));
-            await using var hub = await _host.ConnectHubAsync();
-            var told = new System.Collections.Concurrent.BlockingCollection<JObject>();
-            hub.On<string>("GetUserChange", m => told.Add(JObject.Parse(m)));
-            await hub.InvokeAsync("JoinGroup", code);
+            var told = await _host.ListenAsync(code, "GetUserChange");
 
             async Task Expect(string call, object input, int state, string role)
             {
                 await Result(CallAsync(member, "campPlay/" + call, input));
-                Assert.True(told.TryTake(out var change, TimeSpan.FromSeconds(15)), call);
+                var change = Next(told);
                 Assert.Equal(state, (int)change["playerState"]);
                 Assert.Equal(role, (string)change["role"]);
                 Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampPlayUserInfo WHERE PlayNo = @p0 AND PlayerType = 2 AND PlayerState = @p1 AND Role = @p2", id, state, role));

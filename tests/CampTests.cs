@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
@@ -13,13 +13,6 @@ namespace WeOnlineApp.Tests
         private readonly HostFixture _host;
 
         public CampTests(HostFixture host) => _host = host;
-
-        private static async Task<JToken> Ok(Task<JObject> call)
-        {
-            var answer = await call;
-            Assert.True((bool)answer["success"], answer.ToString());
-            return answer["result"];
-        }
 
         private static async Task Refused(Task<JObject> call, string reason = null)
         {
@@ -40,21 +33,21 @@ namespace WeOnlineApp.Tests
             Assert.StartsWith("CAMP", no);
             Assert.Equal(1, Convert.ToInt32(_host.Sql("SELECT CampState FROM CampInfo WHERE Id = @p0", no)));
 
-            var dto = await Ok(HostFixture.CallAsync(admin, "camp/getDto", new { id = no }));
+            var dto = await Result(HostFixture.CallAsync(admin, "camp/getDto", new { id = no }));
             Assert.Equal("PKG001", (string)dto["packageNo"]);
-            Assert.Equal(no, (string)(await Ok(HostFixture.CallAsync(admin, "camp/getDtoByNo", new { no })))["id"]);
+            Assert.Equal(no, (string)(await Result(HostFixture.CallAsync(admin, "camp/getDtoByNo", new { no })))["id"]);
 
-            var page = await Ok(HostFixture.CallAsync(admin, "camp/getAll", new { skipCount = 0, maxResultCount = 1000 }));
+            var page = await Result(HostFixture.CallAsync(admin, "camp/getAll", new { skipCount = 0, maxResultCount = 1000 }));
             var row = page["items"].Single(i => (string)i["id"] == no);
             Assert.Equal("PKG001", (string)row["packageName"]);
             Assert.True((int)page["totalCount"] >= 1);
 
-            await Ok(HostFixture.CallAsync(admin, "camp/update", new { id = no, name = "renamed " + no, packageNo = "PKG001", organizer = "o2", roundScore = 3 }));
-            dto = await Ok(HostFixture.CallAsync(admin, "camp/getDto", new { id = no }));
+            await Result(HostFixture.CallAsync(admin, "camp/update", new { id = no, name = "renamed " + no, packageNo = "PKG001", organizer = "o2", roundScore = 3 }));
+            dto = await Result(HostFixture.CallAsync(admin, "camp/getDto", new { id = no }));
             Assert.Equal("renamed " + no, (string)dto["name"]);
             Assert.Equal(3m, (decimal)dto["roundScore"]);
 
-            await Ok(HostFixture.CallAsync(admin, "camp/delete", new { id = no }));
+            await Result(HostFixture.CallAsync(admin, "camp/delete", new { id = no }));
             Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM CampInfo WHERE Id = @p0", no));
         }
 
@@ -86,11 +79,11 @@ namespace WeOnlineApp.Tests
         public async Task Packages_come_from_the_data_center()
         {
             var admin = await _host.SignInAsync();
-            var options = (string)await Ok(HostFixture.CallAsync(admin, "camp/getPackageSelectStr"));
+            var options = (string)await Result(HostFixture.CallAsync(admin, "camp/getPackageSelectStr"));
             Assert.Contains("<option value=\"PKG001\" data-model-type=\"1\" data-model-name=\"Scene flow\">Warehouse fire drill</option>", options);
             Assert.Contains("value=\"PKG002\"", options);
 
-            var detail = await Ok(HostFixture.CallAsync(admin, "camp/getPackageDetail", new { no = "PKG001" }));
+            var detail = await Result(HostFixture.CallAsync(admin, "camp/getPackageDetail", new { no = "PKG001" }));
             Assert.Equal(new[] { "S001", "S002", "S003" }, detail["scenes"].Select(s => (string)s["id"]));
         }
 
@@ -100,19 +93,19 @@ namespace WeOnlineApp.Tests
             var admin = await _host.SignInAsync();
             await Refused(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = "none", packageNo = "" }));
 
-            var plain = await Ok(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = "none", packageNo = "PKG002" }));
+            var plain = await Result(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = "none", packageNo = "PKG002" }));
             Assert.False((bool)plain["assessAuto"]);
             Assert.Equal(new[] { "R01" }, plain["allRoles"].Select(r => (string)r["id"]));
 
             var no = await _host.CreateCampAsync(admin);
-            await Ok(HostFixture.CallAsync(admin, "camp/update", new { id = no, name = "set " + no, packageNo = "PKG002", organizer = "o", assessRoleNames = "Commander", roundScore = 5, variable = "Leak=no" }));
-            var carried = await Ok(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = no, packageNo = "PKG002" }));
+            await Result(HostFixture.CallAsync(admin, "camp/update", new { id = no, name = "set " + no, packageNo = "PKG002", organizer = "o", assessRoleNames = "Commander", roundScore = 5, variable = "Leak=no" }));
+            var carried = await Result(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = no, packageNo = "PKG002" }));
             Assert.True((bool)carried["assessAuto"]);
             Assert.Equal("Commander", (string)carried["assessRoleNames"]);
             Assert.Equal(5m, (decimal)carried["roundScore"]);
             Assert.Equal("Leak=no", (string)carried["variable"]);
 
-            var other = await Ok(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = no, packageNo = "PKG001" }));
+            var other = await Result(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = no, packageNo = "PKG001" }));
             Assert.Equal("", (string)other["assessRoleNames"]);
             Assert.Equal("Wind=3", (string)other["variable"]);
         }
@@ -126,24 +119,24 @@ namespace WeOnlineApp.Tests
                 _host.Sql("INSERT INTO SysAttachFile (AttachNo, TableName, ColumnName, SourceKey, FileTitle, FileName, FilePath, FileExt, FileType, CreationTime) " +
                           "VALUES (@p0, 'Train', 'Camp', @p1, @p2, 'f', '/Upload/f.png', 'png', 'image', '2026-01-01 00:00:00')", attach, key, "title " + attach);
 
-            var options = (string)await Ok(HostFixture.CallAsync(admin, "camp/getAttachSelectStr", new { no }));
+            var options = (string)await Result(HostFixture.CallAsync(admin, "camp/getAttachSelectStr", new { no }));
             Assert.Contains($"<option value=\"{no}A1\" >title {no}A1</option>", options);
             Assert.DoesNotContain(no + "A3", options);
-            var files = await Ok(HostFixture.CallAsync(admin, "camp/getAttachFiles", new { no, maxResultCount = 10 }));
+            var files = await Result(HostFixture.CallAsync(admin, "camp/getAttachFiles", new { no, maxResultCount = 10 }));
             Assert.Equal(2, (int)files["totalCount"]);
-            Assert.Equal("/Train/CampAttach/" + no, (string)await Ok(CheckAttach(admin, no)));
+            Assert.Equal("/Train/CampAttach/" + no, (string)await Result(CheckAttach(admin, no)));
 
-            await Ok(HostFixture.CallAsync(admin, "camp/attachFile", new { campNo = no, sceneNo = "S001", sceneName = "Smoke found", attachNos = no + "A1" }));
-            await Ok(HostFixture.CallAsync(admin, "camp/attachFile", new { campNo = no, sceneNo = "S001", sceneName = "Smoke found", attachNos = $"{no}A1,{no}A2" }));
+            await Result(HostFixture.CallAsync(admin, "camp/attachFile", new { campNo = no, sceneNo = "S001", sceneName = "Smoke found", attachNos = no + "A1" }));
+            await Result(HostFixture.CallAsync(admin, "camp/attachFile", new { campNo = no, sceneNo = "S001", sceneName = "Smoke found", attachNos = $"{no}A1,{no}A2" }));
             Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampSceneMapInfo WHERE CampNo = @p0", no));
 
-            var scenes = await Ok(HostFixture.CallAsync(admin, "camp/getSceneAttaches", new { no, skipCount = 0, maxResultCount = 2 }));
+            var scenes = await Result(HostFixture.CallAsync(admin, "camp/getSceneAttaches", new { no, skipCount = 0, maxResultCount = 2 }));
             Assert.Equal(3, (int)scenes["totalCount"]);
             Assert.Equal(new[] { "S001", "S002" }, scenes["items"].Select(s => (string)s["sceneNo"]));
             Assert.Equal(new[] { no + "A1", no + "A2" }, scenes["items"][0]["attachInfos"].Select(a => (string)a["attachNo"]));
 
             await Refused(HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A2" }));
-            await Ok(HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A3" }));
+            await Result(HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A3" }));
             Assert.Equal(2L, _host.Sql("SELECT COUNT(*) FROM SysAttachFile WHERE AttachNo LIKE @p0", no + "A%"));
         }
 
@@ -152,9 +145,9 @@ namespace WeOnlineApp.Tests
         {
             var admin = await _host.SignInAsync();
             var no = await _host.CreateCampAsync(admin);
-            await Ok(HostFixture.CallAsync(admin, "camp/behaviorTag", new { campNo = no, behaviorTagNos = "T03,T01" }));
+            await Result(HostFixture.CallAsync(admin, "camp/behaviorTag", new { campNo = no, behaviorTagNos = "T03,T01" }));
 
-            var tags = await Ok(HostFixture.CallAsync(admin, "camp/getBehaviorTags", new { no }));
+            var tags = await Result(HostFixture.CallAsync(admin, "camp/getBehaviorTags", new { no }));
             Assert.Equal("T03,T01", (string)tags["behaviorTagNos"]);
             Assert.Equal(new[] { "T01", "T02", "T03", "T04" }, tags["allTags"].Select(t => (string)t["tagNo"]));
         }
@@ -163,14 +156,11 @@ namespace WeOnlineApp.Tests
         public async Task Chat_is_pushed_to_the_hub_group()
         {
             var admin = await _host.SignInAsync();
-            await using var hub = await _host.ConnectHubAsync();
-            var received = new TaskCompletionSource<string>();
-            hub.On<string>("getCampChat", m => received.TrySetResult(m));
-            await hub.InvokeAsync("JoinGroup", "WeOnlineAppGroup");
+            var received = await _host.ListenAsync("WeOnlineAppGroup", "getCampChat");
 
-            await Ok(HostFixture.CallAsync(admin, "camp/chat", new { msg = "hello camp" }));
+            await Result(HostFixture.CallAsync(admin, "camp/chat", new { msg = "hello camp" }));
 
-            var message = JObject.Parse(await received.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+            var message = Next(received);
             Assert.Equal("hello camp", (string)message["Msg"]);
             Assert.Equal("admin", (string)message["HostName"]);
         }
@@ -182,9 +172,9 @@ namespace WeOnlineApp.Tests
             var no = await _host.CreateCampAsync(admin);
             var name = (string)_host.Sql("SELECT Name FROM CampInfo WHERE Id = @p0", no);
 
-            var list = await Ok(HostFixture.CallAsync(admin, "camp/getSelectList"));
+            var list = await Result(HostFixture.CallAsync(admin, "camp/getSelectList"));
             Assert.Contains(list, i => (string)i["value"] == no && (string)i["text"] == name);
-            Assert.Contains($"<option value=\"{no}\">{name}</option>", (string)await Ok(HostFixture.CallAsync(admin, "camp/getSelectStr")));
+            Assert.Contains($"<option value=\"{no}\">{name}</option>", (string)await Result(HostFixture.CallAsync(admin, "camp/getSelectStr")));
         }
     }
 }

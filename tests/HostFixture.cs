@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
@@ -122,14 +123,27 @@ namespace WeOnlineApp.Tests
             return command.ExecuteScalar();
         }
 
-        /// <summary>A SignalR connection to /signalr through the test server.</summary>
-        public async Task<HubConnection> ConnectHubAsync()
+        /// <summary>
+        /// A SignalR client (/signalr through the test server) joined to the group; collects what the
+        /// host sends it as the given client method.
+        /// </summary>
+        public async Task<BlockingCollection<string>> ListenAsync(string group, string method)
         {
             var connection = new HubConnectionBuilder()
                 .WithUrl(new Uri(Server.BaseAddress, "signalr"), HttpTransportType.LongPolling, o => o.HttpMessageHandlerFactory = _ => Server.CreateHandler())
                 .Build();
+            var got = new BlockingCollection<string>();
+            connection.On<string>(method, got.Add);
             await connection.StartAsync();
-            return connection;
+            await connection.InvokeAsync("JoinGroup", group);
+            return got;
+        }
+
+        /// <summary>The next message pushed to a listener, as JSON.</summary>
+        public static JObject Next(BlockingCollection<string> got)
+        {
+            Assert.True(got.TryTake(out var item, TimeSpan.FromSeconds(10)), "nothing pushed");
+            return JObject.Parse(item);
         }
 
         /// <summary>Creates a camp (state 1) on the given package through CampAppService; returns its number.</summary>
@@ -170,6 +184,9 @@ namespace WeOnlineApp.Tests
             Assert.True((bool)response["success"], response.ToString());
             return response;
         }
+
+        /// <summary>Asserts ABP's success flag and returns the result.</summary>
+        public static async Task<JToken> Result(Task<JObject> call) => Ok(await call)["result"];
 
         /// <summary>Asserts a refusal whose message contains the text.</summary>
         public static void Refused(JObject response, string text)
