@@ -1,5 +1,8 @@
 using System.IO;
 using System.Reflection;
+using Abp.Authorization;
+using Abp.Configuration.Startup;
+using Abp.Dependency;
 using Abp.Localization;
 using Abp.Localization.Dictionaries;
 using Abp.Localization.Sources;
@@ -32,12 +35,12 @@ namespace WeOnlineApp
 
             Configuration.Authorization.Providers.Add<WeOnlineAppAuthorizationProvider>();
             Configuration.Settings.Providers.Add<WeOnlineAppSettingProvider>();
+            Configuration.ReplaceService<IPermissionChecker, PermissionChecker>(DependencyLifeStyle.Transient);
         }
 
         public override void Initialize()
         {
             IocManager.RegisterAssemblyByConvention(Assembly.GetExecutingAssembly());
-            PermissionChecker.Register(IocManager);
         }
     }
 }

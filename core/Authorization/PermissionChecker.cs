@@ -1,11 +1,9 @@
 using System.Threading.Tasks;
 using Abp;
 using Abp.Authorization;
-using Abp.Dependency;
 using Abp.Domain.Uow;
 using Abp.Runtime.Session;
 using Abp.Threading;
-using Castle.MicroKernel.Registration;
 using WeOnlineApp.Authorization.Users;
 
 namespace WeOnlineApp.Authorization
@@ -26,13 +24,6 @@ namespace WeOnlineApp.Authorization
         }
 
         public IAbpSession AbpSession { get; set; } = NullAbpSession.Instance;
-
-        /// <summary>Registers this checker in place of ABP's default; the core module calls it once.</summary>
-        public static void Register(IIocManager iocManager)
-        {
-            iocManager.IocContainer.Register(Component.For<IPermissionChecker>().ImplementedBy<PermissionChecker>()
-                .LifestyleTransient().IsDefault());
-        }
 
         public Task<bool> IsGrantedAsync(string permissionName)
         {

@@ -8,7 +8,7 @@ using WeOnlineApp.MultiTenancy;
 namespace WeOnlineApp.Web.MultiTenancy
 {
     /// <summary>
-    /// Finds tenants in the Tenant table, so ABP's tenant resolution (the Abp.TenantId header or
+    /// Finds tenants in the Tenant table, so ABP's tenant resolution (the Abp-TenantId header or
     /// cookie of anonymous requests) accepts the tenants that exist.
     /// </summary>
     public class TenantStore : ITenantStore
