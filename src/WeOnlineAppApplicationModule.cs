@@ -20,12 +20,13 @@ namespace WeOnlineApp
             // DependsOn to be initialized first.
             IocManager.RegisterAssemblyByConvention(Assembly.GetExecutingAssembly());
 
-            // Lets permissions and permission settings map straight to their names, so lists of
-            // them can become string lists.
+            // Lets permissions and permission settings map straight to their names (user roles to
+            // their role ids), so lists of them can become string lists.
             Configuration.Modules.AbpAutoMapper().Configurators.Add(cfg =>
             {
                 cfg.CreateMap<Permission, string>().ConvertUsing(r => r.Name);
                 cfg.CreateMap<PermissionSetting, string>().ConvertUsing(r => r.Name);
+                cfg.CreateMap<Authorization.Users.UserRole, string>().ConvertUsing(r => r.RoleId.ToString());
                 cfg.CreateMap<NotificationDefinition, BaseSystem.Notifications.Dto.NotificationSubscriptionWithDisplayNameDto>();
             });
         }

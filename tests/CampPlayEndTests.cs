@@ -201,6 +201,9 @@ namespace WeOnlineApp.Tests
             Assert.Equal("thick", (string)scene["variables"]["Smoke"]);
             Assert.Equal("5", (string)scene["variables"]["Wind"]);
             Assert.Equal("BH001:Call 119:Report the fire.|BHX::", string.Join("|", scene["behaviors"].Select(b => $"{b["id"]}:{b["name"]}:{b["description"]}")));
+            // another run without that scene sees the package's variables only
+            var other = await Result(Post(admin, "getScene", $"no={id}&scenePath=R1.B1.F1.N1.S001", new JObject { ["RunSceneInfos"] = new JArray() }));
+            Assert.Null(other["variables"]["Smoke"]);
 
             Assert.Equal(JTokenType.Null, (await Result(Post(admin, "getScene", $"no={id}&scenePath=nope", fullRunNode))).Type);
             Refused(await Post(admin, "getScene", "no=PLAY-none&scenePath=x", fullRunNode), "未查询编号为");

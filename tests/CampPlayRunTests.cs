@@ -44,6 +44,7 @@ namespace WeOnlineApp.Tests
             var (admin, id, _) = await NewPlayAsync(false);
             Ok(await CallAsync(admin, "campPlay/start", new { id }));
             Assert.Equal(1L, Logs(id, "开始演练"));
+            Assert.Equal(1, _host.Sql("SELECT LogState FROM CampPlayLogInfo WHERE PlayNo = @p0", id));
 
             // the engine refuses a group it already started: logged and reported
             Refused(await CallAsync(admin, "campPlay/start", new { id }), "演练启动失败");
@@ -76,7 +77,8 @@ namespace WeOnlineApp.Tests
             var disabled = await _host.ListenAsync(code, "getDisabledLog");
             var draft = await WriteCmdAsync(admin, id);
             var submitted = await WriteCmdAsync(admin, id, submit: true);
-            _host.Sql("UPDATE CampPlayLogInfo SET RoundIndex = 0 WHERE Id = @p0", await WriteCmdAsync(admin, id));
+            var earlier = await WriteCmdAsync(admin, id);
+            _host.Sql("UPDATE CampPlayLogInfo SET RoundIndex = 0 WHERE Id = @p0", earlier);
 
             Ok(await CallAsync(admin, "campPlay/nextRound", new { id }));
             Assert.Equal(1L, Logs(id, "下一轮次"));
@@ -87,7 +89,7 @@ namespace WeOnlineApp.Tests
             Assert.Equal(id, (string)Next(disabled)["PlayNo"]);
             Assert.Equal(4, _host.Sql("SELECT LogState FROM CampPlayLogInfo WHERE Id = @p0", draft));
             Assert.Equal(5, _host.Sql("SELECT LogState FROM CampPlayLogInfo WHERE Id = @p0", submitted));
-            Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampPlayLogInfo WHERE PlayNo = @p0 AND RoundIndex = 0 AND LogState = 1", id));
+            Assert.Equal(1, _host.Sql("SELECT LogState FROM CampPlayLogInfo WHERE Id = @p0", earlier));
         }
 
         [Fact]

@@ -68,6 +68,7 @@ namespace WeOnlineApp.Tests
             Assert.Equal(JTokenType.Null, (await Result(CallAsync(creator, "campPlay/getPlayNoByCode", new { code = "nope" }))).Type);
 
             var dto = await Result(CallAsync(creator, "campPlay/getDto", new { id }));
+            Assert.Equal(id, (string)(await Result(CallAsync(creator, "campPlay/getEntityById", new { id })))["id"]);
             Assert.Equal(code, (string)dto["invitationCode"]);
             var page = await Result(CallAsync(creator, "campPlay/getAll", new { skipCount = 0, maxResultCount = 1000 }));
             Assert.Contains(page["items"], i => (string)i["id"] == id);

@@ -94,6 +94,8 @@ namespace WeOnlineApp.Tests
             var filter = new { keyWords = name, keyField = "UserName", maxResultCount = 10 };
             var found = await Q("queryUsers", filter);
             Assert.True((int)found["totalCount"] == 1 && (string)found["items"][0]["userName"] == name);
+            var admin = (await Q("queryUsers", new { keyWords = "admin", keyField = "UserName", maxResultCount = 100 }))["items"].Single(u => (long)u["id"] == 1);
+            Assert.Equal(new[] { "1" }, admin["roles"].Values<string>());
             var page = await Q("queryUsers", new { maxResultCount = 1 });
             Assert.True(page["items"].Count() == 1 && (int)page["totalCount"] >= 2);
 

@@ -142,6 +142,7 @@ namespace WeOnlineApp.Tests
             Assert.StartsWith("BAS", no);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(_host.DataFolder, "Upload", "TestTable", no + ".png")));
             Assert.Equal($"/Upload/TestTable/{no}.png", (string)one["result"]["filePath"]);
+            Assert.Equal(new byte[] { 1, 2, 3 }, await admin.GetByteArrayAsync($"/Upload/TestTable/{no}.png"));
 
             Ok(await HostFixture.CallAsync(admin, "attachFiles/fileUpload", new { tableName = "TestTable", columnName = "Photo", sourceKey = key, fileTitle = "pic2", fileExt = "png", fileInfo = content }));
             var many = await HostFixture.CallAsync(admin, "attachFiles/queryAttaches", new { tableName = "TestTable", colName = "Photo", key });

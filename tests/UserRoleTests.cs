@@ -51,6 +51,7 @@ namespace WeOnlineApp.Tests
             Refused(await CallAsync(admin, "users/create", new { emailAddress = Unique("x") + "@test.local", userType = 3, accountType = 3 }), "Invalid account type");
 
             var user = Ok(await CallAsync(admin, "users/getUser", new { id = s.Id }))["result"];
+            Assert.Equal(s.UserName, (string)Ok(await CallAsync(admin, "users/getEntityById", new { id = s.Id }))["result"]["userName"]);
             Assert.Equal(new[] { role.Name }, user["roles"].Values<string>());
             var roles = Ok(await CallAsync(admin, "users/getUserRoles", new { userId = s.Id }))["result"];
             Assert.Equal(new[] { role.Name }, roles.Values<string>());
@@ -92,8 +93,10 @@ namespace WeOnlineApp.Tests
             Ok(await CallAsync(admin, "users/resetLock", new { id = u.Id }));
             await _host.SignInAsync(u.UserName, "123qwe");
 
-            Ok(await CallAsync(client, "users/changeLanguage", new { languageName = "en" }));
-            Assert.Equal("en", _host.Sql("SELECT Value FROM SysSetting WHERE UserId = @p0 AND Name = 'Abp.Localization.DefaultLanguageName'", u.Id));
+            Ok(await CallAsync(client, "users/changeLanguage", new { languageName = "zh-Hans" }));
+            Assert.Equal("zh-Hans", _host.Sql("SELECT Value FROM SysSetting WHERE UserId = @p0 AND Name = 'Abp.Localization.DefaultLanguageName'", u.Id));
+            var config = await SendAsync(client, HttpMethod.Get, "/AbpUserConfiguration/GetAll", null);
+            Assert.Equal("zh-Hans", (string)config["result"]["localization"]["currentLanguage"]["name"]);
         }
 
         [Fact]
@@ -122,7 +125,7 @@ namespace WeOnlineApp.Tests
             var role = await CreateRoleAsync(admin, 3);
             var u = await CreateUserAsync(admin, 3, 1, role.Name);
 
-            Ok(await CallAsync(admin, "roles/update", new { id = role.Id, name = role.Name, displayName = "A" + role.Name, roleType = 4, accountType = 1 }));
+            Ok(await CallAsync(admin, "roles/update", new { id = role.Id, name = "N" + role.Name, displayName = "A" + role.Name, roleType = 4, accountType = 1 }));
             var read = Ok(await CallAsync(admin, "roles/getRoleById", new { roleId = role.Id }))["result"];
             Assert.Equal("A" + role.Name, (string)read["displayName"]);
             Assert.Equal(4, (int)read["roleType"]);
@@ -132,7 +135,7 @@ namespace WeOnlineApp.Tests
             Assert.Contains(role.Id, all.Select(r => (int)r["id"]));
             var types = Ok(await CallAsync(admin, "roles/getRoleTypeSelect"))["result"];
             Assert.Equal(new[] { "1", "2", "3", "4" }, types.Select(t => (string)t["value"]));
-            var members = Ok(await CallAsync(admin, "roles/getUsersInRole", new { roleName = role.Name }))["result"];
+            var members = Ok(await CallAsync(admin, "roles/getUsersInRole", new { roleName = ("N" + role.Name).ToUpperInvariant() }))["result"];
             Assert.Equal(new[] { u.Id }, members.Values<long>());
 
             Refused(await CallAsync(admin, "roles/delete", new { id = 1 }), "static role");

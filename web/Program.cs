@@ -8,6 +8,7 @@ using Castle.Facilities.Logging;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.FileProviders;
 using WeOnlineApp.Hubs;
 
 namespace WeOnlineApp.Web
@@ -33,9 +34,12 @@ namespace WeOnlineApp.Web
                 options.IocManager.IocContainer.AddFacility<LoggingFacility>(f => f.LogUsingConsoleLogger().WithLevel(LoggerLevel.Warn)));
 
             var app = builder.Build();
-            app.UseAbp();
+            // The culture is chosen after sign-in, so a user's language setting applies.
+            app.UseAbp(options => options.UseAbpRequestLocalization = false);
+            app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Directory.CreateDirectory(Path.Combine(dataFolder, "Upload")).FullName), RequestPath = "/Upload" });
             app.UseRouting();
             app.UseAuthentication();
+            app.UseAbpRequestLocalization();
             app.UseAuthorization();
             app.MapDefaultControllerRoute();
             app.MapHub<IwbHub>("/signalr");

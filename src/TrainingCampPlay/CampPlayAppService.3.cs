@@ -45,6 +45,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 PlayNo = play.Id, //演练编号
                 RoundIndex = play.RoundIndex, //当前演练回合
                 LogCommand = cmd, //命令
+                LogState = 1,
                 LogMessage = logMsg, //信息
                 RoleName = role, //角色
                 LogType = logType ?? (int)CampPlayLogType.RecordSuccess, //日志类型：默认操作记录

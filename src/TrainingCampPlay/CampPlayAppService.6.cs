@@ -52,10 +52,9 @@ namespace WeOnlineApp.TrainingCampPlay
                 List<BehaviorDto> behaviorDtos = new List<BehaviorDto>();
                 if (sceneRunNode != null)
                 {
-                    // Run-time variables of this session are merged into the package scene's
-                    // variables. The scene object comes from the package cache, so the merged
-                    // values are set on that cached object.
-                    scene.Variables = scene.Variables.MergeHashtable(sceneRunNode.GetVariables(true), true);
+                    // Run-time variables of this session are merged into a copy of the package
+                    // scene; the scene object in the package cache stays as it is.
+                    scene = new ReportSceneDto(scene) { Variables = scene.Variables.MergeHashtable(sceneRunNode.GetVariables(true), true) };
                     if (sceneRunNode.Children != null && sceneRunNode.Children.Count > 0)
                     {
                         foreach (var behavior in sceneRunNode.Children)

@@ -52,6 +52,7 @@ namespace WeOnlineApp.Authorization.Roles
             var result = await CheckDuplicateRoleNameAsync(role.Id, role.Name, role.DisplayName);
             if (result.Succeeded)
             {
+                role.SetNormalizedName();
                 await _roleRepository.UpdateAsync(role);
             }
             return result;

@@ -51,7 +51,12 @@ namespace Abp.EntityFramework
 
         protected override void DisposeUow()
         {
-            foreach (var context in _contexts.Values) _iocResolver.Release(context);
+            foreach (var context in _contexts.Values)
+            {
+                // entities handed out after the unit of work then leave unloaded navigations empty
+                context.Configuration.LazyLoadingEnabled = false;
+                _iocResolver.Release(context);
+            }
             _contexts.Clear();
         }
     }
