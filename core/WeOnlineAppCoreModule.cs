@@ -1,6 +1,7 @@
 using System.IO;
 using System.Reflection;
 using Abp.Authorization;
+using Abp.Configuration;
 using Abp.Configuration.Startup;
 using Abp.Dependency;
 using Abp.Localization;
@@ -26,8 +27,8 @@ namespace WeOnlineApp
             // the same folder is what SettingsAppService.LangRefresh re-reads.
             var folder = Path.Combine(Path.GetDirectoryName(typeof(WeOnlineAppCoreModule).Assembly.Location),
                 "Localization", IwbConsts.LocalizationSourceName);
-            Configuration.Localization.Languages.Add(new LanguageInfo("en", "English", isDefault: true));
-            Configuration.Localization.Languages.Add(new LanguageInfo("zh-Hans", "简体中文"));
+            Configuration.Localization.Languages.Add(new LanguageInfo("en", "English"));
+            Configuration.Localization.Languages.Add(new LanguageInfo("zh-Hans", "简体中文", isDefault: true));
             Configuration.Localization.Sources.Add(new DictionaryBasedLocalizationSource(
                 IwbConsts.LocalizationSourceName, new IwbXmlFileLocalizationDictionaryProvider(folder)));
             Configuration.Localization.Sources.Extensions.Add(new LocalizationSourceExtensionInfo(
@@ -41,6 +42,12 @@ namespace WeOnlineApp
         public override void Initialize()
         {
             IocManager.RegisterAssemblyByConvention(Assembly.GetExecutingAssembly());
+        }
+
+        public override void PostInitialize()
+        {
+            // The request culture follows the language setting; without a stored value it is the default language.
+            IocManager.Resolve<ISettingDefinitionManager>().GetSettingDefinition(LocalizationSettingNames.DefaultLanguage).DefaultValue = "zh-Hans";
         }
     }
 }

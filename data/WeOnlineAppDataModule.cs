@@ -44,7 +44,7 @@ namespace WeOnlineApp
                         {
                             command.Transaction = transaction;
                             command.CommandText = ReadScript(script);
-                            if (command.CommandText != null) command.ExecuteNonQuery();
+                            command.ExecuteNonQuery();
                         }
                     }
                     transaction.Commit();
@@ -56,9 +56,9 @@ namespace WeOnlineApp
         {
             var assembly = typeof(WeOnlineAppDataModule).Assembly;
             using (var stream = assembly.GetManifestResourceStream("WeOnlineApp." + name))
+            using (var reader = new StreamReader(stream))
             {
-                if (stream == null) return null;
-                using (var reader = new StreamReader(stream)) return reader.ReadToEnd();
+                return reader.ReadToEnd();
             }
         }
     }

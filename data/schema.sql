@@ -228,20 +228,6 @@ CREATE TABLE [SysHelp] (
     [CreationTime] datetime NOT NULL,
     [CreatorUserId] integer
 );
-CREATE TABLE [SysLog] (
-    [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
-    [TenantId] int,
-    [UserId] integer,
-    [UserName] nvarchar,
-    [ServiceName] nvarchar,
-    [MethodName] nvarchar,
-    [Parameters] nvarchar,
-    [ExecutionTime] datetime NOT NULL,
-    [ExecutionDuration] int NOT NULL,
-    [ClientIpAddress] nvarchar,
-    [ClientName] nvarchar,
-    [BrowserInfo] nvarchar
-);
 CREATE TABLE [SysSetting] (
     [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
     [TenantId] int,
@@ -299,7 +285,6 @@ CREATE TABLE [User] (
     [IsActive] bit NOT NULL,
     [IsEmailConfirmed] bit NOT NULL,
     [AccessFailedCount] int NOT NULL,
-    [IsLockoutEnabled] bit NOT NULL,
     [LockoutEndDateUtc] datetime,
     [LastModificationTime] datetime,
     [LastModifierUserId] integer,

@@ -174,17 +174,16 @@ namespace WeOnlineApp.Tests
         }
 
         [Fact]
-        public async Task Statistic_counts_logins_players_camps_and_plays_of_every_tenant_unwrapped()
+        public async Task Statistic_counts_logins_players_camps_and_plays_unwrapped()
         {
-            var anon = _host.CreateClient(); // no tenant: the figures cover every tenant
-            Task<JObject> Statistic() => SendAsync(anon, HttpMethod.Post, "/api/services/app/exQuery/statistic", null);
+            Task<JObject> Statistic() => SendAsync(_anon, HttpMethod.Post, "/api/services/app/exQuery/statistic", null);
             await _host.SignInAsync();
             var before = await Statistic();
             Assert.Null(before["__abp"]);
             Assert.True((int)before["userInfo"]["totalLogin"] > 0);
 
             await _host.SignInAsync();
-            await LoginAsync(anon, "admin", "wrong");
+            await LoginAsync(_anon, "admin", "wrong");
             var camp = Camp(2);
             var running = Play(camp, 2);
             Play(camp, 8, created: DateTime.Today.AddDays(-1));

@@ -46,13 +46,13 @@ namespace WeOnlineApp.Tests
             Ok(await HostFixture.CallAsync(admin, "state/create", state));
             var id = Convert.ToInt32(_host.Sql("SELECT Id FROM SysState WHERE TableName = @p0", table));
 
-            Refused(await HostFixture.CallAsync(admin, "states/delete", new { id }), "can not be deleted");
+            Refused(await HostFixture.CallAsync(admin, "states/delete", new { id }), "该记录不能删除");
             Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM SysState WHERE Id = @p0", id));
-            Refused(await HostFixture.CallAsync(admin, "state/create", new { id, state.stateNo, state.tableName, state.columnName, codeValue = "9", state.displayValue }), "key already exists");
+            Refused(await HostFixture.CallAsync(admin, "state/create", new { id, state.stateNo, state.tableName, state.columnName, codeValue = "9", state.displayValue }), "主键已存在");
 
             var other = await SignInNewUserAsync(admin, "Admin");
-            Refused(await HostFixture.CallAsync(other, "states/create", state), "no permission");
-            Refused(await HostFixture.CallAsync(other, "states/update", new { id, state.stateNo, state.tableName, state.columnName, state.codeValue, displayValue = "x" }), "no permission");
+            Refused(await HostFixture.CallAsync(other, "states/create", state), "没有此操作的权限");
+            Refused(await HostFixture.CallAsync(other, "states/update", new { id, state.stateNo, state.tableName, state.columnName, state.codeValue, displayValue = "x" }), "没有此操作的权限");
             Assert.Equal("one", _host.Sql("SELECT DisplayValue FROM SysState WHERE Id = @p0", id));
             Ok(await HostFixture.CallAsync(other, "states/getDtoById", new { id }));
         }

@@ -114,8 +114,8 @@ namespace WeOnlineApp.Tests
         public async Task Images_are_written_under_the_path_setting_and_empty_ones_refused()
         {
             var admin = await _host.SignInAsync();
-            Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "No image was given");
-            Refused(await CallAsync(admin, "settings/homeImage", new { }), "No image was given");
+            Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "未上传图片");
+            Refused(await CallAsync(admin, "settings/homeImage", new { }), "未上传图片");
             Ok(await CallAsync(admin, "settings/homeImage", new { imageInfo = Png }));
             Assert.True(File.Exists(Path.Combine(_host.DataFolder, "Upload", "Home", "home.png")));
 
@@ -147,29 +147,29 @@ namespace WeOnlineApp.Tests
             Assert.Equal("Again", await SettingValueAsync(tenantAdmin, "SYSTEMNAME"));
 
             var other = await SignInNewUserAsync(admin, 2);
-            Refused(await CallAsync(other, "settings/cacheRefresh"), "no permission");
-            Refused(await CallAsync(user, "settings/langRefresh"), "no permission");
+            Refused(await CallAsync(other, "settings/cacheRefresh"), "没有此操作的权限");
+            Refused(await CallAsync(user, "settings/langRefresh"), "没有此操作的权限");
         }
 
         [Fact]
         public async Task Lang_refresh_rereads_the_xml_files()
         {
             var admin = await _host.SignInAsync();
-            var file = Path.Combine(AppContext.BaseDirectory, "Localization", "IwbZero", "IwbZero.xml");
+            var file = Path.Combine(AppContext.BaseDirectory, "Localization", "IwbZero", "IwbZero-zh-Hans.xml");
             var original = File.ReadAllText(file);
             try
             {
-                File.WriteAllText(file, original.Replace("No image was given.", "Picture missing."));
-                Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "No image was given");
+                File.WriteAllText(file, original.Replace("未上传图片！", "请上传图片！"));
+                Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "未上传图片");
                 Ok(await CallAsync(admin, "settings/langRefresh"));
-                Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "Picture missing.");
+                Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "请上传图片！");
             }
             finally
             {
                 File.WriteAllText(file, original);
                 Ok(await CallAsync(admin, "settings/langRefresh"));
             }
-            Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "No image was given");
+            Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "未上传图片");
         }
 
         /// <summary>A new user of tenant 1 in role Admin, of the given user type, whose user name is not "admin".</summary>
@@ -185,8 +185,8 @@ namespace WeOnlineApp.Tests
         {
             if (_host.Sql("SELECT Id FROM [User] WHERE TenantId IS NULL AND UserName = 'systemHost'") == null)
             {
-                _host.Sql(@"INSERT INTO [User] (TenantId, UserName, NormalizedUserName, Name, Surname, EmailAddress, NormalizedEmailAddress, Password, UserType, AccountType, IsActive, IsEmailConfirmed, AccessFailedCount, IsLockoutEnabled, CreationTime)
-                    SELECT NULL, 'systemHost', 'SYSTEMHOST', 'host', 'host', 'host@host.local', 'HOST@HOST.LOCAL', Password, 0, 1, 1, 1, 0, 1, CreationTime FROM [User] WHERE Id = 1");
+                _host.Sql(@"INSERT INTO [User] (TenantId, UserName, NormalizedUserName, Name, Surname, EmailAddress, NormalizedEmailAddress, Password, UserType, AccountType, IsActive, IsEmailConfirmed, AccessFailedCount, CreationTime)
+                    SELECT NULL, 'systemHost', 'SYSTEMHOST', 'host', 'host', 'host@host.local', 'HOST@HOST.LOCAL', Password, 0, 1, 1, 1, 0, CreationTime FROM [User] WHERE Id = 1");
                 var userId = _host.Sql("SELECT Id FROM [User] WHERE UserName = 'systemHost'");
                 foreach (var permission in new[] { "Pages.SystemMg.SettingMg.Query", "Pages.SystemMg.SettingMg.Update" })
                     _host.Sql("INSERT INTO PermissionSetting (TenantId, Name, IsGranted, UserId, CreationTime) VALUES (NULL, @p0, 1, @p1, '2026-01-01 00:00:00')", permission, userId);

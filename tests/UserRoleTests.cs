@@ -48,7 +48,7 @@ namespace WeOnlineApp.Tests
             Assert.Matches("^S[0-9]+$", s.UserName);
             Assert.Matches("^G[0-9]+$", g.UserName);
             await _host.SignInAsync(s.UserName, "123qwe");
-            Refused(await CallAsync(admin, "users/create", new { emailAddress = Unique("x") + "@test.local", userType = 3, accountType = 3 }), "Invalid account type");
+            Refused(await CallAsync(admin, "users/create", new { emailAddress = Unique("x") + "@test.local", userType = 3, accountType = 3 }), "无效的账号类型");
 
             var user = Ok(await CallAsync(admin, "users/getUser", new { id = s.Id }))["result"];
             Assert.Equal(s.UserName, (string)Ok(await CallAsync(admin, "users/getEntityById", new { id = s.Id }))["result"]["userName"]);
@@ -62,12 +62,12 @@ namespace WeOnlineApp.Tests
 
             Ok(await CallAsync(admin, "users/update", new { id = s.Id, name = "renamed", emailAddress = Unique("u") + "@test.local", userType = 3, accountType = 1 }));
             Assert.Equal("renamed", _host.Sql("SELECT Name FROM [User] WHERE Id = @p0", s.Id));
-            Refused(await CallAsync(admin, "users/update", new { id = s.Id, name = "x", userType = 3, accountType = 2 }), "account type can not be changed");
+            Refused(await CallAsync(admin, "users/update", new { id = s.Id, name = "x", userType = 3, accountType = 2 }), "不能修改账号类型");
             Assert.Equal(1, Convert.ToInt32(_host.Sql("SELECT AccountType FROM [User] WHERE Id = @p0", s.Id)));
 
             Ok(await CallAsync(admin, "users/delete", new { id = g.Id }));
             Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM [User] WHERE Id = @p0", g.Id));
-            Refused(await CallAsync(admin, "users/delete", new { id = 1 }), "can not be deleted");
+            Refused(await CallAsync(admin, "users/delete", new { id = 1 }), "不能删除该用户");
             Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM [User] WHERE Id = 1"));
         }
 
@@ -80,7 +80,7 @@ namespace WeOnlineApp.Tests
             var u = await CreateUserAsync(admin, 3, 1, role.Name);
             var client = await _host.SignInAsync(u.UserName, "123qwe");
 
-            Refused(await CallAsync(client, "users/changePassword", new { currentPassword = "wrong", newPassword = "new-pass1" }), "password is wrong");
+            Refused(await CallAsync(client, "users/changePassword", new { currentPassword = "wrong", newPassword = "new-pass1" }), "密码错误");
             Ok(await CallAsync(client, "users/changePassword", new { currentPassword = "123qwe", newPassword = "new-pass1" }));
             await _host.SignInAsync(u.UserName, "new-pass1");
             Assert.False((bool)(await LoginAsync(_host.CreateClient(), u.UserName, "123qwe"))["success"]);
@@ -93,10 +93,9 @@ namespace WeOnlineApp.Tests
             Ok(await CallAsync(admin, "users/resetLock", new { id = u.Id }));
             await _host.SignInAsync(u.UserName, "123qwe");
 
-            Ok(await CallAsync(client, "users/changeLanguage", new { languageName = "zh-Hans" }));
-            Assert.Equal("zh-Hans", _host.Sql("SELECT Value FROM SysSetting WHERE UserId = @p0 AND Name = 'Abp.Localization.DefaultLanguageName'", u.Id));
-            var config = await SendAsync(client, HttpMethod.Get, "/AbpUserConfiguration/GetAll", null);
-            Assert.Equal("zh-Hans", (string)config["result"]["localization"]["currentLanguage"]["name"]);
+            Ok(await CallAsync(client, "users/changeLanguage", new { languageName = "en" }));
+            Assert.Equal("en", _host.Sql("SELECT Value FROM SysSetting WHERE UserId = @p0 AND Name = 'Abp.Localization.DefaultLanguageName'", u.Id));
+            Refused(await CallAsync(client, "users/changePassword", new { currentPassword = "wrong", newPassword = "new-pass1" }), "password is wrong");
         }
 
         [Fact]
@@ -115,7 +114,7 @@ namespace WeOnlineApp.Tests
             Assert.Equal(3, (int)userMg["sort"]);
             Assert.False((bool)Find(tree, "Pages.SystemMg.UserMg.Query")["isAuth"]);
 
-            Refused(await CallAsync(admin, "users/auth", new { id = 1, permissionNames = new[] { "Pages" } }), "permissions of admin");
+            Refused(await CallAsync(admin, "users/auth", new { id = 1, permissionNames = new[] { "Pages" } }), "不能修改admin的权限");
         }
 
         [Fact]
@@ -138,7 +137,7 @@ namespace WeOnlineApp.Tests
             var members = Ok(await CallAsync(admin, "roles/getUsersInRole", new { roleName = ("N" + role.Name).ToUpperInvariant() }))["result"];
             Assert.Equal(new[] { u.Id }, members.Values<long>());
 
-            Refused(await CallAsync(admin, "roles/delete", new { id = 1 }), "static role");
+            Refused(await CallAsync(admin, "roles/delete", new { id = 1 }), "静态角色不能删除");
             Ok(await CallAsync(admin, "roles/delete", new { id = role.Id }));
             Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM Role WHERE Id = @p0", role.Id));
             Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM UserRole WHERE UserId = @p0", u.Id));
@@ -154,16 +153,16 @@ namespace WeOnlineApp.Tests
             var manager = await _host.SignInAsync(m.UserName, "123qwe");
 
             // users and roles of a type not above the caller's are refused
-            Refused(await CallAsync(manager, "users/create", new { emailAddress = Unique("x") + "@test.local", userType = 2, accountType = 2 }), "users of this type");
+            Refused(await CallAsync(manager, "users/create", new { emailAddress = Unique("x") + "@test.local", userType = 2, accountType = 2 }), "此类型的用户");
             var low = await CreateUserAsync(manager, 3, 2);
             var other = await CreateUserAsync(admin, 3, 1);
             var seen = Ok(await CallAsync(manager, "users/getAll", new { maxResultCount = 1000 }))["result"]["items"].Select(i => (long)i["id"]).ToList();
             Assert.Contains(low.Id, seen);
             Assert.DoesNotContain(other.Id, seen);
             Assert.DoesNotContain(m.Id, seen);
-            Refused(await CallAsync(manager, "roles/create", new { name = Unique("r"), displayName = Unique("d"), roleType = 2 }), "roles of this type");
+            Refused(await CallAsync(manager, "roles/create", new { name = Unique("r"), displayName = Unique("d"), roleType = 2 }), "此类型的角色");
             var own = await CreateRoleAsync(manager, 3);
-            Refused(await CallAsync(manager, "roles/update", new { id = own.Id, name = own.Name, displayName = "D" + own.Name, roleType = 1 }), "roles of this type");
+            Refused(await CallAsync(manager, "roles/update", new { id = own.Id, name = own.Name, displayName = "D" + own.Name, roleType = 1 }), "此类型的角色");
             Assert.Equal(new[] { "3", "4" }, Ok(await CallAsync(manager, "users/getUserTypeSelect"))["result"].Select(t => (string)t["value"]));
             Assert.Equal(new[] { "3", "4" }, Ok(await CallAsync(manager, "roles/getRoleTypeSelect"))["result"].Select(t => (string)t["value"]));
 

@@ -21,7 +21,7 @@ namespace WeOnlineApp.MultiTenancy
 
         public async Task<Tenant> GetByIdAsync(int id)
         {
-            return await _tenantRepository.FirstOrDefaultAsync(id) ?? throw new UserFriendlyException("There is no tenant with id: " + id);
+            return await _tenantRepository.FirstOrDefaultAsync(id) ?? throw new UserFriendlyException($"未查询到编号为【{id}】的租户！");
         }
 
         /// <summary>Adds the tenant; its tenancy name must be new.</summary>
@@ -29,7 +29,7 @@ namespace WeOnlineApp.MultiTenancy
         {
             if (await FindByTenancyNameAsync(tenant.TenancyName) != null)
             {
-                throw new UserFriendlyException($"Tenancy name {tenant.TenancyName} is already taken.");
+                throw new UserFriendlyException($"租户名【{tenant.TenancyName}】已被使用！");
             }
             await _tenantRepository.InsertAsync(tenant);
         }

@@ -37,7 +37,6 @@ namespace WeOnlineApp.EntityFramework
         public DbSet<CampPlayLogInfo> CampPlayLogInfo { get; set; }
         public DbSet<CampPlayScoreInfo> CampPlayScoreInfo { get; set; }
         public DbSet<SysSetting> SysSetting { get; set; }
-        public DbSet<SysLog> SysLog { get; set; }
         public DbSet<UserLoginAttempt> UserLoginAttempt { get; set; }
         public DbSet<PermissionSetting> PermissionSetting { get; set; }
 

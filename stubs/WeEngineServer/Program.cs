@@ -73,10 +73,10 @@ const string DataCenter = "/api/services/DataCenter/Package/";
 string[] listFields = { "Id", "PackageName", "EngineModelType", "EngineModelName", "AssessAuto", "Variable", "AllRoles" };
 IResult Package(string no, string part) =>
     no != null && packages.TryGetValue(no, out var p) ? Answer(p[part]) : Answer(null, $"方案包【{no}】不存在！");
-app.MapMethods(DataCenter + "GetAll", new[] { "GET", "POST" }, () => Answer(packages.Values
+app.MapGet(DataCenter + "GetAll", () => Answer(packages.Values
     .Select(p => new JObject(listFields.Select(f => new JProperty(f, p["Detail"][f])))).ToList()));
-app.MapMethods(DataCenter + "GetDetail", new[] { "GET", "POST" }, (string no) => Package(no, "Detail"));
-app.MapMethods(DataCenter + "GetTree", new[] { "GET", "POST" }, (string no) => Package(no, "Tree"));
+app.MapGet(DataCenter + "GetDetail", (string no) => Package(no, "Detail"));
+app.MapGet(DataCenter + "GetTree", (string no) => Package(no, "Tree"));
 
 // The MQTT broker the application's message client and the engine's pushes meet on.
 var mqttOptions = new MqttServerOptionsBuilder()

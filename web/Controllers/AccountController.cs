@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
@@ -11,7 +10,6 @@ using IwbZero.Runtime.Session;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Mvc;
-using Newtonsoft.Json;
 using WeOnlineApp.Authorization.Roles;
 using WeOnlineApp.Authorization.Users;
 
@@ -40,24 +38,12 @@ namespace WeOnlineApp.Web.Controllers
         }
 
         /// <summary>
-        /// Takes a form or a JSON body; signs the user in with a cookie carrying the session claims.
+        /// Takes a JSON body; signs the user in with a cookie carrying the session claims.
         /// A failed attempt is answered with an error (LogInManager has recorded it).
         /// </summary>
         [HttpPost]
-        public async Task<JsonResult> Login()
+        public async Task<JsonResult> Login([FromBody] LoginModel model)
         {
-            LoginModel model;
-            if (Request.HasFormContentType)
-            {
-                var form = await Request.ReadFormAsync();
-                model = new LoginModel { TenancyName = form["tenancyName"], UsernameOrEmailAddress = form["usernameOrEmailAddress"], Password = form["password"] };
-            }
-            else
-            {
-                using var reader = new StreamReader(Request.Body);
-                model = JsonConvert.DeserializeObject<LoginModel>(await reader.ReadToEndAsync()) ?? new LoginModel();
-            }
-
             var login = await _logInManager.LoginAsync(model.UsernameOrEmailAddress, model.Password, model.TenancyName);
             if (login.Result != IwbLoginResultType.Success)
             {

@@ -34,7 +34,7 @@ namespace WeOnlineApp.Authorization.Roles
 
         public async Task<Role> GetRoleByIdAsync(int roleId)
         {
-            return await FindByIdAsync(roleId) ?? throw new UserFriendlyException("There is no role with id: " + roleId);
+            return await FindByIdAsync(roleId) ?? throw new UserFriendlyException($"未查询到编号为【{roleId}】的角色！");
         }
 
         public async Task<IdentityResult> CreateAsync(Role role)
@@ -69,11 +69,11 @@ namespace WeOnlineApp.Authorization.Roles
         {
             if (await _roleRepository.CountAsync(r => r.Name == name && r.Id != expectedRoleId) > 0)
             {
-                return IdentityResult.Failed($"Role name {name} is already taken.");
+                return IdentityResult.Failed($"角色名【{name}】已被使用！");
             }
             if (await _roleRepository.CountAsync(r => r.DisplayName == displayName && r.Id != expectedRoleId) > 0)
             {
-                return IdentityResult.Failed($"Role display name {displayName} is already taken.");
+                return IdentityResult.Failed($"角色显示名【{displayName}】已被使用！");
             }
             return IdentityResult.Success;
         }

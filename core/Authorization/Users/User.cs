@@ -47,8 +47,6 @@ namespace WeOnlineApp.Authorization.Users
 
         public int AccessFailedCount { get; set; }
 
-        public bool IsLockoutEnabled { get; set; } = true;
-
         public System.DateTime? LockoutEndDateUtc { get; set; }
 
         [ForeignKey("UserId")]

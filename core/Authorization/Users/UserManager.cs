@@ -38,7 +38,7 @@ namespace WeOnlineApp.Authorization.Users
 
         public async Task<User> GetUserByIdAsync(long userId)
         {
-            return await FindByIdAsync(userId) ?? throw new UserFriendlyException("There is no user with id: " + userId);
+            return await FindByIdAsync(userId) ?? throw new UserFriendlyException($"未查询到编号为【{userId}】的用户！");
         }
 
         /// <summary>Creates the user; without a password, a user with no hash gets the setting SYSTEMUSERPASSWORD.</summary>
@@ -80,12 +80,12 @@ namespace WeOnlineApp.Authorization.Users
         {
             if (await _userRepository.CountAsync(u => u.UserName == userName && u.Id != expectedUserId) > 0)
             {
-                return IdentityResult.Failed($"Name {userName} is already taken.");
+                return IdentityResult.Failed($"用户名【{userName}】已被使用！");
             }
             if (!string.IsNullOrEmpty(emailAddress) &&
                 await _userRepository.CountAsync(u => u.EmailAddress == emailAddress && u.Id != expectedUserId) > 0)
             {
-                return IdentityResult.Failed($"Email {emailAddress} is already taken.");
+                return IdentityResult.Failed($"邮箱【{emailAddress}】已被使用！");
             }
             return IdentityResult.Success;
         }
@@ -113,7 +113,7 @@ namespace WeOnlineApp.Authorization.Users
             var role = await FindRoleAsync(roleName);
             if (role == null)
             {
-                return IdentityResult.Failed($"Role {roleName} does not exist.");
+                return IdentityResult.Failed($"角色【{roleName}】不存在！");
             }
             if (await _userRoleRepository.CountAsync(ur => ur.UserId == userId && ur.RoleId == role.Id) == 0)
             {

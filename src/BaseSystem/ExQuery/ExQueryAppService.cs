@@ -56,7 +56,6 @@ namespace WeOnlineApp.BaseSystem.ExQuery
         [Abp.Web.Models.DontWrapResult]
         public async Task<StatisticDto> Statistic()
         {
-            using var allTenants = CurrentUnitOfWork.DisableFilter(Abp.Domain.Uow.AbpDataFilters.MayHaveTenant); // platform figures: every tenant's rows
             // A successful login within the last two hours counts as online, measured in local
             // server time.
             var onlineTime = DateTime.Now.AddHours(-2); //最近两个小时有操作为在线

@@ -35,14 +35,11 @@ namespace Microsoft.AspNet.SignalR
         {
             public IHubConnectionContext<dynamic> Clients => this;
 
-            public object Group(string groupName, params string[] excludeConnectionIds)
+            public object Group(string groupName)
             {
                 var services = _services ?? throw new InvalidOperationException("GlobalHost.SetServiceProvider was not called.");
                 var context = (CoreSignalR.IHubContext<T>)services.GetService(typeof(CoreSignalR.IHubContext<T>));
-                var clients = excludeConnectionIds.Length == 0
-                    ? context.Clients.Group(groupName)
-                    : context.Clients.GroupExcept(groupName, excludeConnectionIds);
-                return new ClientProxy(clients);
+                return new ClientProxy(context.Clients.Group(groupName));
             }
         }
 
@@ -65,6 +62,6 @@ namespace Microsoft.AspNet.SignalR.Hubs
 {
     public interface IHubConnectionContext<T>
     {
-        T Group(string groupName, params string[] excludeConnectionIds);
+        T Group(string groupName);
     }
 }

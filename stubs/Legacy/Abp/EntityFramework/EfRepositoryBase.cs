@@ -40,37 +40,13 @@ namespace Abp.EntityFramework
             return query;
         }
 
-        public override Task<IQueryable<TEntity>> GetAllIncludingAsync(params Expression<Func<TEntity, object>>[] propertySelectors) =>
-            Task.FromResult(GetAllIncluding(propertySelectors));
-
         public override TEntity Insert(TEntity entity) => Table.Add(entity);
 
         public override Task<TEntity> InsertAsync(TEntity entity) => Task.FromResult(Insert(entity));
 
-        public override TPrimaryKey InsertAndGetId(TEntity entity)
-        {
-            Insert(entity);
-            if (entity.IsTransient()) Context.SaveChanges();
-            return entity.Id;
-        }
-
         public override async Task<TPrimaryKey> InsertAndGetIdAsync(TEntity entity)
         {
             Insert(entity);
-            if (entity.IsTransient()) await Context.SaveChangesAsync();
-            return entity.Id;
-        }
-
-        public override TPrimaryKey InsertOrUpdateAndGetId(TEntity entity)
-        {
-            InsertOrUpdate(entity);
-            if (entity.IsTransient()) Context.SaveChanges();
-            return entity.Id;
-        }
-
-        public override async Task<TPrimaryKey> InsertOrUpdateAndGetIdAsync(TEntity entity)
-        {
-            await InsertOrUpdateAsync(entity);
             if (entity.IsTransient()) await Context.SaveChangesAsync();
             return entity.Id;
         }
