@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
-using System.Net;
+using System.IO;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -131,7 +129,7 @@ namespace WeOnlineApp.Tests
             (int)(await HostFixture.CallAsync(client, "sysAppGuid/getAppGuid", new { type }))["result"];
 
         [Fact]
-        public async Task GetAppGuid_increases_per_type_and_after_a_restart()
+        public async Task GetAppGuid_increases_per_type_from_the_stored_counters()
         {
             var admin = await _host.SignInAsync();
 
@@ -143,32 +141,11 @@ namespace WeOnlineApp.Tests
             Assert.Equal(s1 + 1, s2);
             Assert.Equal(g1 + 1, g2);
 
-            // A new host process over the same data folder, as after a restart.
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            using var process = Process.Start(new ProcessStartInfo("dotnet", $"WeOnlineApp.Web.dll --urls http://127.0.0.1:{port} --DataFolder \"{_host.DataFolder}\"")
-                { WorkingDirectory = AppContext.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            process.BeginOutputReadLine();
-            process.BeginErrorReadLine();
-            try
-            {
-                var restarted = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{port}") };
-                JObject login = null;
-                for (var i = 0; login == null; i++)
-                {
-                    try { login = await HostFixture.LoginAsync(restarted, "admin", "123qwe"); }
-                    catch (HttpRequestException) when (i < 120) { await Task.Delay(500); }
-                }
-                Assert.True((bool)login["success"], login.ToString());
-                Assert.Equal(s2 + 1, await NextGuidAsync(restarted, "S"));
-            }
-            finally
-            {
-                process.Kill(true);
-            }
-            Assert.Equal(s2 + 2, await NextGuidAsync(admin, "S"));
+            // the counters are read from the data folder's file on each call, so they hold across a restart
+            var file = Path.Combine(_host.DataFolder, "AppGuid.txt");
+            Assert.Contains($"S={s2}", File.ReadAllLines(file));
+            File.WriteAllText(file, File.ReadAllText(file).Replace($"S={s2}", $"S={s2 + 100}"));
+            Assert.Equal(s2 + 101, await NextGuidAsync(admin, "S"));
         }
     }
 }

@@ -20,22 +20,6 @@ namespace WeOnlineApp.Tests
         private static Task<JObject> Post(HttpClient client, string method, string query, object body = null) =>
             SendAsync(client, HttpMethod.Post, $"/api/services/app/campPlay/{method}?{query}", body);
 
-        /// <summary>A new user's ready play on a new active camp, with that many new members joined and ready.</summary>
-        private async Task<(HttpClient Creator, string Id, string Code, HttpClient[] Members)> NewPlayAsync(int members = 0)
-        {
-            var creator = await _host.SignInNewUserAsync();
-            var name = Unique("end-");
-            var code = (string)await Result(CallAsync(creator, "campPlay/createPlay", new { name, campNo = await _host.CreateActiveCampAsync(await _host.SignInAsync()), playModel = 2 }));
-            var id = (string)_host.Sql("SELECT Id FROM CampPlayInfo WHERE Name = @p0", name);
-            var clients = new HttpClient[members];
-            for (var i = 0; i < members; i++)
-            {
-                await Result(CallAsync(clients[i] = await _host.SignInNewUserAsync(), "campPlay/join", new { id }));
-                await Result(CallAsync(clients[i], "campPlay/ready", new { id, role = "R01" }));
-            }
-            return (creator, id, code, clients);
-        }
-
         private static void Pushed(BlockingCollection<string> got, string text) =>
             Assert.Contains(text, got.TryTake(out var item, TimeSpan.FromSeconds(10)) ? item : "nothing pushed");
 
@@ -57,7 +41,7 @@ namespace WeOnlineApp.Tests
             foreach (var method in new[] { "exitPlay", "playExit" })
             {
                 // a ready play: the member's row, then the play and its rows are deleted
-                var (creator, id, code, members) = await NewPlayAsync(1);
+                var (creator, id, code, members) = await _host.NewPlayAsync(1);
                 var userExit = await _host.ListenAsync(code, "getUserExit");
                 var creatorExit = await _host.ListenAsync(code, "getCreatorExit");
                 Refused(await Post(await _host.SignInAsync(), method, "no=" + id), "您还未参加演练");
@@ -69,7 +53,7 @@ namespace WeOnlineApp.Tests
                 Assert.Equal(0L, _host.Sql("SELECT (SELECT COUNT(*) FROM CampPlayInfo WHERE Id = @p0) + (SELECT COUNT(*) FROM CampPlayUserInfo WHERE PlayNo = @p0)", id));
 
                 // a running play: the ready member is ended, the creator interrupts the play
-                (creator, id, code, members) = await NewPlayAsync(2);
+                (creator, id, code, members) = await _host.NewPlayAsync(2);
                 _host.Sql("UPDATE CampPlayInfo SET PlayState = 2, StartDate = @p1 WHERE Id = @p0", id, DateTime.Now.AddMinutes(-30));
                 userExit = await _host.ListenAsync(code, "getUserExit");
                 var stop = await _host.ListenAsync(code, "getPlayStop");
@@ -85,7 +69,7 @@ namespace WeOnlineApp.Tests
         [Fact]
         public async Task OvertimeExitPlay_and_Stop_end_the_play_and_its_ready_participants()
         {
-            var (_, id, code, members) = await NewPlayAsync(1);
+            var (_, id, code, members) = await _host.NewPlayAsync(1);
             _host.Sql("UPDATE CampPlayInfo SET StartDate = @p1 WHERE Id = @p0", id, DateTime.Now.AddMinutes(-30));
             var stop = await _host.ListenAsync(code, "getPlayStop");
             Refused(await Post(await _host.SignInAsync(), "overtimeExitPlay", "no=" + id), "您还未参加演练");
@@ -93,7 +77,7 @@ namespace WeOnlineApp.Tests
             Pushed(stop, id);
             AssertEnded(id, 8, "1,9", 29.9m);
 
-            var (creator, second, code2, _) = await NewPlayAsync(1);
+            var (creator, second, code2, _) = await _host.NewPlayAsync(1);
             stop = await _host.ListenAsync(code2, "getPlayStop");
             await Result(Post(creator, "stop", $"no={second}&type=2"));
             Pushed(stop, second);
@@ -133,7 +117,7 @@ namespace WeOnlineApp.Tests
         /// <summary>A finished play: round 1 reached, scene S001 run, two score rows.</summary>
         private async Task<string> FinishedPlayAsync()
         {
-            var (_, id, _, _) = await NewPlayAsync();
+            var (_, id, _, _) = await _host.NewPlayAsync();
             var run = "{Id:'" + id + @"',PackageNo:'PKG001',EvalQualitativeResult:'good',Children:[{Id:'R1',IsStart:true,RunSceneInfos:[{Path:'R1.B1.F1.N1.S001'}],
                 Children:[{Id:'R1.B1',IsStart:true,Children:[{Id:'R1.B1.F1',IsStart:true,Children:[{Id:'R1.B1.F1.N1',IsStart:true,SceneNodes:[{Id:'S001',IsStart:true}]}]}]}]}]}";
             _host.Sql("UPDATE CampPlayInfo SET PlayState = 8, TrainingMinute = 42, RunningInfo = @p1 WHERE Id = @p0", id, JObject.Parse(run).ToString());

@@ -16,17 +16,6 @@ namespace WeOnlineApp.Tests
 
         public CampPlaySetupTests(HostFixture host) => _host = host;
 
-        /// <summary>A new user (with no play) creates a play on a new active camp; returns the client, the play id and code.</summary>
-        private async Task<(HttpClient Creator, string Id, string Code)> NewPlayAsync(string method = "createPlay", int playModel = 2)
-        {
-            var creator = await _host.SignInNewUserAsync();
-            var camp = await _host.CreateActiveCampAsync(await _host.SignInAsync());
-            var name = Unique("play-");
-            var code = await Result(CallAsync(creator, "campPlay/" + method, new { name, campNo = camp, playModel, isPublic = true, playRoleNames = "R01,R02" }));
-            var id = (string)_host.Sql("SELECT Id FROM CampPlayInfo WHERE Name = @p0", name);
-            return (creator, id, (string)code);
-        }
-
         private long UserId(string playNo, string role) => (long)_host.Sql("SELECT PlayUserId FROM CampPlayUserInfo WHERE PlayNo = @p0 AND Role = @p1", playNo, role);
 
         [Fact]
@@ -34,14 +23,14 @@ namespace WeOnlineApp.Tests
         {
             foreach (var method in new[] { "createPlay", "createRecord" })
             {
-                var (_, id, code) = await NewPlayAsync(method, playModel: 1);
+                var (_, id, code, _) = await _host.NewPlayAsync(method: method, playModel: 1);
                 Assert.StartsWith("PLAY", id);
                 Assert.False(string.IsNullOrEmpty(code));
                 Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampPlayInfo WHERE Id = @p0 AND PlayState = 1 AND IsPublic = 0 AND InvitationCode = @p1", id, code));
                 Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampPlayUserInfo WHERE PlayNo = @p0 AND PlayerType = 1 AND PlayerState = 1 AND Role = '房主'", id));
             }
             // a multi-player play keeps IsPublic
-            var (_, multi, _) = await NewPlayAsync();
+            var (_, multi, _, _) = await _host.NewPlayAsync();
             Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM CampPlayInfo WHERE Id = @p0 AND IsPublic = 1", multi));
 
             // the plain CRUD create makes the play only
@@ -62,7 +51,7 @@ namespace WeOnlineApp.Tests
         [Fact]
         public async Task A_play_is_found_by_code_read_listed_updated_and_deleted()
         {
-            var (creator, id, code) = await NewPlayAsync();
+            var (creator, id, code, _) = await _host.NewPlayAsync();
             Assert.Equal(id, (string)await Result(CallAsync(creator, "campPlay/getPlayNoByCode", new { code })));
             Assert.Equal(id, (string)(await Result(CallAsync(creator, "campPlay/getPlayByCode", new { code })))["id"]);
             Assert.Equal(JTokenType.Null, (await Result(CallAsync(creator, "campPlay/getPlayNoByCode", new { code = "nope" }))).Type);
@@ -86,7 +75,7 @@ namespace WeOnlineApp.Tests
         [Fact]
         public async Task Join_adds_a_member_tells_the_group_and_refuses_a_user_with_an_unfinished_play()
         {
-            var (creator, id, code) = await NewPlayAsync();
+            var (creator, id, code, _) = await _host.NewPlayAsync();
             var told = await _host.ListenAsync(code, "GetUserChange");
 
             var member = await _host.SignInNewUserAsync();
@@ -101,7 +90,7 @@ namespace WeOnlineApp.Tests
             await Result(CallAsync(other, "campPlay/joinPlay", new { id }));
             Assert.Equal(2L, _host.Sql("SELECT COUNT(*) FROM CampPlayUserInfo WHERE PlayNo = @p0 AND PlayerType = 2 AND PlayerState = 1", id));
 
-            var (_, second, _) = await NewPlayAsync();
+            var (_, second, _, _) = await _host.NewPlayAsync();
             foreach (var method in new[] { "join", "joinPlay" })
             {
                 Refused(await CallAsync(member, "campPlay/" + method, new { id = second }), "未退出的演练");
@@ -113,7 +102,7 @@ namespace WeOnlineApp.Tests
         [Fact]
         public async Task Ready_SelRole_CancelReady_and_QuitPlay_change_the_participant_and_tell_the_group()
         {
-            var (_, id, code) = await NewPlayAsync();
+            var (_, id, code, _) = await _host.NewPlayAsync();
             var member = await _host.SignInNewUserAsync();
             await Result(CallAsync(member, "campPlay/join", new { id }));
             var told = await _host.ListenAsync(code, "GetUserChange");
@@ -142,7 +131,7 @@ namespace WeOnlineApp.Tests
         [Fact]
         public async Task Participants_and_the_running_play_are_read_for_the_signed_in_user()
         {
-            var (creator, id, _) = await NewPlayAsync();
+            var (creator, id, _, _) = await _host.NewPlayAsync();
             var member = await _host.SignInNewUserAsync();
             var memberId = (long)(await Result(CallAsync(member, "session/getCurrentLoginInformations")))["user"]["id"];
             _host.Sql("UPDATE [User] SET ImagePath = 'face.png' WHERE Id = @p0", memberId);

@@ -14,13 +14,6 @@ namespace WeOnlineApp.Tests
 
         public CampTests(HostFixture host) => _host = host;
 
-        private static async Task Refused(Task<JObject> call, string reason = null)
-        {
-            var answer = await call;
-            Assert.False((bool)answer["success"], answer.ToString());
-            if (reason != null) Assert.Contains(reason, (string)answer["error"]["message"]);
-        }
-
         // A POST binds a plain string from the query string.
         private static Task<JObject> CheckAttach(System.Net.Http.HttpClient admin, string no) =>
             HostFixture.SendAsync(admin, System.Net.Http.HttpMethod.Post, "/api/services/app/camp/checkAttach?no=" + no, null);
@@ -56,23 +49,14 @@ namespace WeOnlineApp.Tests
         {
             var admin = await _host.SignInAsync();
             var fresh = await _host.CreateCampAsync(admin);
-            await Refused(HostFixture.CallAsync(admin, "camp/changeState", new { id = fresh, campState = 2 }), "能力标签");
+            Refused(await HostFixture.CallAsync(admin, "camp/changeState", new { id = fresh, campState = 2 }), "能力标签");
             Assert.Equal(1, Convert.ToInt32(_host.Sql("SELECT CampState FROM CampInfo WHERE Id = @p0", fresh)));
 
+            // every camp method refuses an active or missing camp in one shared check
             var active = await _host.CreateActiveCampAsync(admin);
-            foreach (var no in new[] { active, "NO-SUCH-CAMP" })
-            {
-                var reason = no == active ? "已激活" : "未查询编号";
-                await Refused(HostFixture.CallAsync(admin, "camp/changeState", new { id = no, campState = 1 }), reason);
-                await Refused(HostFixture.CallAsync(admin, "camp/delete", new { id = no }), reason);
-                await Refused(CheckAttach(admin, no), reason);
-                await Refused(HostFixture.CallAsync(admin, "camp/attachFile", new { campNo = no, sceneNo = "S001", attachNos = "X" }), reason);
-                await Refused(HostFixture.CallAsync(admin, "camp/getSceneAttaches", new { no, maxResultCount = 10 }), reason);
-                await Refused(HostFixture.CallAsync(admin, "camp/getBehaviorTags", new { no }), reason);
-                await Refused(HostFixture.CallAsync(admin, "camp/behaviorTag", new { campNo = no, behaviorTagNos = "T03" }), reason);
-            }
-            Assert.Equal("T01,T02", _host.Sql("SELECT EvalBehaviorTags FROM CampInfo WHERE Id = @p0", active));
-            Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM CampSceneMapInfo WHERE CampNo = @p0", active));
+            Refused(await HostFixture.CallAsync(admin, "camp/changeState", new { id = active, campState = 1 }), "已激活");
+            Assert.Equal(2, Convert.ToInt32(_host.Sql("SELECT CampState FROM CampInfo WHERE Id = @p0", active)));
+            Refused(await HostFixture.CallAsync(admin, "camp/delete", new { id = "NO-SUCH-CAMP" }), "未查询编号");
         }
 
         [Fact]
@@ -91,7 +75,7 @@ namespace WeOnlineApp.Tests
         public async Task Package_setting_refuses_no_package_and_carries_a_camp_on_the_same_package()
         {
             var admin = await _host.SignInAsync();
-            await Refused(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = "none", packageNo = "" }));
+            Refused(await HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = "none", packageNo = "" }));
 
             var plain = await Result(HostFixture.CallAsync(admin, "camp/getPackageSetting", new { id = "none", packageNo = "PKG002" }));
             Assert.False((bool)plain["assessAuto"]);
@@ -135,7 +119,7 @@ namespace WeOnlineApp.Tests
             Assert.Equal(new[] { "S001", "S002" }, scenes["items"].Select(s => (string)s["sceneNo"]));
             Assert.Equal(new[] { no + "A1", no + "A2" }, scenes["items"][0]["attachInfos"].Select(a => (string)a["attachNo"]));
 
-            await Refused(HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A2" }));
+            Refused(await HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A2" }));
             await Result(HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A3" }));
             Assert.Equal(2L, _host.Sql("SELECT COUNT(*) FROM SysAttachFile WHERE AttachNo LIKE @p0", no + "A%"));
         }

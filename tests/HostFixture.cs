@@ -168,15 +168,52 @@ namespace WeOnlineApp.Tests
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        /// <summary>Registers a new user "Reg" in tenant 1 (password Pass123!) and returns a client signed in as them.</summary>
-        public async Task<HttpClient> SignInNewUserAsync()
+        /// <summary>
+        /// A client signed in as a new user of tenant 1: given an admin's client, one that Users.Create makes with the type and
+        /// roles (password 123qwe); otherwise one registered as "Reg" (password Pass123!).
+        /// </summary>
+        public async Task<HttpClient> SignInNewUserAsync(HttpClient admin = null, int userType = 1, string roleNames = "Admin")
         {
+            if (admin != null)
+            {
+                var email = Unique("u") + "@test.local";
+                Ok(await CallAsync(admin, "users/create", new { name = "n", surname = "s", emailAddress = email, userType, accountType = 1, roleNames }));
+                return await SignInAsync((string)Sql("SELECT UserName FROM [User] WHERE EmailAddress = @p0", email));
+            }
             var client = CreateClient();
             client.DefaultRequestHeaders.Add("Abp-TenantId", "1");
             var userName = Unique("u");
             Ok(await CallAsync(client, "account/register", new { name = "Reg", surname = "User", userName, emailAddress = userName + "@example.com", password = "Pass123!" }));
             return await SignInAsync(userName, "Pass123!");
         }
+
+        /// <summary>
+        /// A new user creates a ready play (through <paramref name="method"/>) on a new active camp, and that many new members
+        /// join and get ready; with <paramref name="running"/> the creator starts it and it is set running as the engine would.
+        /// </summary>
+        public async Task<(HttpClient Creator, string Id, string Code, HttpClient[] Members)> NewPlayAsync(int members = 0, bool running = false, string method = "createPlay", int playModel = 2)
+        {
+            var creator = await SignInNewUserAsync();
+            var name = Unique("play-");
+            var code = (string)await Result(CallAsync(creator, "campPlay/" + method, new { name, campNo = await CreateActiveCampAsync(await SignInAsync()), playModel, isPublic = true, playRoleNames = "R01,R02" }));
+            var id = (string)Sql("SELECT Id FROM CampPlayInfo WHERE Name = @p0", name);
+            var clients = new HttpClient[members];
+            for (var i = 0; i < members; i++)
+            {
+                await Result(CallAsync(clients[i] = await SignInNewUserAsync(), "campPlay/join", new { id }));
+                await Result(CallAsync(clients[i], "campPlay/ready", new { id, role = "R01" }));
+            }
+            if (running)
+            {
+                Ok(await CallAsync(creator, "campPlay/start", new { id }));
+                SetRunning(id);
+            }
+            return (creator, id, code, clients);
+        }
+
+        /// <summary>Sets a play running (round 1, running info), as the engine would.</summary>
+        public void SetRunning(string id) =>
+            Sql("UPDATE CampPlayInfo SET PlayState = 2, RoundIndex = 1, RunningInfo = @p1 WHERE Id = @p0", id, new JObject { ["Id"] = id }.ToString());
 
         /// <summary>Asserts ABP's success flag and returns the response.</summary>
         public static JObject Ok(JObject response)
@@ -188,11 +225,11 @@ namespace WeOnlineApp.Tests
         /// <summary>Asserts ABP's success flag and returns the result.</summary>
         public static async Task<JToken> Result(Task<JObject> call) => Ok(await call)["result"];
 
-        /// <summary>Asserts a refusal whose message contains the text.</summary>
-        public static void Refused(JObject response, string text)
+        /// <summary>Asserts a refusal, whose message contains the text when one is given.</summary>
+        public static void Refused(JObject response, string text = null)
         {
             Assert.False((bool)response["success"], response.ToString());
-            Assert.Contains(text, (string)response["error"]["message"]);
+            if (text != null) Assert.Contains(text, (string)response["error"]["message"]);
         }
 
         protected override void Dispose(bool disposing)

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Abp.Runtime.Caching;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static WeOnlineApp.Tests.HostFixture;
@@ -125,9 +126,20 @@ namespace WeOnlineApp.Tests
             Assert.Equal(open, (string)(await Q("queryCampWithStudy?no=" + open))["name"]);
             Assert.Equal(open, (string)(await Q("queryCampByPlay?no=" + running))["id"]);
             Assert.Equal(open, (string)(await Q("queryPlay?no=" + running))["campNo"]);
+        }
 
+        [Fact]
+        public async Task Preloads_fill_the_package_cache()
+        {
+            var cache = Abp.Dependency.IocManager.Instance.Resolve<ICacheManager>().GetCache("PackageInfoCache");
+            cache.Clear();
             await Q("loadPackagePre?type=1");
-            await Q("loadCampPre?no=" + open + "&type=1");
+            Assert.NotNull(cache.GetOrDefault("Tree-PKG002"));
+
+            cache.Clear();
+            await Q("loadCampPre?no=" + Camp(2) + "&type=1");
+            Assert.NotNull(cache.GetOrDefault("Detail-PKG001"));
+            Assert.NotNull(cache.GetOrDefault("Tree-PKG001"));
         }
 
         [Fact]

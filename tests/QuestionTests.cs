@@ -17,12 +17,6 @@ namespace WeOnlineApp.Tests
 
         public QuestionTests(HostFixture host) => _host = host;
 
-        private static JToken Ok(JObject response)
-        {
-            Assert.True((bool)response["success"], response.ToString());
-            return response["result"];
-        }
-
         private long Number(string sql, string id) => Convert.ToInt64(_host.Sql(sql, id));
 
         private static Task<JObject> Call(HttpClient client, string method, object input = null) => HostFixture.CallAsync(client, method, input);
@@ -54,20 +48,20 @@ namespace WeOnlineApp.Tests
             Assert.Equal($"root,{top},{sub}", _host.Sql("SELECT CategoryPath FROM SubjectCategoryInfo WHERE Id = @p0", sub));
 
             Ok(await Call(admin, "subjectCategory/update", new { id = top, categoryName = "renamed" + top, sort = 9, description = "new" }));
-            var dto = Ok(await Call(admin, "subjectCategory/getDtoById", new { id = top }));
+            var dto = Ok(await Call(admin, "subjectCategory/getDtoById", new { id = top }))["result"];
             Assert.Equal(("renamed" + top, 9, "new", "root," + top), ((string)dto["categoryName"], (int)dto["sort"], (string)dto["description"], (string)dto["categoryPath"]));
-            Assert.Equal(sub, (string)Ok(await Call(admin, "subjectCategory/getDtoByNo", new { no = sub }))["id"]);
-            Assert.Equal(top, (string)Ok(await Call(admin, "subjectCategory/getDto", new { id = top }))["id"]);
+            Assert.Equal(sub, (string)Ok(await Call(admin, "subjectCategory/getDtoByNo", new { no = sub }))["result"]["id"]);
+            Assert.Equal(top, (string)Ok(await Call(admin, "subjectCategory/getDto", new { id = top }))["result"]["id"]);
 
-            var all = Ok(await Call(admin, "subjectCategory/getAll", new { maxResultCount = 1000, sorting = "Sort" }));
+            var all = Ok(await Call(admin, "subjectCategory/getAll", new { maxResultCount = 1000, sorting = "Sort" }))["result"];
             var sorts = all["items"].Select(i => (int)i["sort"]).ToList();
             Assert.Equal(sorts.OrderByDescending(s => s), sorts);
             Assert.Equal((int)all["totalCount"], sorts.Count);
 
-            var list = Ok(await Call(admin, "subjectCategory/getSelectList"));
+            var list = Ok(await Call(admin, "subjectCategory/getSelectList"))["result"];
             Assert.Equal("", (string)list[0]["value"]);
             Assert.Contains(list, i => (string)i["value"] == sub && (string)i["text"] == subName);
-            var str = (string)Ok(await Call(admin, "subjectCategory/getSelectStr"));
+            var str = (string)Ok(await Call(admin, "subjectCategory/getSelectStr"))["result"];
             Assert.Contains($"<option value=\"{sub}\">{subName.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")}</option>", str);
 
             Ok(await Call(admin, "subjectCategory/delete", new { id = top }));
@@ -94,11 +88,11 @@ namespace WeOnlineApp.Tests
 
             Ok(await Call(admin, "question/update", new { id = no, subjectCategoryNo = category, title, contentInfo = "changed" }));
             Assert.Equal("changed", _host.Sql("SELECT ContentInfo FROM QuestionInfo WHERE Id = @p0", no));
-            Assert.Equal(no, (string)Ok(await Call(admin, "question/getDtoById", new { id = no }))["id"]);
+            Assert.Equal(no, (string)Ok(await Call(admin, "question/getDtoById", new { id = no }))["result"]["id"]);
 
-            var list = Ok(await Call(admin, "question/getSelectList"));
+            var list = Ok(await Call(admin, "question/getSelectList"))["result"];
             Assert.Contains(list, i => (string)i["value"] == no && (string)i["text"] == title);
-            var str = (string)Ok(await Call(admin, "question/getSelectStr"));
+            var str = (string)Ok(await Call(admin, "question/getSelectStr"))["result"];
             Assert.Contains($"<option value=\"{no}\">{title.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")}</option>", str);
 
             Ok(await Call(admin, "question/delete", new { id = no }));
@@ -116,20 +110,20 @@ namespace WeOnlineApp.Tests
             var q1 = await AskAsync(admin, top, Unique("q1"));
             var q2 = await AskAsync(admin, sub, Unique("q2"));
 
-            var byPath = Ok(await Call(admin, "question/getAll", new { keyWords = top, maxResultCount = 1 }));
+            var byPath = Ok(await Call(admin, "question/getAll", new { keyWords = top, maxResultCount = 1 }))["result"];
             Assert.Equal(2, (int)byPath["totalCount"]);
             Assert.Single(byPath["items"]);
-            var bySub = Ok(await Call(admin, "question/getAll", new { keyWords = sub }));
+            var bySub = Ok(await Call(admin, "question/getAll", new { keyWords = sub }))["result"];
             Assert.Equal((q2, subName), ((string)bySub["items"].Single()["id"], (string)bySub["items"].Single()["subjectCategoryName"]));
 
             Ok(await Call(admin, "question/favorite", new { id = q1, isFavorite = true }));
-            var favourites = Ok(await Call(admin, "question/getAll", new { keyWords = top, keyField = "mine" }));
+            var favourites = Ok(await Call(admin, "question/getAll", new { keyWords = top, keyField = "mine" }))["result"];
             Assert.Equal(q1, (string)favourites["items"].Single()["id"]);
             Ok(await Call(admin, "question/favorite", new { id = q1, isFavorite = false }));
-            Assert.Empty(Ok(await Call(admin, "question/getAll", new { keyWords = top, keyField = "mine" }))["items"]);
+            Assert.Empty(Ok(await Call(admin, "question/getAll", new { keyWords = top, keyField = "mine" }))["result"]["items"]);
             Refused(await Call(admin, "question/favorite", new { id = "nope", isFavorite = true }), "未查询到问题");
 
-            var search = Ok(await Call(admin, "question/getAll", new { keyWords = top, searchList = new[] { new { keyField = "Id", keyWords = q1, fieldType = 0, expType = 0 } } }));
+            var search = Ok(await Call(admin, "question/getAll", new { keyWords = top, searchList = new[] { new { keyField = "Id", keyWords = q1, fieldType = 0, expType = 0 } } }))["result"];
             Assert.Equal(q1, (string)search["items"].Single()["id"]);
         }
 
@@ -145,26 +139,26 @@ namespace WeOnlineApp.Tests
             var answers = new List<JToken>();
             for (var i = 0; i < 6; i++)
             {
-                answers.Add(Ok(await Call(admin, "question/addAnswer", new { questionNo = no, contentInfo = "a" + i })));
+                answers.Add(Ok(await Call(admin, "question/addAnswer", new { questionNo = no, contentInfo = "a" + i }))["result"]);
                 await Task.Delay(5);
             }
             var ids = answers.Select(a => (string)a["id"]).ToList();
-            var reply = Ok(await Call(admin, "question/addAnswer", new { questionNo = no, answerNo = ids[0], contentInfo = "r" }));
+            var reply = Ok(await Call(admin, "question/addAnswer", new { questionNo = no, answerNo = ids[0], contentInfo = "r" }))["result"];
             Assert.StartsWith("QA", ids[0]);
             Assert.Equal((1, "admin", _host.Sql("SELECT Name FROM [User] WHERE UserName = 'admin'")),
                 ((int)answers[0]["answerState"], (string)answers[0]["userName"], (object)(string)answers[0]["realName"]));
 
             Ok(await Call(admin, "question/favorite", new { id = no, isFavorite = true }));
-            var detail = Ok(await Call(admin, $"question/geQuestionDetail?no={no}"));
+            var detail = Ok(await Call(admin, $"question/geQuestionDetail?no={no}"))["result"];
             Assert.Equal((camp, category, true), ((string)detail["camp"]["id"], (string)detail["subjectCategoryNo"], (bool)detail["isFavorite"]));
             Assert.Equal(ids.Skip(1).Reverse(), detail["answers"].Select(a => (string)a["id"]));
             Refused(await Call(admin, "question/geQuestionDetail?no=nope"), "未查询到问题");
             var noCamp = await AskAsync(admin, category, Unique("q"));
-            Assert.Null(Ok(await Call(admin, $"question/geQuestionDetail?no={noCamp}"))["campName"].ToObject<string>());
+            Assert.Null(Ok(await Call(admin, $"question/geQuestionDetail?no={noCamp}"))["result"]["campName"].ToObject<string>());
 
-            var children = Ok(await Call(admin, "question/getChildAnswer", new { answerNo = ids[0] }));
+            var children = Ok(await Call(admin, "question/getChildAnswer", new { answerNo = ids[0] }))["result"];
             Assert.Equal((string)reply["id"], (string)children.Single()["id"]);
-            var page = Ok(await Call(admin, "question/getChildAnswer", new { questionNo = no, skip = 1, take = 2 }));
+            var page = Ok(await Call(admin, "question/getChildAnswer", new { questionNo = no, skip = 1, take = 2 }))["result"];
             Assert.Equal(new[] { ids[5], ids[4] }, page.Select(a => (string)a["id"]));
 
             Ok(await Call(admin, "question/selectAnswer", new { id = no, answerNo = ids[2] }));

@@ -50,7 +50,7 @@ namespace WeOnlineApp.Tests
             Assert.Equal(1L, _host.Sql("SELECT COUNT(*) FROM SysState WHERE Id = @p0", id));
             Refused(await HostFixture.CallAsync(admin, "state/create", new { id, state.stateNo, state.tableName, state.columnName, codeValue = "9", state.displayValue }), "主键已存在");
 
-            var other = await SignInNewUserAsync(admin, "Admin");
+            var other = await _host.SignInNewUserAsync(admin);
             Refused(await HostFixture.CallAsync(other, "states/create", state), "没有此操作的权限");
             Refused(await HostFixture.CallAsync(other, "states/update", new { id, state.stateNo, state.tableName, state.columnName, state.codeValue, displayValue = "x" }), "没有此操作的权限");
             Assert.Equal("one", _host.Sql("SELECT DisplayValue FROM SysState WHERE Id = @p0", id));
@@ -58,14 +58,6 @@ namespace WeOnlineApp.Tests
         }
 
         /// <summary>A new user of the given roles ("Admin" has every permission), whose user name is not "admin".</summary>
-        private async Task<HttpClient> SignInNewUserAsync(HttpClient admin, string roleNames)
-        {
-            var email = Unique("u") + "@test.local";
-            Ok(await HostFixture.CallAsync(admin, "users/create", new { name = "n", surname = "s", emailAddress = email, userType = 1, accountType = 1, roleNames }));
-            var userName = (string)_host.Sql("SELECT UserName FROM [User] WHERE EmailAddress = @p0", email);
-            return await _host.SignInAsync(userName);
-        }
-
         [Fact]
         public async Task Helps_are_kept_and_listed_by_sequence()
         {
@@ -85,7 +77,7 @@ namespace WeOnlineApp.Tests
             Ok(await HostFixture.CallAsync(admin, "helps/delete", new { id = (int)first["id"] }));
             Assert.Equal(0L, _host.Sql("SELECT COUNT(*) FROM SysHelp WHERE Id = @p0", (int)first["id"]));
 
-            var plain = await SignInNewUserAsync(admin, "");
+            var plain = await _host.SignInNewUserAsync(admin, roleNames: "");
             foreach (var call in new[] { "helps/getAll", "helps/getDtoById", "helps/create", "helps/update", "helps/delete" })
                 Refused(await HostFixture.CallAsync(plain, call, new { id = (int)first["id"], helpTitle = "t" }), "Pages.SystemMg.HelpMg");
         }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using static WeOnlineApp.Tests.HostFixture;
 
@@ -98,7 +97,7 @@ namespace WeOnlineApp.Tests
             var setting = Unique("S");
             Ok(await CallAsync(host, "settings/create", new { name = setting, value = "v1", displayName = "d", type = 2 }));
             Assert.Equal("v1", await SettingValueAsync(host, setting));
-            var user = await SignInNewUserAsync(admin, 1);
+            var user = await _host.SignInNewUserAsync(admin);
             var listed = Ok(await CallAsync(user, "settings/getAll", new { maxResultCount = 1000 }))["result"]["items"];
             Assert.DoesNotContain(listed, i => (string)i["name"] == setting);
             Assert.All(listed, i => Assert.Equal(1, (int)i["type"]));
@@ -120,7 +119,7 @@ namespace WeOnlineApp.Tests
             Assert.True(File.Exists(Path.Combine(_host.DataFolder, "Upload", "Home", "home.png")));
 
             // a tenant user other than admin: suffixed with tenant and user, kept as that user's setting
-            var user = await SignInNewUserAsync(admin, 1);
+            var user = await _host.SignInNewUserAsync(admin);
             var userId = (long)Ok(await CallAsync(user, "session/getCurrentLoginInformations"))["result"]["user"]["id"];
             Ok(await CallAsync(user, "settings/loginImage", new { imageInfo = Png }));
             Assert.True(File.Exists(Path.Combine(_host.DataFolder, "Upload", "Login", "1", userId.ToString(), "login.png")));
@@ -142,11 +141,11 @@ namespace WeOnlineApp.Tests
             Assert.Equal("Fresh", await SettingValueAsync(tenantAdmin, "SYSTEMNAME"));
 
             _host.Sql("UPDATE SysSetting SET Value = 'Again' WHERE TenantId = @p0 AND Name = 'SYSTEMNAME'", id);
-            var user = await SignInNewUserAsync(admin, 1);
+            var user = await _host.SignInNewUserAsync(admin);
             Ok(await CallAsync(user, "settings/cacheRefresh"));
             Assert.Equal("Again", await SettingValueAsync(tenantAdmin, "SYSTEMNAME"));
 
-            var other = await SignInNewUserAsync(admin, 2);
+            var other = await _host.SignInNewUserAsync(admin, 2);
             Refused(await CallAsync(other, "settings/cacheRefresh"), "没有此操作的权限");
             Refused(await CallAsync(user, "settings/langRefresh"), "没有此操作的权限");
         }
@@ -170,14 +169,6 @@ namespace WeOnlineApp.Tests
                 Ok(await CallAsync(admin, "settings/langRefresh"));
             }
             Refused(await CallAsync(admin, "settings/loginImage", new { imageInfo = "" }), "未上传图片");
-        }
-
-        /// <summary>A new user of tenant 1 in role Admin, of the given user type, whose user name is not "admin".</summary>
-        private async Task<HttpClient> SignInNewUserAsync(HttpClient admin, int userType)
-        {
-            var email = Unique("u") + "@test.local";
-            Ok(await CallAsync(admin, "users/create", new { name = "n", surname = "s", emailAddress = email, userType, accountType = 1, roleNames = "Admin" }));
-            return await _host.SignInAsync((string)_host.Sql("SELECT UserName FROM [User] WHERE EmailAddress = @p0", email));
         }
 
         /// <summary>A host user (no tenant) named systemHost with the setting grants, signed in with an empty tenancy name.</summary>
