@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Abp.Authorization;
 using Abp.Configuration;
@@ -47,7 +48,8 @@ namespace WeOnlineApp
         public override void PostInitialize()
         {
             // The request culture follows the language setting; without a stored value it is the default language.
-            IocManager.Resolve<ISettingDefinitionManager>().GetSettingDefinition(LocalizationSettingNames.DefaultLanguage).DefaultValue = "zh-Hans";
+            IocManager.Resolve<ISettingDefinitionManager>().GetSettingDefinition(LocalizationSettingNames.DefaultLanguage).DefaultValue =
+                Configuration.Localization.Languages.Single(l => l.IsDefault).Name;
         }
     }
 }

@@ -168,18 +168,22 @@ namespace WeOnlineApp.Tests
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
+        /// <summary>Creates a user through Users.Create; returns its id and issued user name (password 123qwe).</summary>
+        public async Task<(long Id, string UserName)> CreateUserAsync(HttpClient caller, int userType, int accountType = 1, string roleNames = null)
+        {
+            var email = Unique("u") + "@test.local";
+            Ok(await CallAsync(caller, "users/create", new { name = "n", surname = "s", emailAddress = email, userType, accountType, roleNames }));
+            var id = Convert.ToInt64(Sql("SELECT Id FROM [User] WHERE EmailAddress = @p0", email));
+            return (id, (string)Sql("SELECT UserName FROM [User] WHERE Id = @p0", id));
+        }
+
         /// <summary>
         /// A client signed in as a new user of tenant 1: given an admin's client, one that Users.Create makes with the type and
         /// roles (password 123qwe); otherwise one registered as "Reg" (password Pass123!).
         /// </summary>
         public async Task<HttpClient> SignInNewUserAsync(HttpClient admin = null, int userType = 1, string roleNames = "Admin")
         {
-            if (admin != null)
-            {
-                var email = Unique("u") + "@test.local";
-                Ok(await CallAsync(admin, "users/create", new { name = "n", surname = "s", emailAddress = email, userType, accountType = 1, roleNames }));
-                return await SignInAsync((string)Sql("SELECT UserName FROM [User] WHERE EmailAddress = @p0", email));
-            }
+            if (admin != null) return await SignInAsync((await CreateUserAsync(admin, userType, roleNames: roleNames)).UserName);
             var client = CreateClient();
             client.DefaultRequestHeaders.Add("Abp-TenantId", "1");
             var userName = Unique("u");

@@ -16,15 +16,6 @@ namespace WeOnlineApp.Tests
 
         public UserRoleTests(HostFixture host) => _host = host;
 
-        /// <summary>Creates a user through Users.Create; returns its id and issued user name.</summary>
-        private async Task<(long Id, string UserName)> CreateUserAsync(HttpClient caller, int userType, int accountType = 1, string roleNames = null)
-        {
-            var email = Unique("u") + "@test.local";
-            Ok(await CallAsync(caller, "users/create", new { name = "n", surname = "s", emailAddress = email, userType, accountType, roleNames }));
-            var id = Convert.ToInt64(_host.Sql("SELECT Id FROM [User] WHERE EmailAddress = @p0", email));
-            return (id, (string)_host.Sql("SELECT UserName FROM [User] WHERE Id = @p0", id));
-        }
-
         /// <summary>Creates a role through Roles.Create and grants it the given names; returns its id and name.</summary>
         private async Task<(int Id, string Name)> CreateRoleAsync(HttpClient caller, int roleType, params string[] grants)
         {
@@ -43,8 +34,8 @@ namespace WeOnlineApp.Tests
         {
             var admin = await _host.SignInAsync();
             var role = await CreateRoleAsync(admin, 3);
-            var s = await CreateUserAsync(admin, 3, 1, role.Name);
-            var g = await CreateUserAsync(admin, 3, 2);
+            var s = await _host.CreateUserAsync(admin, 3, 1, role.Name);
+            var g = await _host.CreateUserAsync(admin, 3, 2);
             Assert.Matches("^S[0-9]+$", s.UserName);
             Assert.Matches("^G[0-9]+$", g.UserName);
             await _host.SignInAsync(s.UserName, "123qwe");
@@ -77,7 +68,7 @@ namespace WeOnlineApp.Tests
             var admin = await _host.SignInAsync();
             // the service's class-level grant holds for ChangePassword and ChangeLanguage too
             var role = await CreateRoleAsync(admin, 3, "Pages.SystemMg.UserMg");
-            var u = await CreateUserAsync(admin, 3, 1, role.Name);
+            var u = await _host.CreateUserAsync(admin, 3, 1, role.Name);
             var client = await _host.SignInAsync(u.UserName, "123qwe");
 
             Refused(await CallAsync(client, "users/changePassword", new { currentPassword = "wrong", newPassword = "new-pass1" }), "密码错误");
@@ -102,7 +93,7 @@ namespace WeOnlineApp.Tests
         public async Task User_grants_show_in_the_permission_tree_and_admin_is_not_granted()
         {
             var admin = await _host.SignInAsync();
-            var u = await CreateUserAsync(admin, 3);
+            var u = await _host.CreateUserAsync(admin, 3);
             Ok(await CallAsync(admin, "users/auth", new { id = u.Id, permissionNames = new[] { "Pages", "Pages.SystemMg", "Pages.SystemMg.UserMg" } }));
 
             var tree = Ok(await CallAsync(admin, "users/getPermissions", new { userId = u.Id }))["result"];
@@ -122,7 +113,7 @@ namespace WeOnlineApp.Tests
         {
             var admin = await _host.SignInAsync();
             var role = await CreateRoleAsync(admin, 3);
-            var u = await CreateUserAsync(admin, 3, 1, role.Name);
+            var u = await _host.CreateUserAsync(admin, 3, 1, role.Name);
 
             Ok(await CallAsync(admin, "roles/update", new { id = role.Id, name = "N" + role.Name, displayName = "A" + role.Name, roleType = 4, accountType = 1 }));
             var read = Ok(await CallAsync(admin, "roles/getRoleById", new { roleId = role.Id }))["result"];
@@ -149,13 +140,13 @@ namespace WeOnlineApp.Tests
             var admin = await _host.SignInAsync();
             var manage = await CreateRoleAsync(admin, 2, "Pages", "Pages.SystemMg", "Pages.SystemMg.UserMg", "Pages.SystemMg.UserMg.Query",
                 "Pages.SystemMg.UserMg.Create", "Pages.SystemMg.RoleMg", "Pages.SystemMg.RoleMg.Create", "Pages.SystemMg.RoleMg.Update", "Pages.SystemMg.RoleMg.Auth");
-            var m = await CreateUserAsync(admin, 2, 2, manage.Name);
+            var m = await _host.CreateUserAsync(admin, 2, 2, manage.Name);
             var manager = await _host.SignInAsync(m.UserName, "123qwe");
 
             // users and roles of a type not above the caller's are refused
             Refused(await CallAsync(manager, "users/create", new { emailAddress = Unique("x") + "@test.local", userType = 2, accountType = 2 }), "此类型的用户");
-            var low = await CreateUserAsync(manager, 3, 2);
-            var other = await CreateUserAsync(admin, 3, 1);
+            var low = await _host.CreateUserAsync(manager, 3, 2);
+            var other = await _host.CreateUserAsync(admin, 3, 1);
             var seen = Ok(await CallAsync(manager, "users/getAll", new { maxResultCount = 1000 }))["result"]["items"].Select(i => (long)i["id"]).ToList();
             Assert.Contains(low.Id, seen);
             Assert.DoesNotContain(other.Id, seen);
@@ -179,7 +170,7 @@ namespace WeOnlineApp.Tests
         public async Task Users_GetAll_is_refused_without_the_grant_and_allowed_after_a_role_gives_it()
         {
             var admin = await _host.SignInAsync();
-            var u = await CreateUserAsync(admin, 3);
+            var u = await _host.CreateUserAsync(admin, 3);
             var client = await _host.SignInAsync(u.UserName, "123qwe");
             Refused(await CallAsync(client, "users/getAll"), "Pages.SystemMg.UserMg");
 
