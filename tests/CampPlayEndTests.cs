@@ -114,11 +114,11 @@ namespace WeOnlineApp.Tests
             Assert.Equal(12.5m, (decimal)page["items"][0]["trainingMinute"]);
         }
 
-        /// <summary>A finished play: round 1 reached, scene S001 run, two score rows.</summary>
+        /// <summary>A finished play: round 1 reached, scenes S001 and S002 (at the nested node N2) run, two score rows.</summary>
         private async Task<string> FinishedPlayAsync()
         {
             var (_, id, _, _) = await _host.NewPlayAsync();
-            var run = "{Id:'" + id + @"',PackageNo:'PKG001',EvalQualitativeResult:'good',Children:[{Id:'R1',IsStart:true,RunSceneInfos:[{Path:'R1.B1.F1.N1.S001'}],
+            var run = "{Id:'" + id + @"',PackageNo:'PKG001',EvalQualitativeResult:'good',Children:[{Id:'R1',IsStart:true,RunSceneInfos:[{Path:'R1.B1.F1.N1.S001'},{Path:'R1.B1.F1.N2.S002'}],
                 Children:[{Id:'R1.B1',IsStart:true,Children:[{Id:'R1.B1.F1',IsStart:true,Children:[{Id:'R1.B1.F1.N1',IsStart:true,SceneNodes:[{Id:'S001',IsStart:true}]}]}]}]}]}";
             _host.Sql("UPDATE CampPlayInfo SET PlayState = 8, TrainingMinute = 42, RunningInfo = @p1 WHERE Id = @p0", id, JObject.Parse(run).ToString());
             InsertScore(id, 2, 70.456m, Round2Tags);
@@ -155,7 +155,8 @@ namespace WeOnlineApp.Tests
             Assert.Equal("第1轮|情景流[Fire found]|情景1:Smoke found|情景2:Fire spreads", string.Join("|", round1["infos"].SelectTokens("..name")));
             Assert.Equal("Smoke found", (string)round1["fcFlowInfos"][0]["flowInfos"].Single()["name"]);
             Assert.Empty(data["chartData"][1]["fcFlowInfos"]);
-            Assert.Equal(new[] { 1, 0 }, data["scenes"].Select(r => r["sceneInfos"].Count()));
+            Assert.Equal(new[] { 2, 0 }, data["scenes"].Select(r => r["sceneInfos"].Count()));
+            Assert.Equal(new[] { "Smoke found", "Fire spreads" }, data["scenes"][0]["sceneInfos"].Select(s => (string)s["instructorTS"]));
             AssertScores(data["scoreData"]);
 
             var report = await Result(CallAsync(admin, "campPlay/getReportPlay", new { no = id }));

@@ -246,7 +246,8 @@ namespace WeOnlineApp.TrainingCampPlay
         private async Task<ReportSceneDto> GetPlaySceneInfoWithBehavior(string no, string scenePath, PackageDataNode fullRunNode)
         {
             var info = new ReportSceneDto();
-            var scene = fullRunNode.Children.SelectMany(a => a.Children).SelectMany(a => a.Children).SelectMany(a => a.Children).SelectMany(b => b.SceneNodes).SelectMany(c => c.Children).FirstOrDefault(a => a.Path == scenePath);
+            IEnumerable<FlowNodeDataNode> FlowNodes(List<FlowNodeDataNode> nodes) => nodes.Concat(nodes.SelectMany(a => FlowNodes(a.Children)));
+            var scene = fullRunNode.Children.SelectMany(a => a.Children).SelectMany(a => a.Children).SelectMany(a => FlowNodes(a.Children)).SelectMany(b => b.SceneNodes).FirstOrDefault(a => a.Path == scenePath);
             info.InstructorTS = scene?.Name;//导调台词
             return await Task.FromResult(info);
         }
