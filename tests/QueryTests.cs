@@ -156,7 +156,7 @@ namespace WeOnlineApp.Tests
             foreach (var (type, round, state, command) in new[] { (2, 1, 2, "cmd"), (2, 0, 2, "cmd"), (2, 1, 4, "cmd"), (4, 1, 1, "聊天信息") })
                 _host.Sql("INSERT INTO CampPlayLogInfo (PlayNo, RoundIndex, LogType, LogCommand, LogMessage, LogState, LogScore, UserId, CreationTime) " +
                           "VALUES (@p0, @p1, @p2, @p3, 'hello', @p4, 0, 1, @p5)", no, round, type, command, state, DateTime.Now);
-            Assert.Single(await Q("getCurrentSceneLog?no=" + no));
+            Assert.Equal(AdminName, (string)Assert.Single(await Q("getCurrentSceneLog?no=" + no))["name"]);
             Assert.Equal(3, (await Q("getPlayLogs?no=" + no)).Count());
             var chat = Assert.Single(await Q("getPlayChats?no=" + no));
             Assert.True((string)chat["word"] == "hello" && (string)chat["name"] == AdminName);

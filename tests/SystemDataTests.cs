@@ -150,10 +150,10 @@ namespace WeOnlineApp.Tests
             Assert.Single(page["result"]["items"]);
 
             var list = await HostFixture.CallAsync(admin, "attachFiles/getTableSelectList", new { tableName = "TestTable", colName = "Photo" });
-            Assert.Contains(list["result"], i => (string)i["text"] == no && (string)i["value"] == "pic<1>");
+            Assert.Contains(list["result"], i => (string)i["value"] == no && (string)i["text"] == "pic<1>");
             var str = (string)(await HostFixture.CallAsync(admin, "attachFiles/getTableSelectStr", new { tableName = "TestTable", colName = "Photo" }))["result"];
             Assert.Contains($"<option value=\"{no}\">pic&lt;1&gt;</option>", str);
-            Assert.Contains((await HostFixture.CallAsync(admin, "attachFiles/getSelectList"))["result"], i => (string)i["text"] == no);
+            Assert.Contains((await HostFixture.CallAsync(admin, "attachFiles/getSelectList"))["result"], i => (string)i["value"] == no);
             Assert.Contains(no, (string)(await HostFixture.CallAsync(admin, "attachFiles/getSelectStr"))["result"]);
         }
     }

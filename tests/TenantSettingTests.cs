@@ -91,6 +91,11 @@ namespace WeOnlineApp.Tests
             Assert.Equal("Upload/Login", await SettingValueAsync(admin, "LOGINPAGEPATH"));
             Ok(await CallAsync(tenantAdmin, "settings/loginImage", new { imageInfo = Png }));
             Assert.True(File.Exists(Path.Combine(_host.DataFolder, "Upload", name, "login.png")));
+            // a user's own path: the tenant and user suffix is added once, however often the user uploads
+            var uploader = await _host.CreateUserAsync(admin, 1, roleNames: "Admin");
+            var uploaderClient = await _host.SignInAsync(uploader.UserName);
+            for (var i = 0; i < 2; i++) Ok(await CallAsync(uploaderClient, "settings/loginImage", new { imageInfo = Png }));
+            Assert.Equal($"Upload/Login/1/{uploader.Id}", _host.Sql("SELECT Value FROM SysSetting WHERE UserId = @p0 AND Name = 'LOGINPAGEPATH'", uploader.Id));
 
             // on the host (user systemHost, who sees every row): the application value; rows made and removed through the CRUD base
             var host = await SignInHostUserAsync();

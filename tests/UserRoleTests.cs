@@ -139,7 +139,8 @@ namespace WeOnlineApp.Tests
         {
             var admin = await _host.SignInAsync();
             var manage = await CreateRoleAsync(admin, 2, "Pages", "Pages.SystemMg", "Pages.SystemMg.UserMg", "Pages.SystemMg.UserMg.Query",
-                "Pages.SystemMg.UserMg.Create", "Pages.SystemMg.RoleMg", "Pages.SystemMg.RoleMg.Create", "Pages.SystemMg.RoleMg.Update", "Pages.SystemMg.RoleMg.Auth");
+                "Pages.SystemMg.UserMg.Create", "Pages.SystemMg.UserMg.Auth", "Pages.SystemMg.RoleMg", "Pages.SystemMg.RoleMg.Create", "Pages.SystemMg.RoleMg.Update",
+                "Pages.SystemMg.RoleMg.Delete", "Pages.SystemMg.RoleMg.Auth");
             var m = await _host.CreateUserAsync(admin, 2, 2, manage.Name);
             var manager = await _host.SignInAsync(m.UserName, "123qwe");
 
@@ -154,6 +155,10 @@ namespace WeOnlineApp.Tests
             Refused(await CallAsync(manager, "roles/create", new { name = Unique("r"), displayName = Unique("d"), roleType = 2 }), "此类型的角色");
             var own = await CreateRoleAsync(manager, 3);
             Refused(await CallAsync(manager, "roles/update", new { id = own.Id, name = own.Name, displayName = "D" + own.Name, roleType = 1 }), "此类型的角色");
+            var high = await CreateRoleAsync(admin, 2);
+            Refused(await CallAsync(manager, "roles/update", new { id = high.Id, name = high.Name, displayName = "D" + high.Name, roleType = 3 }), "此类型的角色");
+            Refused(await CallAsync(manager, "roles/delete", new { id = high.Id }), "此类型的角色");
+            Assert.Equal(2, Convert.ToInt32(_host.Sql("SELECT RoleType FROM Role WHERE Id = @p0", high.Id)));
             Assert.Equal(new[] { "3", "4" }, Ok(await CallAsync(manager, "users/getUserTypeSelect"))["result"].Select(t => (string)t["value"]));
             Assert.Equal(new[] { "3", "4" }, Ok(await CallAsync(manager, "roles/getRoleTypeSelect"))["result"].Select(t => (string)t["value"]));
 
@@ -164,6 +169,10 @@ namespace WeOnlineApp.Tests
             Assert.True((bool)Find(tree, "Pages.TrainMg")["isAuth"]);
             Assert.True((bool)Find(tree, "Pages.SystemMg.UserMg")["isAuth"]);
             Assert.False((bool)Find(tree, "Pages.SystemMg.RoleMg.Create")["isAuth"]);
+            Ok(await CallAsync(manager, "users/auth", new { id = low.Id, permissionNames = new[] { "Pages.TrainMg", "Pages.SystemMg.UserMg" } }));
+            tree = Ok(await CallAsync(admin, "users/getPermissions", new { userId = low.Id }))["result"];
+            Assert.False((bool)Find(tree, "Pages.TrainMg")["isAuth"]);
+            Assert.True((bool)Find(tree, "Pages.SystemMg.UserMg")["isAuth"]);
         }
 
         [Fact]

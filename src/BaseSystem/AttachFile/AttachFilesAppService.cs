@@ -46,7 +46,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
             };
             foreach (SysAttachFileBase info in lst)
             {
-                lstInfo.Add(new SelectListItem() { Text = info.AttachNo, Value = info.FileTitle });
+                lstInfo.Add(new SelectListItem() { Text = info.FileTitle, Value = info.AttachNo });
             }
             return lstInfo;
         }
@@ -80,7 +80,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
             };
             foreach (SysAttachFileBase info in lst)
             {
-                lstInfo.Add(new SelectListItem() { Text = info.AttachNo, Value = info.FileTitle });
+                lstInfo.Add(new SelectListItem() { Text = info.FileTitle, Value = info.AttachNo });
             }
             return lstInfo;
         }

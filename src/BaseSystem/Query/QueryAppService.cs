@@ -633,6 +633,7 @@ namespace WeOnlineApp.BaseSystem.Query
                             Role = p.RoleName,
                             Word = p.LogMessage,
                             LogState = p.LogState,
+                            UserId = p.UserId,
                             ScenePath = p.ScenePath
                         };
             var models = (await query.ToListAsync()).Select(MapLogDto).ToList();
@@ -904,6 +905,7 @@ namespace WeOnlineApp.BaseSystem.Query
                 catch (Exception ex)
                 {
                     LogHelper.LogError(this, ex);
+                    sceneDto = null;
                 }
 
                 return sceneDto;

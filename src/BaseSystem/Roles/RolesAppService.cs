@@ -183,13 +183,13 @@ namespace WeOnlineApp.BaseSystem.Roles
         public override async Task Update(RoleUpdateDto input)
         {
             var roleType = input.RoleType;
-            if (roleType <= AbpSession.UserType && AbpSession.UserName != "admin" &&
+            var role = await RoleManager.GetRoleByIdAsync(input.Id);
+            if ((roleType <= AbpSession.UserType || role.RoleType <= AbpSession.UserType) && AbpSession.UserName != "admin" &&
                 AbpSession.UserName != "system")
             {
                 ThrowError("NoPermissionUpdateRoleType");
             }
 
-            var role = await RoleManager.GetRoleByIdAsync(input.Id);
             MapToEntity(input, role);
 
             CheckErrors(await RoleManager.UpdateAsync(role));
@@ -201,10 +201,15 @@ namespace WeOnlineApp.BaseSystem.Roles
         [AbpAuthorize(PermissionNames.Pages_SystemMg_RoleMg_Delete)]
         public override async Task Delete(EntityDto<int> input)
         {
-            var role = await RoleManager.FindByIdAsync(input.Id);
+            var role = await RoleManager.GetRoleByIdAsync(input.Id);
             if (role.IsStatic)
             {
                 ThrowError("CanNotDeleteRole");
+            }
+            if (role.RoleType <= AbpSession.UserType && AbpSession.UserName != "admin" &&
+                AbpSession.UserName != "system")
+            {
+                ThrowError("NoPermissionUpdateRoleType");
             }
 
             //清空角色的用户

@@ -116,11 +116,12 @@ namespace WeOnlineApp.BaseSystem.Settings
             if (sessionTenantId.HasValue)
             {
                 // The tenant and user suffix is appended only when the path does not already end
-                // with the tenant id (with or without a trailing slash) and the user is not
-                // "admin"; the result is stored as a user-level setting, so later calls for this
-                // user read the suffixed path. Example: a base of "img" with tenant 3 and user 7
-                // becomes "img/3/7".
-                if (!path.EndsWith(sessionTenantId.ToString()) && !path.EndsWith(sessionTenantId + "/") && AbpSession.UserName != "admin")
+                // with the tenant id (with or without a trailing slash) or with that suffix, and
+                // the user is not "admin"; the result is stored as a user-level setting, so later
+                // calls for this user read the suffixed path. Example: a base of "img" with tenant
+                // 3 and user 7 becomes "img/3/7".
+                if (!path.EndsWith(sessionTenantId.ToString()) && !path.EndsWith(sessionTenantId + "/") &&
+                    !path.EndsWith($"/{sessionTenantId}/{sessionUserId}") && AbpSession.UserName != "admin")
                 {
                     path = string.Format("{0}/{1}/{2}", path, sessionTenantId, sessionUserId);
                     await SettingManager.ChangeSettingForUserAsync(new UserIdentifier(sessionTenantId, sessionUserId), name, path);

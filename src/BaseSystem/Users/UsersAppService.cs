@@ -168,12 +168,22 @@ namespace WeOnlineApp.BaseSystem.Users
                 ThrowError("NoPermissionUpdateUser");
             }
 
+            var isAdmin = AbpSession.UserName == "admin";
             var grantedPermissions = new List<Abp.Authorization.Permission>();
-            if (input.PermissionNames != null && input.PermissionNames.Any())
+            foreach (var p in PermissionManager.GetAllPermissions())
             {
-                grantedPermissions = PermissionManager.GetAllPermissions()
-                    .Where(p => input.PermissionNames.Contains(p.Name))
-                    .ToList();
+                if (isAdmin || await PermissionChecker.IsGrantedAsync(p.Name))
+                {
+                    if (input.PermissionNames != null && input.PermissionNames.Contains(p.Name))
+                    {
+                        grantedPermissions.Add(p);
+                    }
+                }
+                else if (await UserManager.IsGrantedAsync(user.Id, p.Name))
+                {
+                    //当前用户无此权限时保留用户原有授权
+                    grantedPermissions.Add(p);
+                }
             }
 
             await UserManager.SetGrantedPermissionsAsync(user, grantedPermissions);
@@ -363,7 +373,7 @@ namespace WeOnlineApp.BaseSystem.Users
                 user.UserType <= AbpSession.UserType)
                 ThrowError("CanNotDeleteUser");
             await UserManager.DeleteAsync(user);
-            await CacheManager.GetCache("IwbAdminSysUserInfo").RemoveAsync(input.Id.ToString());
+            await CacheManager.GetCache("UserInfoCache").RemoveAsync(input.Id.ToString());
         }
 
         private async Task<string> BindAccount(int? accountType, string accountNo)
