@@ -43,6 +43,8 @@ namespace WeOnlineApp.Tests
             var subName = Unique("<sub&>");
             var sub = await CreateCategoryAsync(admin, top, subName, 7);
             var other = await CreateCategoryAsync(admin, "root", Unique("other"));
+            var rootLevel = await CreateCategoryAsync(admin, null, Unique("rootLevel"));
+            Assert.Equal(rootLevel, _host.Sql("SELECT CategoryPath FROM SubjectCategoryInfo WHERE Id = @p0", rootLevel));
             Assert.StartsWith("COM", top);
             Assert.Equal("root," + top, _host.Sql("SELECT CategoryPath FROM SubjectCategoryInfo WHERE Id = @p0", top));
             Assert.Equal($"root,{top},{sub}", _host.Sql("SELECT CategoryPath FROM SubjectCategoryInfo WHERE Id = @p0", sub));
@@ -159,13 +161,15 @@ namespace WeOnlineApp.Tests
             var children = Ok(await Call(admin, "question/getChildAnswer", new { answerNo = ids[0] }))["result"];
             Assert.Equal((string)reply["id"], (string)children.Single()["id"]);
             var page = Ok(await Call(admin, "question/getChildAnswer", new { questionNo = no, skip = 1, take = 2 }))["result"];
-            Assert.Equal(new[] { ids[5], ids[4] }, page.Select(a => (string)a["id"]));
+            Assert.Equal(new[] { ids[4], ids[3] }, page.Select(a => (string)a["id"]));
 
             Ok(await Call(admin, "question/selectAnswer", new { id = no, answerNo = ids[2] }));
             Assert.Equal(2L, Number("SELECT QuestionState FROM QuestionInfo WHERE Id = @p0", no));
             Assert.Equal(ids[2], _host.Sql("SELECT AnswerNo FROM QuestionInfo WHERE Id = @p0", no));
             Assert.NotNull(_host.Sql("SELECT AnswerDateTime FROM QuestionInfo WHERE Id = @p0", no));
             Assert.Equal(2L, Number("SELECT AnswerState FROM QuestionAnswerInfo WHERE Id = @p0", ids[2]));
+            Refused(await Call(await _host.SignInNewUserAsync(), "question/selectAnswer", new { id = no, answerNo = ids[1] }), "只能采纳自己提出的问题");
+            Assert.Equal(ids[2], _host.Sql("SELECT AnswerNo FROM QuestionInfo WHERE Id = @p0", no));
             Refused(await Call(admin, "question/selectAnswer", new { id = "nope", answerNo = ids[2] }), "未查询到问题");
             Refused(await Call(admin, "question/selectAnswer", new { id = no, answerNo = "nope" }), "未查询到答疑");
         }

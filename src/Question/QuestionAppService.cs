@@ -174,7 +174,7 @@ namespace WeOnlineApp.Question
                 Title = a.Title,
                 QuestionState = a.QuestionState,
                 AnswerDateTime = a.AnswerDateTime,
-                IsFavorite = false,
+                IsFavorite = a.Favorites.Count(s => s.UserId == AbpSession.UserId) > 0,
                 SubjectCategoryNo = a.SubjectCategoryNo,
                 SubjectCategoryName = a.SubjectCategory.CategoryName,
                 CampName = a.Camp.Name
@@ -348,7 +348,7 @@ namespace WeOnlineApp.Question
             }
             else
             {
-                query = query.Where(a => a.QuestionNo == input.QuestionNo);
+                query = query.Where(a => a.QuestionNo == input.QuestionNo && a.AnswerNo == null);
             }
             query = query.OrderByDescending(a => a.AnswerState).ThenByDescending(a => a.Id)
                 .Skip(input.Skip ?? 0).Take(input.Take ?? 5);
@@ -413,7 +413,7 @@ namespace WeOnlineApp.Question
                 CheckErrors("未查询到问题！");
                 return;
             }
-            if (input.IsFavorite)
+            if (input.IsFavorite && await QfRepository.CountAsync(a => a.QuestionNo == entity.Id && a.UserId == AbpSession.UserId) == 0)
             {
                 await QfRepository.InsertAsync(new QuestionFavoriteInfo()
                 {
@@ -421,7 +421,7 @@ namespace WeOnlineApp.Question
                     UserId = AbpSession.UserId.GetValueOrDefault()
                 });
             }
-            else
+            else if (!input.IsFavorite)
             {
                 await QfRepository.DeleteAsync(a => a.QuestionNo == entity.Id && a.UserId == AbpSession.UserId);
             }
@@ -440,6 +440,11 @@ namespace WeOnlineApp.Question
             if (entity == null)
             {
                 CheckErrors("未查询到问题！");
+                return;
+            }
+            if (entity.CreatorUserId != AbpSession.UserId)
+            {
+                CheckErrors("只能采纳自己提出的问题的答疑！");
                 return;
             }
             var answer = await QaRepository.FirstOrDefaultAsync(a => a.Id == input.AnswerNo);

@@ -89,13 +89,13 @@ namespace WeOnlineApp.Basic.SubjectCategory
             // The Id must be set before the path is built, because the path ends with it.
             input.Id = AppGuidManager.GetNextRecordId(DataLibType.CommonType);
 
-            // Loads the parent by ParentNo. A missing parent yields null, and the next line then
-            // throws.
+            // Loads the parent by ParentNo. A missing parent yields null, and the category is then
+            // a root whose path is its own Id.
             var parent = await GetEntityById(input.ParentNo);
 
             // The path is the parent's path plus this Id, comma-separated. Example: parent "a,b"
             // and Id "c" give "a,b,c".
-            input.CategoryPath = parent.CategoryPath + "," + input.Id;
+            input.CategoryPath = (parent == null ? "" : parent.CategoryPath + ",") + input.Id;
 
             await base.CreateEntity(input, true);
         }
