@@ -127,6 +127,8 @@ namespace WeOnlineApp.Tests
 
             Ok(await CallAsync(creator, "campPlay/updateLog", new { id = draft, text = "hold the line" }));
             Assert.Equal("hold the line", _host.Sql("SELECT LogMessage FROM CampPlayLogInfo WHERE Id = @p0", draft));
+            Ok(await CallAsync(await _host.SignInNewUserAsync(), "campPlay/updateLog", new { id = draft, text = "not mine" }));
+            Assert.Equal("hold the line", _host.Sql("SELECT LogMessage FROM CampPlayLogInfo WHERE Id = @p0", draft));
         }
 
         [Fact]
@@ -156,8 +158,13 @@ namespace WeOnlineApp.Tests
             Assert.Equal("again", (string)Next(chats)["Msg"]);
             Assert.Equal(2L, _host.Sql("SELECT COUNT(*) FROM CampPlayLogInfo WHERE PlayNo = @p0 AND LogType = 4 AND LogCommand = '聊天信息'", id));
 
+            var outsider = await _host.SignInNewUserAsync();
             foreach (var method in new[] { "chat", "sendChatMessage" })
+            {
                 Refused(await CallAsync(creator, "campPlay/" + method, new { id = "NO-SUCH-PLAY", msg = "x" }), "未查询编号为【NO-SUCH-PLAY】到演练");
+                Refused(await CallAsync(outsider, "campPlay/" + method, new { id, msg = "x" }), "您还未加入到演练");
+            }
+            Assert.Equal(2L, _host.Sql("SELECT COUNT(*) FROM CampPlayLogInfo WHERE PlayNo = @p0 AND LogType = 4", id));
         }
 
         [Fact]

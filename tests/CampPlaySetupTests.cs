@@ -62,7 +62,8 @@ namespace WeOnlineApp.Tests
             var page = await Result(CallAsync(creator, "campPlay/getAll", new { skipCount = 0, maxResultCount = 1000 }));
             Assert.Contains(page["items"], i => (string)i["id"] == id);
             Assert.True((int)page["totalCount"] >= page["items"].Count());
-            Assert.Contains(id, (string)await Result(CallAsync(creator, "campPlay/getSelectStr")));
+            _host.Sql("UPDATE CampPlayInfo SET Name = @p0 WHERE Id = @p1", "<b>" + id, id);
+            Assert.Contains($"<option value=\"{id}\">&lt;b&gt;{id}</option>", (string)await Result(CallAsync(creator, "campPlay/getSelectStr")));
             Assert.Contains(await Result(CallAsync(creator, "campPlay/getSelectList")), i => (string)i["value"] == id);
 
             await Result(CallAsync(creator, "campPlay/update", new { id, name = "renamed " + id, campNo = (string)dto["campNo"], playModel = 2, invitationCode = code, playState = 1 }));

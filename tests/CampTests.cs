@@ -101,10 +101,10 @@ namespace WeOnlineApp.Tests
             var no = await _host.CreateCampAsync(admin);
             foreach (var (attach, key) in new[] { (no + "A1", no + "-1"), (no + "A2", no + "-2"), (no + "A3", "other-" + no) })
                 _host.Sql("INSERT INTO SysAttachFile (AttachNo, TableName, ColumnName, SourceKey, FileTitle, FileName, FilePath, FileExt, FileType, CreationTime) " +
-                          "VALUES (@p0, 'Train', 'Camp', @p1, @p2, 'f', '/Upload/f.png', 'png', 'image', '2026-01-01 00:00:00')", attach, key, "title " + attach);
+                          "VALUES (@p0, 'Train', 'Camp', @p1, @p2, 'f', '/Upload/f.png', 'png', 'image', '2026-01-01 00:00:00')", attach, key, "<b>title " + attach);
 
             var options = (string)await Result(HostFixture.CallAsync(admin, "camp/getAttachSelectStr", new { no }));
-            Assert.Contains($"<option value=\"{no}A1\" >title {no}A1</option>", options);
+            Assert.Contains($"<option value=\"{no}A1\" >&lt;b&gt;title {no}A1</option>", options);
             Assert.DoesNotContain(no + "A3", options);
             var files = await Result(HostFixture.CallAsync(admin, "camp/getAttachFiles", new { no, maxResultCount = 10 }));
             Assert.Equal(2, (int)files["totalCount"]);
@@ -118,6 +118,7 @@ namespace WeOnlineApp.Tests
             Assert.Equal(3, (int)scenes["totalCount"]);
             Assert.Equal(new[] { "S001", "S002" }, scenes["items"].Select(s => (string)s["sceneNo"]));
             Assert.Equal(new[] { no + "A1", no + "A2" }, scenes["items"][0]["attachInfos"].Select(a => (string)a["attachNo"]));
+            Assert.Equal(1, (int)(await Result(HostFixture.CallAsync(admin, "camp/getSceneAttaches", new { no, keyField = "Id", keyWords = "S002", skipCount = 0, maxResultCount = 2 })))["totalCount"]);
 
             Refused(await HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A2" }));
             await Result(HostFixture.CallAsync(admin, "camp/deleteAttach", new { no = no + "A3" }));
@@ -154,11 +155,12 @@ namespace WeOnlineApp.Tests
         {
             var admin = await _host.SignInAsync();
             var no = await _host.CreateCampAsync(admin);
-            var name = (string)_host.Sql("SELECT Name FROM CampInfo WHERE Id = @p0", no);
+            var name = "<b>" + no;
+            _host.Sql("UPDATE CampInfo SET Name = @p0 WHERE Id = @p1", name, no);
 
             var list = await Result(HostFixture.CallAsync(admin, "camp/getSelectList"));
             Assert.Contains(list, i => (string)i["value"] == no && (string)i["text"] == name);
-            Assert.Contains($"<option value=\"{no}\">{name}</option>", (string)await Result(HostFixture.CallAsync(admin, "camp/getSelectStr")));
+            Assert.Contains($"<option value=\"{no}\">&lt;b&gt;{no}</option>", (string)await Result(HostFixture.CallAsync(admin, "camp/getSelectStr")));
         }
     }
 }

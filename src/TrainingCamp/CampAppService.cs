@@ -76,7 +76,7 @@ namespace WeOnlineApp.TrainingCamp
             var menu = "<option value=\"\" selected>请选择...</option>";
             foreach (var item in list)
             {
-                menu += $"<option value=\"{item.Id}\">{item.Name}</option>";
+                menu += $"<option value=\"{System.Net.WebUtility.HtmlEncode(item.Id)}\">{System.Net.WebUtility.HtmlEncode(item.Name)}</option>";
             }
             return menu;
         }
@@ -110,7 +110,7 @@ namespace WeOnlineApp.TrainingCamp
             {
                 foreach (var attach in attachList)
                 {
-                    menu += $"<option value=\"{attach.AttachNo}\" >{attach.FileTitle}</option>";
+                    menu += $"<option value=\"{System.Net.WebUtility.HtmlEncode(attach.AttachNo)}\" >{System.Net.WebUtility.HtmlEncode(attach.FileTitle)}</option>";
                 }
             }
             return menu;
@@ -363,10 +363,10 @@ namespace WeOnlineApp.TrainingCamp
             //5 对场景数量进行分页
             //这里进行了去重，场景中可能会有重名的情景
             var scenes = GetPackageDetail(entity.PackageNo).Scenes.IwbDistinct(a => a.Id).ToList();
-            var totalCount = scenes.Count;
             var queryScene = scenes.AsQueryable();
             //条件过滤
             scenes = ApplyFilter(queryScene, input).ToList();
+            var totalCount = scenes.Count;
             //分页
             scenes = scenes.OrderBy(a => a.Id).Skip(input.SkipCount).Take(input.MaxResultCount).ToList();
 

@@ -210,7 +210,7 @@ namespace WeOnlineApp.TrainingCampPlay
         [DisableAuditing]
         public async Task UpdateLog(UpdateLogDto input)
         {
-            var play = await PlRepository.FirstOrDefaultAsync(a => a.Id == input.Id);
+            var play = await PlRepository.FirstOrDefaultAsync(a => a.Id == input.Id && a.UserId == AbpSession.UserId);
             if (play != null)
             {
                 play.LogMessage = input.Text;
@@ -230,6 +230,11 @@ namespace WeOnlineApp.TrainingCampPlay
             if (play == null)
             {
                 CheckErrors($"未查询编号为【{input.Id}】到演练！");
+                return;
+            }
+            if (await PuRepository.CountAsync(a => a.PlayNo == play.Id && a.PlayUserId == AbpSession.UserId) == 0)
+            {
+                CheckErrors("您还未加入到演练！");
                 return;
             }
             //将情景讨论信息保存到日志表

@@ -110,6 +110,11 @@ namespace WeOnlineApp.TrainingCampPlay
 				CheckErrors($"未查询编号为【{input.Id}】到演练！");
 				return;
 			}
+			if (await PuRepository.CountAsync(a => a.PlayNo == play.Id && a.PlayUserId == AbpSession.UserId) == 0)
+			{
+				CheckErrors("您还未加入到演练！");
+				return;
+			}
 
 			var logInfo = new CampPlayLogInfo()
 			{

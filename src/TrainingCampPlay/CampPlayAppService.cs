@@ -104,7 +104,7 @@ namespace WeOnlineApp.TrainingCampPlay
             var str = "<option value=\"\" selected>请选择...</option>";
             foreach (var entity in entities)
             {
-                str += "<option value=\"" + entity.Id + "\">" + entity.Name + "</option>";
+                str += "<option value=\"" + System.Net.WebUtility.HtmlEncode(entity.Id) + "\">" + System.Net.WebUtility.HtmlEncode(entity.Name) + "</option>";
             }
             return str;
         }
