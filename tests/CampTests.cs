@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -15,8 +16,8 @@ namespace WeOnlineApp.Tests
         public CampTests(HostFixture host) => _host = host;
 
         // A POST binds a plain string from the query string.
-        private static Task<JObject> CheckAttach(System.Net.Http.HttpClient admin, string no) =>
-            HostFixture.SendAsync(admin, System.Net.Http.HttpMethod.Post, "/api/services/app/camp/checkAttach?no=" + no, null);
+        private static Task<JObject> CheckAttach(HttpClient admin, string no) =>
+            HostFixture.SendAsync(admin, HttpMethod.Post, "/api/services/app/camp/checkAttach?no=" + no, null);
 
         [Fact]
         public async Task A_camp_is_created_read_listed_updated_and_deleted()
@@ -52,7 +53,7 @@ namespace WeOnlineApp.Tests
             Refused(await HostFixture.CallAsync(admin, "camp/changeState", new { id = fresh, campState = 2 }), "能力标签");
             Assert.Equal(1, Convert.ToInt32(_host.Sql("SELECT CampState FROM CampInfo WHERE Id = @p0", fresh)));
 
-            // every camp method refuses an active or missing camp in one shared check
+            // the methods that load the camp refuse an active or missing one in one shared check
             var active = await _host.CreateActiveCampAsync(admin);
             Refused(await HostFixture.CallAsync(admin, "camp/changeState", new { id = active, campState = 1 }), "已激活");
             Assert.Equal(2, Convert.ToInt32(_host.Sql("SELECT CampState FROM CampInfo WHERE Id = @p0", active)));

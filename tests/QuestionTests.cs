@@ -9,7 +9,7 @@ using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
-    /// <summary>Subject categories, questions and answers (issue 11).</summary>
+    /// <summary>Subject categories, questions and answers.</summary>
     [Collection("host")]
     public class QuestionTests
     {

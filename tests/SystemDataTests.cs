@@ -9,7 +9,7 @@ using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
-    /// <summary>Dictionary states, help texts, the function menu and attachments (issue 10).</summary>
+    /// <summary>Dictionary states, help texts, the function menu and attachments.</summary>
     [Collection("host")]
     public class SystemDataTests
     {
@@ -57,7 +57,6 @@ namespace WeOnlineApp.Tests
             Ok(await HostFixture.CallAsync(other, "states/getDtoById", new { id }));
         }
 
-        /// <summary>A new user of the given roles ("Admin" has every permission), whose user name is not "admin".</summary>
         [Fact]
         public async Task Helps_are_kept_and_listed_by_sequence()
         {

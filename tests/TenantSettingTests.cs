@@ -8,7 +8,7 @@ using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
-    /// <summary>Tenants administration and settings (issue 9).</summary>
+    /// <summary>Tenants administration and settings.</summary>
     [Collection("host")]
     public class TenantSettingTests
     {

@@ -8,7 +8,7 @@ using static WeOnlineApp.Tests.HostFixture;
 
 namespace WeOnlineApp.Tests
 {
-    /// <summary>Users and roles administration, grants and their enforcement (issue 8).</summary>
+    /// <summary>Users and roles administration, grants and their enforcement.</summary>
     [Collection("host")]
     public class UserRoleTests
     {
