@@ -69,7 +69,7 @@ namespace WeOnlineApp.Question
         public override async Task<List<SelectListItem>> GetSelectList()
         {
             //问题信息
-            var tmpBank = await Repository.GetAllListAsync();
+            var questions = await Repository.GetAllListAsync();
             //返回结果
             var tmpR = new List<SelectListItem>()
             {
@@ -82,7 +82,7 @@ namespace WeOnlineApp.Question
             };
 
             //绑定列表
-            foreach (var item in tmpBank)
+            foreach (var item in questions)
             {
                 tmpR.Add(new SelectListItem() { Value = item.Id, Text = item.Title });
             }
@@ -98,9 +98,9 @@ namespace WeOnlineApp.Question
         [DisableAuditing]
         public override async Task<string> GetSelectStr()
         {
-            var tmpBank = await Repository.GetAllListAsync();
+            var questions = await Repository.GetAllListAsync();
             var tmpR = "<option value=\"\" selected>请选择...</option>";
-            foreach (var item in tmpBank)
+            foreach (var item in questions)
             {
                 tmpR += "<option value=\"" + System.Net.WebUtility.HtmlEncode(item.Id) + "\">" + System.Net.WebUtility.HtmlEncode(item.Title) + "</option>";
             }
@@ -285,12 +285,11 @@ namespace WeOnlineApp.Question
                 {
                     if (string.IsNullOrEmpty(item.KeyWords))
                         continue;
-                    object tmpValue = item.KeyWords;
                     tmpParams.Add(new LambdaObject()
                     {
                         FieldType = (LambdaFieldType)item.FieldType,
                         FieldName = item.KeyField,
-                        FieldValue = tmpValue,
+                        FieldValue = item.KeyWords,
                         ExpType = (LambdaExpType)item.ExpType
                     });
                 }
@@ -375,7 +374,7 @@ namespace WeOnlineApp.Question
         private User QueryUserInfo(long? id)
         {
             return CacheManager.GetCache("UserInfoCache").Get($"{id}", () =>
-             UserRepository.FirstOrDefault(a => a.Id == id) ?? null);
+             UserRepository.FirstOrDefault(a => a.Id == id));
         }
 
 

@@ -186,7 +186,7 @@ namespace WeOnlineApp.TrainingCamp
             query = ApplySorting(query, input);
             //数据分页
             query = ApplyPaging(query, input);
-            var campDto = query.Select(a => new CampDto
+            var dtoQuery = query.Select(a => new CampDto
             {
                 Id = a.Id,
                 Name = a.Name,
@@ -201,7 +201,7 @@ namespace WeOnlineApp.TrainingCamp
                 SubjectPoint = a.SubjectPoint,
                 SubjectType = a.SubjectType
             });
-            var list = await AsyncQueryableExecuter.ToListAsync(campDto);
+            var list = await AsyncQueryableExecuter.ToListAsync(dtoQuery);
             return new PagedResultDto<CampDto>(totalCount, list);
         }
 
@@ -363,9 +363,8 @@ namespace WeOnlineApp.TrainingCamp
             //5 对场景数量进行分页
             //这里进行了去重，场景中可能会有重名的情景
             var scenes = GetPackageDetail(entity.PackageNo).Scenes.IwbDistinct(a => a.Id).ToList();
-            var queryScene = scenes.AsQueryable();
             //条件过滤
-            scenes = ApplyFilter(queryScene, input).ToList();
+            scenes = ApplyFilter(scenes.AsQueryable(), input).ToList();
             var totalCount = scenes.Count;
             //分页
             scenes = scenes.OrderBy(a => a.Id).Skip(input.SkipCount).Take(input.MaxResultCount).ToList();
@@ -455,11 +454,10 @@ namespace WeOnlineApp.TrainingCamp
             var entity = await CheckEntity(no);
 
             //2.1 获取已经配置的标签
-            var tagNos = entity.EvalBehaviorTags;
             var dto = new CampTagDto
             {
                 CampNo = no,
-                BehaviorTagNos = tagNos
+                BehaviorTagNos = entity.EvalBehaviorTags
             };
 
             //3 获取方案包的详细信息

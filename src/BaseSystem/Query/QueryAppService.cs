@@ -41,7 +41,7 @@ namespace WeOnlineApp.BaseSystem.Query
     [DisableAuditing]
     public class QueryAppService : IwbAppServiceBase, IQueryAppService
     {
-        #region Construtors
+        #region Constructors
         public QueryAppService(
             IRepository<User, long> userRepository,
             IRepository<CampInfo, string> campRepository,
@@ -138,14 +138,14 @@ namespace WeOnlineApp.BaseSystem.Query
         [DisableAuditing]
         public async Task<List<SelectListItem>> GetCategorySelectList()
         {
-            var cs = await ScRepository.GetAllListAsync(a => a.ParentNo != null);
+            var categories = await ScRepository.GetAllListAsync(a => a.ParentNo != null);
             var list = new List<SelectListItem>
             {
                 new SelectListItem { Text =  "请选择课程类别...", Value=  "", Selected = true }
             };
-            foreach (var c in cs)
+            foreach (var category in categories)
             {
-                list.Add(new SelectListItem { Value = c.Id, Text = c.CategoryName });
+                list.Add(new SelectListItem { Value = category.Id, Text = category.CategoryName });
             }
 
             return list;
@@ -160,15 +160,15 @@ namespace WeOnlineApp.BaseSystem.Query
         [DisableAuditing]
         public async Task<string> GetCategorySelectStr()
         {
-            var cs = await ScRepository.GetAllListAsync();
+            var categories = await ScRepository.GetAllListAsync();
             var retStr = "";
-            var includeRootCate = cs.FirstOrDefault(a => a.ParentNo == null)?.Id ?? "";
-            foreach (var c in cs)
+            var rootCategoryNo = categories.FirstOrDefault(a => a.ParentNo == null)?.Id ?? "";
+            foreach (var category in categories)
             {
-                var text = c.CategoryName;
-                var parent = c.ParentNo;
-                var value = c.Id;
-                if (c.ParentNo == null)
+                var text = category.CategoryName;
+                var parent = category.ParentNo;
+                var value = category.Id;
+                if (category.ParentNo == null)
                 {
                     parent = "0";
                     value = "";
@@ -176,7 +176,7 @@ namespace WeOnlineApp.BaseSystem.Query
                 }
                 else
                 {
-                    if (c.ParentNo == includeRootCate)
+                    if (category.ParentNo == rootCategoryNo)
                     {
                         parent = "";
                     }
@@ -195,14 +195,14 @@ namespace WeOnlineApp.BaseSystem.Query
         [DisableAuditing]
         public async Task<List<SelectListItem>> GetUserSelectList()
         {
-            var cs = await UserRepository.GetAllListAsync();
+            var users = await UserRepository.GetAllListAsync();
             var list = new List<SelectListItem>
             {
                 new SelectListItem { Text =  "请选择用户...", Value=  "", Selected = true }
             };
-            foreach (var c in cs)
+            foreach (var user in users)
             {
-                list.Add(new SelectListItem { Value = c.Id.ToString() ?? "", Text = c.Name });
+                list.Add(new SelectListItem { Value = user.Id.ToString(), Text = user.Name });
             }
 
             return list;
@@ -217,11 +217,11 @@ namespace WeOnlineApp.BaseSystem.Query
         [DisableAuditing]
         public async Task<string> GetUserSelectStr()
         {
-            var cs = await UserRepository.GetAllListAsync();
+            var users = await UserRepository.GetAllListAsync();
             var retStr = "<option  value=\"\" selected >请选择用户...</option>";
-            foreach (var c in cs)
+            foreach (var user in users)
             {
-                retStr += $"<option  value=\"{c.Id}\"  >{WebUtility.HtmlEncode(c.Name)}</option>";
+                retStr += $"<option  value=\"{user.Id}\"  >{WebUtility.HtmlEncode(user.Name)}</option>";
             }
             return retStr;
         }
@@ -266,11 +266,11 @@ namespace WeOnlineApp.BaseSystem.Query
         /// </summary>
         public async Task<string> GetCanUseCampSelectStr()
         {
-            var cs = await CampRepository.GetAllListAsync(a=>a.CampState == 2);
+            var camps = await CampRepository.GetAllListAsync(a=>a.CampState == 2);
             var retStr = "<option  value=\"\" selected >请选择演练培训营...</option>";
-            foreach (var c in cs)
+            foreach (var camp in camps)
             {
-                retStr += "<option  value=\"" + WebUtility.HtmlEncode(c.Id) + "\"  >" + WebUtility.HtmlEncode(c.Name) + "</option>";
+                retStr += "<option  value=\"" + WebUtility.HtmlEncode(camp.Id) + "\"  >" + WebUtility.HtmlEncode(camp.Name) + "</option>";
             }
             return retStr;
         }
@@ -284,11 +284,11 @@ namespace WeOnlineApp.BaseSystem.Query
         /// <param name="states"></param>
         public async Task<string> GetCampSelectStr(params int[] states)
         {
-            var cs = await CampRepository.GetAllListAsync(a => states.Contains(a.CampState));
+            var camps = await CampRepository.GetAllListAsync(a => states.Contains(a.CampState));
             var retStr = "<option  value=\"\" selected >请选择演练培训营...</option>";
-            foreach (var c in cs)
+            foreach (var camp in camps)
             {
-                retStr += "<option  value=\"" + WebUtility.HtmlEncode(c.Id) + "\"  >" + WebUtility.HtmlEncode(c.Name) + "</option>";
+                retStr += "<option  value=\"" + WebUtility.HtmlEncode(camp.Id) + "\"  >" + WebUtility.HtmlEncode(camp.Name) + "</option>";
             }
             return retStr;
         }
@@ -326,11 +326,7 @@ namespace WeOnlineApp.BaseSystem.Query
         [DisableAuditing]
         private User QueryUserInfo(long id)
         {
-            return CacheManager.GetCache("UserInfoCache").Get($"{id}", () =>
-            {
-                var suser = UserRepository.FirstOrDefault(a => a.Id == id);
-                return suser;
-            });
+            return CacheManager.GetCache("UserInfoCache").Get($"{id}", () => UserRepository.FirstOrDefault(a => a.Id == id));
         }
         #endregion
 
@@ -414,7 +410,7 @@ namespace WeOnlineApp.BaseSystem.Query
         public async Task<List<PlayDto>> QueryCanJoinCamp()
         {
             var query = from p in PlayRepository.GetAllIncluding(a => a.CampInfo)
-                        .Where(a => a.PlayModel == 2 && a.PlayState == 1)
+                        .Where(a => a.PlayModel == 2 && a.PlayState == (int)PlayStateType.Ready)
                         select new PlayDto
                         {
                             Id = p.Id,
@@ -608,8 +604,7 @@ namespace WeOnlineApp.BaseSystem.Query
         [DisableAuditing]
         public async Task<PackageDataNode> GetPlayRunningInfo(string no)
         {
-            var group = await CacheMangerEx.GetGroupRunningInfoAsync(CacheManager, no, PlayRepository);
-            return group;
+            return await CacheMangerEx.GetGroupRunningInfoAsync(CacheManager, no, PlayRepository);
         }
         #endregion
 
@@ -624,7 +619,7 @@ namespace WeOnlineApp.BaseSystem.Query
                 return null;
             }
             var query = from p in PlRepository.GetAll()
-                            .Where(a => a.PlayNo == no && a.LogType == 2 && a.RoundIndex == playInfo.RoundIndex && (a.LogState ==1 || a.LogState ==2 || a.LogState ==5))
+                            .Where(a => a.PlayNo == no && a.LogType == (int)CampPlayLogType.RoleCmd && a.RoundIndex == playInfo.RoundIndex && (a.LogState == (int)LogStateType.Draft || a.LogState == (int)LogStateType.Submit || a.LogState == (int)LogStateType.SubmitTimer))
                         orderby p.Id descending
                         select new PlayRoleLogDto
                         {
@@ -636,8 +631,7 @@ namespace WeOnlineApp.BaseSystem.Query
                             UserId = p.UserId,
                             ScenePath = p.ScenePath
                         };
-            var models = (await query.ToListAsync()).Select(MapLogDto).ToList();
-            return models;
+            return (await query.ToListAsync()).Select(MapLogDto).ToList();
         }
         public async Task<List<PlayRoleLogDto>> GetPlayLogs(string no)
         {
@@ -648,7 +642,7 @@ namespace WeOnlineApp.BaseSystem.Query
                 return null;
             }
             var query = from p in PlRepository.GetAll()
-                            .Where(a => a.PlayNo == no && a.LogType == 2)
+                            .Where(a => a.PlayNo == no && a.LogType == (int)CampPlayLogType.RoleCmd)
                         orderby p.Id descending
                         select new PlayRoleLogDto
                         {
@@ -660,8 +654,7 @@ namespace WeOnlineApp.BaseSystem.Query
                             UserId = p.UserId,
                             ScenePath = p.ScenePath
                         };
-            var models = (await query.ToListAsync()).Select(MapLogDto).ToList();
-            return models;
+            return (await query.ToListAsync()).Select(MapLogDto).ToList();
         }
         public async Task<List<PlayRoleLogDto>> GetPlayChats(string no)
         {
@@ -672,7 +665,7 @@ namespace WeOnlineApp.BaseSystem.Query
                 return null;
             }
             var query = from p in PlRepository.GetAll()
-                            .Where(a => a.PlayNo == no && a.LogType == 4 && a.LogCommand == "聊天信息")
+                            .Where(a => a.PlayNo == no && a.LogType == (int)CampPlayLogType.Chat && a.LogCommand == "聊天信息")
                         orderby p.CreationTime
                         select new PlayRoleLogDto
                         {
@@ -685,8 +678,7 @@ namespace WeOnlineApp.BaseSystem.Query
                             UserName = p.UserName,
                             LogDate = p.CreationTime
                         };
-            var models = (await query.ToListAsync()).Select(MapLogDto).ToList();
-            return models;
+            return (await query.ToListAsync()).Select(MapLogDto).ToList();
         }
         #endregion
         #region GetPlayScenes 
@@ -779,10 +771,10 @@ namespace WeOnlineApp.BaseSystem.Query
 
                 }
             }
-            var nextnode = node.Children?.FirstOrDefault(a => a.IsStart);
-            if (nextnode != null)
+            var nextNode = node.Children?.FirstOrDefault(a => a.IsStart);
+            if (nextNode != null)
             {
-                list = await GetSceneFromNode(list, nextnode, playNo, campNo);
+                list = await GetSceneFromNode(list, nextNode, playNo, campNo);
             }
             return list;
 
@@ -820,8 +812,7 @@ namespace WeOnlineApp.BaseSystem.Query
                                 }
                             }
                             dto.GuideInfos = list;
-                            var attaches = await CacheMangerEx.GetSceneAttaches(CacheManager, campNo, runScene.Id, SceneMapRepository, AttachRepository);
-                            dto.Attaches = attaches;
+                            dto.Attaches = await CacheMangerEx.GetSceneAttaches(CacheManager, campNo, runScene.Id, SceneMapRepository, AttachRepository);
                             return dto;
                         }
                     }
@@ -899,8 +890,7 @@ namespace WeOnlineApp.BaseSystem.Query
                         }
                     }
                     sceneDto.GuideInfos = list;
-                    var attaches = await CacheMangerEx.GetSceneAttaches(CacheManager, playCampNo, scene.Id, SceneMapRepository, AttachRepository);
-                    sceneDto.Attaches = attaches;
+                    sceneDto.Attaches = await CacheMangerEx.GetSceneAttaches(CacheManager, playCampNo, scene.Id, SceneMapRepository, AttachRepository);
                 }
                 catch (Exception ex)
                 {
@@ -927,9 +917,9 @@ namespace WeOnlineApp.BaseSystem.Query
                 var dataNode = await CacheMangerEx.GetGroupRunningInfoAsync(CacheManager, no, PlayRepository);
 
                 dataScene = dataNode?.RunSceneInfos.FirstOrDefault(a => a.Path == scene.Path);
-                var s = 300 - i * 50;
-                s = (s > 0) ? s : 50;
-                Thread.Sleep(s);
+                var waitMs = 300 - i * 50;
+                waitMs = (waitMs > 0) ? waitMs : 50;
+                Thread.Sleep(waitMs);
             }
             return dataScene;
         }
@@ -1004,13 +994,13 @@ namespace WeOnlineApp.BaseSystem.Query
                 input.Id = IwbConsts.SubjectCategoryRootNo;
                 LogHelper.LogDebug(this, input.Id);
             }
-            var jtrs = new List<JsTreeDto>();
-            var jcs = await ScRepository.GetAllListAsync(a => a.ParentNo == input.Id);
-            if (jcs.Any())
+            var treeNodes = new List<JsTreeDto>();
+            var childCategories = await ScRepository.GetAllListAsync(a => a.ParentNo == input.Id);
+            if (childCategories.Any())
             {
-                foreach (var child in jcs)
+                foreach (var child in childCategories)
                 {
-                    jtrs.Add(new JsTreeDto
+                    treeNodes.Add(new JsTreeDto
                     {
                         Id = child.Id,
                         Text = child.CategoryName,
@@ -1018,7 +1008,7 @@ namespace WeOnlineApp.BaseSystem.Query
                     });
                 }
             }
-            return jtrs;
+            return treeNodes;
 
         }
         #endregion

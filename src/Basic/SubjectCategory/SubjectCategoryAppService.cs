@@ -48,18 +48,18 @@ namespace WeOnlineApp.Basic.SubjectCategory
 
             // The placeholder has an empty value and comes first, so when nothing is chosen an
             // empty string is posted.
-            var sl = new List<SelectListItem>() { new SelectListItem() { Text = "请选择...", Value = "", Selected = true } };
+            var selectList = new List<SelectListItem>() { new SelectListItem() { Text = "请选择...", Value = "", Selected = true } };
 
             foreach (var item in list)
             {
-                sl.Add(new SelectListItem()
+                selectList.Add(new SelectListItem()
                 {
                     Value = item.Id,
                     Text = item.CategoryName
                 });
             }
 
-            return sl;
+            return selectList;
         }
 
         [DisableAuditing]
@@ -69,14 +69,14 @@ namespace WeOnlineApp.Basic.SubjectCategory
 
             // Builds raw HTML, so Id and name are HTML-encoded to keep them from breaking the
             // markup. Keep the encoding on any new fields.
-            string ss = "<option value=\"\" selected>请选择...</option>";
+            string menu = "<option value=\"\" selected>请选择...</option>";
 
             foreach (var item in list)
             {
-                ss += "<option value=\"" + WebUtility.HtmlEncode(item.Id) + "\">" + WebUtility.HtmlEncode(item.CategoryName) + "</option>";
+                menu += "<option value=\"" + WebUtility.HtmlEncode(item.Id) + "\">" + WebUtility.HtmlEncode(item.CategoryName) + "</option>";
             }
 
-            return ss;
+            return menu;
         }
 
         /// <summary>
