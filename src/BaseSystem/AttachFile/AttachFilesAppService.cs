@@ -44,7 +44,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
             {
                 new SelectListItem() { Text = "请选择...", Value = "", Selected = true }
             };
-            foreach (SysAttachFileBase info in lst)
+            foreach (var info in lst)
             {
                 lstInfo.Add(new SelectListItem() { Text = info.FileTitle, Value = info.AttachNo });
             }
@@ -59,7 +59,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
             // Same placeholder as the list form, written as markup for direct insertion into a
             // select element.
             string str = "<option value=\"\" selected>请选择...</option>";
-            foreach (SysAttachFileBase info in lst)
+            foreach (var info in lst)
             {
                 // Both values are HTML-encoded so quotes or angle brackets in stored text cannot
                 // break the option markup.
@@ -78,7 +78,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
             {
                 new SelectListItem() { Text = "请选择...", Value = "", Selected = true }
             };
-            foreach (SysAttachFileBase info in lst)
+            foreach (var info in lst)
             {
                 lstInfo.Add(new SelectListItem() { Text = info.FileTitle, Value = info.AttachNo });
             }
@@ -91,7 +91,7 @@ namespace WeOnlineApp.BaseSystem.AttachFile
             List<SysAttachFile> lst = await Repository.GetAllListAsync(a => a.TableName == tableName && a.ColumnName == colName);
 
             string str = "<option value=\"\" selected>请选择...</option>";
-            foreach (SysAttachFileBase info in lst)
+            foreach (var info in lst)
             {
                 str += "<option value=\"" + WebUtility.HtmlEncode(info.AttachNo) + "\">" + WebUtility.HtmlEncode(info.FileTitle) + "</option>";
             }
@@ -106,10 +106,9 @@ namespace WeOnlineApp.BaseSystem.AttachFile
         public async Task FileUpload(AttachFileCreateDto input)
         {
             // 获取附件编号
-            string strNo = await AppGuidManager.GetNextRecordIdAsync(DataLibType.Bas);
             // The number is issued here and overwrites any AttachNo sent by the caller before the
             // manager stores the file.
-            input.AttachNo = strNo;
+            input.AttachNo = await AppGuidManager.GetNextRecordIdAsync(DataLibType.Bas);
 
             await AttachFileManager.FileUpload(input);
         }
@@ -137,10 +136,10 @@ namespace WeOnlineApp.BaseSystem.AttachFile
         {
             // This is null when no row matches. Without an ordering, which of several matches
             // comes back is not fixed.
-            SysAttachFile lst = await Repository.FirstOrDefaultAsync(a => a.TableName == input.TableName
+            SysAttachFile attachFile = await Repository.FirstOrDefaultAsync(a => a.TableName == input.TableName
                 && a.ColumnName == input.ColName && a.SourceKey == input.Key);
 
-            return MapToEntityDto(lst);
+            return MapToEntityDto(attachFile);
         }
 
         /// <summary>

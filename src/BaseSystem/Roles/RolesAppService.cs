@@ -71,11 +71,10 @@ namespace WeOnlineApp.BaseSystem.Roles
         public async Task<List<SelectListItem>> GetRoleTypeSelect()
         {
             var sList = new List<SelectListItem>();
-            var state = await StatesManager.GetStateListAsync("SysRole", "RoleType");
-            foreach (var st in state)
+            var states = await StatesManager.GetStateListAsync("SysRole", "RoleType");
+            foreach (var st in states)
             {
-                var result = int.TryParse(st.CodeValue, out var value);
-                if (!result)
+                if (!int.TryParse(st.CodeValue, out var value))
                 {
                     continue;
                 }
@@ -161,8 +160,7 @@ namespace WeOnlineApp.BaseSystem.Roles
         [AbpAuthorize(PermissionNames.Pages_SystemMg_RoleMg_Create)]
         public override async Task Create(RoleCreateDto input)
         {
-            var roleType = input.RoleType;
-            if (roleType <= AbpSession.UserType && AbpSession.UserName != "admin" &&
+            if (input.RoleType <= AbpSession.UserType && AbpSession.UserName != "admin" &&
                 AbpSession.UserName != "system")
             {
                 ThrowError("NoPermissionUpdateRoleType");
@@ -213,10 +211,10 @@ namespace WeOnlineApp.BaseSystem.Roles
             }
 
             //清空角色的用户
-            var userRoles = await GetUsersInRoleAsync(role.NormalizedName);
-            foreach (var user in userRoles)
+            var userIds = await GetUsersInRoleAsync(role.NormalizedName);
+            foreach (var userId in userIds)
             {
-                CheckErrors(await UserManager.RemoveFromRoleAsync(user, role.NormalizedName));
+                CheckErrors(await UserManager.RemoveFromRoleAsync(userId, role.NormalizedName));
             }
             CheckErrors(await RoleManager.DeleteAsync(role));
         }
@@ -298,28 +296,28 @@ namespace WeOnlineApp.BaseSystem.Roles
         /// </summary>
         /// <param name="parentName"></param>
         /// <param name="permissions"></param>
-        /// <param name="userId"></param>
+        /// <param name="roleId"></param>
         /// <returns></returns>
-        private async Task<List<PermissionAuthDto>> GetPermissionTree(string parentName, List<PermissionDto> permissions, int userId)
+        private async Task<List<PermissionAuthDto>> GetPermissionTree(string parentName, List<PermissionDto> permissions, int roleId)
         { 
-            var arrays = permissions.Where(a=>a.Parent?.Name ==parentName).OrderBy(a=>a.Sort).ToList();
+            var children = permissions.Where(a=>a.Parent?.Name ==parentName).OrderBy(a=>a.Sort).ToList();
 
             var list = new List<PermissionAuthDto>();
-            if (arrays.Any())
+            if (children.Any())
             {
-                foreach (var p in arrays)
+                foreach (var p in children)
                 {
                     var fun = await CacheManager.GetCache(CacheName.FunctionCache).GetAsync(p.Name, 
                         ()=> FunRepository.FirstOrDefaultAsync(a => a.PermissionName == p.Name));
                     var temp = new PermissionAuthDto
                     {
                         Name = p.Name,
-                        IsAuth = await RoleManager.IsGrantedAsync(userId, p.Name),
+                        IsAuth = await RoleManager.IsGrantedAsync(roleId, p.Name),
                         PermDisplayName = fun.FunctionName,
                         Sort = fun.Sort,
                         Icon = fun.Icon,
                         IsOpen = fun.Depth<2,
-                        Children = await GetPermissionTree(p.Name, permissions, userId)
+                        Children = await GetPermissionTree(p.Name, permissions, roleId)
                     };
                     list.Add(temp);
                 }

@@ -175,7 +175,7 @@ namespace WeOnlineApp.BaseSystem.Settings
             {
                 // Only the source named "IwbZero" is reloaded; every other localization source
                 // is left as loaded at startup.
-                if (source.Name == "IwbZero")
+                if (source.Name == IwbConsts.LocalizationSourceName)
                 {
                     if (source is IDictionaryBasedLocalizationSource dictionaryBasedSource)
                     {

@@ -31,9 +31,9 @@ namespace WeOnlineApp.BaseSystem.States
         protected async Task<TOut> CreateEntity<TOut, TIn>(TIn input)
             where TIn : IIwbEntityDto<TPrimaryKey>
         {
-            var entityId = await GetEntityById(input.Id.GetValueOrDefault()); //有主键
+            var existing = await GetEntityById(input.Id.GetValueOrDefault()); //有主键
 
-            if (entityId != default)
+            if (existing != default)
             {
                 CheckErrors(L("KeyExist"));
                 return default;
@@ -57,13 +57,13 @@ namespace WeOnlineApp.BaseSystem.States
         [DisableAuditing]
         public virtual async Task<TEntity> GetEntityById(TPrimaryKey id)
         {
-            var dtoL = LambdaHelper.CreatePrimaryKeyExp<TEntity, TPrimaryKey>(id);
-            if (dtoL == null)
+            var predicate = LambdaHelper.CreatePrimaryKeyExp<TEntity, TPrimaryKey>(id);
+            if (predicate == null)
             {
                 CheckErrors(string.Format(L("NoEntity"), id)); 
             }
 
-            return await Repository.FirstOrDefaultAsync(dtoL);
+            return await Repository.FirstOrDefaultAsync(predicate);
         }
 
     }

@@ -141,7 +141,7 @@ namespace WeOnlineApp.BaseSystem.Tenants
         {
             var tenant = ObjectMapper.Map<Tenant>(input);
             // Whatever connection string the caller sent is replaced by the "Default" entry from
-            // Web.config, so every new tenant points at the application's own database.
+            // App.config, so every new tenant points at the application's own database.
             input.ConnectionString = WebConfigurationManager.ConnectionStrings["Default"].ToString();
             // Stored encrypted; an empty string is saved as null rather than as an encrypted empty
             // value.
@@ -155,15 +155,15 @@ namespace WeOnlineApp.BaseSystem.Tenants
             using (CurrentUnitOfWork.SetTenantId(tenant.Id))
             {
                 //Create static roles for new tenant
-                var role = Role.CreateStaticRoles(tenant.Id);
+                var staticRoles = Role.CreateStaticRoles(tenant.Id);
 
-                CheckErrors(await _roleManager.CreateStaticRoles(tenant.Id, role));
+                CheckErrors(await _roleManager.CreateStaticRoles(tenant.Id, staticRoles));
 
                 // Roles must be persisted before permissions can be granted to them.
                 await CurrentUnitOfWork.SaveChangesAsync(); // To get static role ids
 
                 //grant all permissions to admin role
-                var adminRole = _roleManager.Roles.Single(r => r.Name == "Admin");
+                var adminRole = _roleManager.Roles.Single(r => r.Name == Role.AdminRoleName);
 
                 await _roleManager.GrantAllPermissionsAsync(adminRole);
 

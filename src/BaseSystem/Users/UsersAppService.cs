@@ -215,7 +215,7 @@ namespace WeOnlineApp.BaseSystem.Users
             var model = new PermissionAuthDto();
             if (permission != null)
             {
-                var fun = await CacheManager.GetCache("FunctionCache")
+                var fun = await CacheManager.GetCache(CacheName.FunctionCache)
                     .GetAsync(permission.Name, () => FunRepository.FirstOrDefaultAsync(a => a.PermissionName == permission.Name));
                 model.Name = permission.Name;
                 model.IsAuth = await UserManager.IsGrantedAsync(userId, permission.Name);
@@ -237,7 +237,7 @@ namespace WeOnlineApp.BaseSystem.Users
             {
                 foreach (var p in childs)
                 {
-                    var fun = await CacheManager.GetCache("FunctionCache")
+                    var fun = await CacheManager.GetCache(CacheName.FunctionCache)
                         .GetAsync(p.Name, () => FunRepository.FirstOrDefaultAsync(a => a.PermissionName == p.Name));
 
                     var item = new PermissionAuthDto
@@ -272,7 +272,7 @@ namespace WeOnlineApp.BaseSystem.Users
 
             var roleNames = await UserManager.GetRolesAsync(user.Id);
             var model = MapToEntityDto(user);
-            model.Roles = roleNames.Select(ur => ur).ToArray();
+            model.Roles = roleNames.ToArray();
             return model;
         }
 
@@ -301,8 +301,7 @@ namespace WeOnlineApp.BaseSystem.Users
 
         protected override IQueryable<User> ApplySorting(IQueryable<User> query, IwbPagedRequestDto input)
         {
-            query = base.ApplySorting(query, input);
-            return query;
+            return base.ApplySorting(query, input);
         }
 
         [AbpAuthorize(PermissionNames.Pages_SystemMg_UserMg_Create)]
@@ -345,7 +344,7 @@ namespace WeOnlineApp.BaseSystem.Users
 
                 if (input.UserType <= AbpSession.UserType)
                 {
-                    ThrowError("NoPermissionUpdateUserType"); ;
+                    ThrowError("NoPermissionUpdateUserType");
                 }
             }
             var userEntity = await UserManager.GetUserByIdAsync(input.Id);

@@ -20,7 +20,7 @@ namespace WeOnlineApp.BaseSystem.Settings.Dto
         /// <summary>
         /// 值
         /// </summary>
-        [StringLength(2147483647)]
+        [StringLength(int.MaxValue)]
         public virtual string Value { get; set; }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace WeOnlineApp.BaseSystem.Settings.Dto
         /// The limit equals int.MaxValue, so any string length passes; only the length checks on
         /// other properties can reject input.
         /// </summary>
-        [StringLength(2147483647)]
+        [StringLength(int.MaxValue)]
         public virtual string Value { get; set; }
 
         [StringLength(50)]
