@@ -210,11 +210,11 @@ namespace WeOnlineApp.TrainingCampPlay
         [DisableAuditing]
         public async Task UpdateLog(UpdateLogDto input)
         {
-            var play = await PlRepository.FirstOrDefaultAsync(a => a.Id == input.Id && a.UserId == AbpSession.UserId);
-            if (play != null)
+            var log = await PlRepository.FirstOrDefaultAsync(a => a.Id == input.Id && a.UserId == AbpSession.UserId);
+            if (log != null)
             {
-                play.LogMessage = input.Text;
-                await PlRepository.UpdateAsync(play);
+                log.LogMessage = input.Text;
+                await PlRepository.UpdateAsync(log);
             }
         }
 
@@ -358,7 +358,7 @@ namespace WeOnlineApp.TrainingCampPlay
         /// 停止演练
         /// </summary>
         /// <param name="no"></param>
-        /// <param name="type">1=>超时停止;2=>强制中断」</param>
+        /// <param name="type">1=>超时停止;2=>强制中断</param>
         public async Task Stop(String no, int type)
         {
             var entity = await CacheMangerEx.GetPlayInfoAsync(CacheManager, no, Repository);
@@ -379,19 +379,19 @@ namespace WeOnlineApp.TrainingCampPlay
         /// 停止演练
         /// </summary>
         /// <param name="entity">演练记录</param>
-        /// <param name="type">1=>超时停止;2=>强制中断」</param>
+        /// <param name="type">1=>超时停止;2=>强制中断</param>
         private async Task Stop(CampPlayInfo entity, int type)
         {
             //流程结束
             entity.PlayState = type == 1 ? (int)PlayStateType.OverTime : (int)PlayStateType.Interrupt;
             var now = DateTime.Now;
             entity.EndDate = now;
-            entity.TrainingMinute = (decimal)(entity.StartDate.HasValue ? StringHelper.GetTimeSpanMinute(entity.StartDate.Value, now) : 0);
+            entity.TrainingMinute = entity.StartDate.HasValue ? StringHelper.GetTimeSpanMinute(entity.StartDate.Value, now) : 0;
             await Repository.UpdateAsync(entity);
-            var userInfo = await PuRepository.GetAllListAsync(a => a.PlayNo == entity.Id && a.PlayerState == (int)PlayUserStateType.Ready);
-            if (userInfo.Any())
+            var readyUsers = await PuRepository.GetAllListAsync(a => a.PlayNo == entity.Id && a.PlayerState == (int)PlayUserStateType.Ready);
+            if (readyUsers.Any())
             {
-                foreach (var user in userInfo)
+                foreach (var user in readyUsers)
                 {
                     user.PlayerState = type == 2 ? (int)PlayUserStateType.End : (int)PlayUserStateType.OverTime;
                     await PuRepository.UpdateAsync(user);

@@ -45,7 +45,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 PlayNo = play.Id, //演练编号
                 RoundIndex = play.RoundIndex, //当前演练回合
                 LogCommand = cmd, //命令
-                LogState = 1,
+                LogState = (int)LogStateType.Draft,
                 LogMessage = logMsg, //信息
                 RoleName = role, //角色
                 LogType = logType ?? (int)CampPlayLogType.RecordSuccess, //日志类型：默认操作记录
@@ -142,27 +142,27 @@ namespace WeOnlineApp.TrainingCampPlay
                 foreach (var rd in rounds)
                 {
                     var rInfo = new TrainingRoundInfoDto(rd.RoundIndex);
-                    var dd = new TrainingInfoDto($"第{rd.RoundIndex}轮", rd.Id, rd.IsStart);
-                    foreach (var bpi in rd.Children)
+                    var roundItem = new TrainingInfoDto($"第{rd.RoundIndex}轮", rd.Id, rd.IsStart);
+                    foreach (var block in rd.Children)
                     {
-                        foreach (var fw in bpi.Children)
+                        foreach (var flow in block.Children)
                         {
-                            var fs = new TrainingInfoDto($"情景流[{fw.Name}]", fw.Id, fw.IsStart);
+                            var flowItem = new TrainingInfoDto($"情景流[{flow.Name}]", flow.Id, flow.IsStart);
                             //子节点
-                            fs.Children.AddRange(TrainingInfoNodeFrom(fw.Children) ?? new List<TrainingInfoDto>());
-                            dd.Children.Add(fs);
+                            flowItem.Children.AddRange(TrainingInfoNodeFrom(flow.Children) ?? new List<TrainingInfoDto>());
+                            roundItem.Children.Add(flowItem);
                         }
                     }
-                    var scenes = rd.Children.Where(a => a.IsStart).ToList();
-                    foreach (var s in scenes)
+                    var startedBlocks = rd.Children.Where(a => a.IsStart).ToList();
+                    foreach (var block in startedBlocks)
                     {
-                        foreach (var f in s.Children.Where(a => a.IsStart).ToList())
+                        foreach (var flow in block.Children.Where(a => a.IsStart).ToList())
                         {
-                            var fcFlow = FcFlowInfoFrom(f.Children, new FcFlowInfoDto(f.Name));
+                            var fcFlow = FcFlowInfoFrom(flow.Children, new FcFlowInfoDto(flow.Name));
                             rInfo.AddFcFlowInfo(fcFlow);
                         }
                     }
-                    rInfo.Infos.Add(dd);
+                    rInfo.Infos.Add(roundItem);
                     roundInfos.Add(rInfo);
                 }
             }
@@ -172,23 +172,23 @@ namespace WeOnlineApp.TrainingCampPlay
         /// 命令列表转化
         /// </summary>
         /// <param name="nodes"></param>
-        /// <param name="i">深度</param>
+        /// <param name="depth">深度</param>
         /// <returns></returns>
-        private List<TrainingInfoDto> TrainingInfoNodeFrom(List<FlowNodeDataNode> nodes, int i = 0)
+        private List<TrainingInfoDto> TrainingInfoNodeFrom(List<FlowNodeDataNode> nodes, int depth = 0)
         {
-            i++;
+            depth++;
             var children = new List<TrainingInfoDto>();
             if (nodes != null && nodes.Any())
             {
                 foreach (var node in nodes)
                 {
-                    var scenes = string.Join(",", node.SceneNodes.Select(a => a.Name).ToArray());
-                    var child = new TrainingInfoDto($"情景{i}:{scenes}", node.Id, node.IsStart);
+                    var sceneNames = string.Join(",", node.SceneNodes.Select(a => a.Name).ToArray());
+                    var child = new TrainingInfoDto($"情景{depth}:{sceneNames}", node.Id, node.IsStart);
 
                     //子节点
                     if (node.Children != null && node.Children.Any())
                     {
-                        child.Children.AddRange(TrainingInfoNodeFrom(node.Children, i));
+                        child.Children.AddRange(TrainingInfoNodeFrom(node.Children, depth));
                     }
                     //添加到集合中
                     children.Add(child);
@@ -199,15 +199,15 @@ namespace WeOnlineApp.TrainingCampPlay
         private FcFlowInfoDto FcFlowInfoFrom(List<FlowNodeDataNode> infos, FcFlowInfoDto fcFlow)
         {
             infos = infos.Where(a => a.IsStart).ToList();
-            foreach (var fi in infos)
+            foreach (var flowNode in infos)
             {
-                foreach (var sll in fi.SceneNodes.Where(a => a.IsStart).ToList())
+                foreach (var sceneNode in flowNode.SceneNodes.Where(a => a.IsStart).ToList())
                 {
-                    fcFlow.FlowInfos.Add(new PointDto(sll.Name));
+                    fcFlow.FlowInfos.Add(new PointDto(sceneNode.Name));
                 }
-                if (fi.Children != null && fi.Children.Any())
+                if (flowNode.Children != null && flowNode.Children.Any())
                 {
-                    fcFlow = FcFlowInfoFrom(fi.Children, fcFlow);
+                    fcFlow = FcFlowInfoFrom(flowNode.Children, fcFlow);
                 }
             }
             return fcFlow;
@@ -293,18 +293,18 @@ namespace WeOnlineApp.TrainingCampPlay
                     var sigongScore = roundScore.SiGongInfos.FirstOrDefault(a => a.Name == scoreInfo.TagNo);
                     if (sigongScore != null)
                     {
-                        var score1 = scoreInfo.TotalScore == 0 ? 0 : (scoreInfo.CorrectionScore == 0 ? scoreInfo.SystemScore : scoreInfo.CorrectionScore) * 100 / scoreInfo.TotalScore;
-                        score1 = score1 > 100 ? 100 : score1;
-                        score1 = Convert.ToDecimal((score1).ToString("0.00"));
-                        sigongScore.TagScoreInfos.Add(score1);
+                        var tagPercent = scoreInfo.TotalScore == 0 ? 0 : (scoreInfo.CorrectionScore == 0 ? scoreInfo.SystemScore : scoreInfo.CorrectionScore) * 100 / scoreInfo.TotalScore;
+                        tagPercent = tagPercent > 100 ? 100 : tagPercent;
+                        tagPercent = Convert.ToDecimal((tagPercent).ToString("0.00"));
+                        sigongScore.TagScoreInfos.Add(tagPercent);
                     }
                     var wuliScore = roundScore.WuLiInfos.FirstOrDefault(a => a.Name == scoreInfo.TagNo);
                     if (wuliScore != null)
                     {
-                        var score2 = scoreInfo.TotalScore == 0 ? 0 : (scoreInfo.CorrectionScore == 0 ? scoreInfo.SystemScore : scoreInfo.CorrectionScore) * 100 / scoreInfo.TotalScore;
-                        score2 = score2 > 100 ? 100 : score2;
-                        score2 = Convert.ToDecimal((score2).ToString("0.00"));
-                        wuliScore.TagScoreInfos.Add(score2);
+                        var tagPercent = scoreInfo.TotalScore == 0 ? 0 : (scoreInfo.CorrectionScore == 0 ? scoreInfo.SystemScore : scoreInfo.CorrectionScore) * 100 / scoreInfo.TotalScore;
+                        tagPercent = tagPercent > 100 ? 100 : tagPercent;
+                        tagPercent = Convert.ToDecimal((tagPercent).ToString("0.00"));
+                        wuliScore.TagScoreInfos.Add(tagPercent);
                     }
                 }
             }

@@ -60,26 +60,26 @@ namespace WeOnlineApp.TrainingCampPlay
                 CheckErrors(("未查询到演练！"));
                 return;
             }
-            // Any record of this user whose state is neither 8 nor 9 counts as an unfinished
-            // session, in any session.
-            var doUserChange = await PuRepository.FirstOrDefaultAsync(a => a.PlayerState != 8 && a.PlayerState != 9 && a.PlayUserId == AbpSession.UserId);
-            if (doUserChange != null)
+            // Any record of this user whose state is neither End nor OverTime counts as an
+            // unfinished session, in any session.
+            var unfinishedPlayUser = await PuRepository.FirstOrDefaultAsync(a => a.PlayerState != (int)PlayUserStateType.End && a.PlayerState != (int)PlayUserStateType.OverTime && a.PlayUserId == AbpSession.UserId);
+            if (unfinishedPlayUser != null)
             {
                 CheckErrors(("您还有未退出的演练，不能加入新演练！"));
             }
-            CampPlayUserInfo pu = new CampPlayUserInfo();
-            pu.CampNo = play.CampNo;
+            CampPlayUserInfo playUser = new CampPlayUserInfo();
+            playUser.CampNo = play.CampNo;
             // Without a user id, 0 is stored.
-            pu.PlayUserId = AbpSession.UserId ?? 0;
-            pu.PlayNo = play.Id;
-            // New participants start in state 1 with type 2; choosing a role moves them to state
-            // 2.
-            pu.PlayerState = 1;
-            pu.PlayerType = 2;
-            await PuRepository.InsertAsync(pu);
+            playUser.PlayUserId = AbpSession.UserId ?? 0;
+            playUser.PlayNo = play.Id;
+            // New participants start in state Play as members; choosing a role moves them to
+            // Ready.
+            playUser.PlayerState = (int)PlayUserStateType.Play;
+            playUser.PlayerType = (int)PlayUserType.Member;
+            await PuRepository.InsertAsync(playUser);
             // Saved before notifying, so other participants are told about a stored record.
             await this.UnitOfWorkManager.Current.SaveChangesAsync();
-            NoteUserChange(play.InvitationCode, pu);
+            NoteUserChange(play.InvitationCode, playUser);
         }
 
         /// <summary>
@@ -95,18 +95,18 @@ namespace WeOnlineApp.TrainingCampPlay
                 return;
             }
             // Only a record in this session counts, whatever its state.
-            var doUserChange = await PuRepository.FirstOrDefaultAsync(a => a.PlayNo == play.Id && a.PlayUserId == AbpSession.UserId);
-            if (doUserChange == null)
+            var playUser = await PuRepository.FirstOrDefaultAsync(a => a.PlayNo == play.Id && a.PlayUserId == AbpSession.UserId);
+            if (playUser == null)
             {
                 CheckErrors(("您还未加入到演练！"));
                 return;
             }
-            doUserChange.PlayerState = 2;
-            doUserChange.Role = input.Role;
-            await PuRepository.UpdateAsync(doUserChange);
+            playUser.PlayerState = (int)PlayUserStateType.Ready;
+            playUser.Role = input.Role;
+            await PuRepository.UpdateAsync(playUser);
             await this.UnitOfWorkManager.Current.SaveChangesAsync();
             // Other participants are notified through the session's invitation code.
-            NoteUserChange(play.InvitationCode, doUserChange);
+            NoteUserChange(play.InvitationCode, playUser);
         }
 
         /// <summary>
@@ -117,10 +117,10 @@ namespace WeOnlineApp.TrainingCampPlay
         {
             // Rounds are sorted by RoundIndex so each list below is filled in round order.
             scoreInfos = scoreInfos.OrderBy(a => a.RoundIndex).ToList();
-            RoundScoreDto item = new RoundScoreDto();
-            item.ScoreInfos = new List<decimal>();
-            item.SiGongInfos = new List<TagScoreDto>();
-            item.WuLiInfos = new List<TagScoreDto>();
+            RoundScoreDto roundScore = new RoundScoreDto();
+            roundScore.ScoreInfos = new List<decimal>();
+            roundScore.SiGongInfos = new List<TagScoreDto>();
+            roundScore.WuLiInfos = new List<TagScoreDto>();
             // The setting holds two tag groups separated by '|', each a comma-separated list of
             // tag numbers; with fewer than two groups the method returns null instead of partial
             // chart data.
@@ -133,7 +133,7 @@ namespace WeOnlineApp.TrainingCampPlay
             var wulitags = sigongwulitag[1].Split(',');
             foreach (string sigongTag in sigongTags)
             {
-                item.SiGongInfos.Add(new TagScoreDto()
+                roundScore.SiGongInfos.Add(new TagScoreDto()
                 {
                     Name = sigongTag,
                     TagScoreInfos = new List<decimal>()
@@ -141,7 +141,7 @@ namespace WeOnlineApp.TrainingCampPlay
             }
             foreach (string wuliTag in wulitags)
             {
-                item.WuLiInfos.Add(new TagScoreDto()
+                roundScore.WuLiInfos.Add(new TagScoreDto()
                 {
                     Name = wuliTag,
                     TagScoreInfos = new List<decimal>()
@@ -152,44 +152,44 @@ namespace WeOnlineApp.TrainingCampPlay
             {
                 // Rounds to two decimals through formatting, so 87.456 becomes 87.46.
                 decimal totalScore = Convert.ToDecimal(scoreInfo.SystemScore.ToString("0.00"));
-                item.ScoreInfos.Add(totalScore);
+                roundScore.ScoreInfos.Add(totalScore);
                 // A round with no tag text contributes only its total score.
-                var tagscoreInfos = scoreInfo.BehaviorTagScoreInfo?.Str2Obj<List<TagScoreInfo>>();
-                if (tagscoreInfos == null)
+                var tagScoreInfos = scoreInfo.BehaviorTagScoreInfo?.Str2Obj<List<TagScoreInfo>>();
+                if (tagScoreInfos == null)
                 {
-                    tagscoreInfos = new List<TagScoreInfo>();
+                    tagScoreInfos = new List<TagScoreInfo>();
                 }
-                foreach (TagScoreInfo scoreInfo1 in tagscoreInfos)
+                foreach (TagScoreInfo tagScoreInfo in tagScoreInfos)
                 {
                     // A tag number listed in both groups is scored into both. A round with no
                     // entry for a tag adds nothing to that tag's list, so tag lists can be shorter
                     // than ScoreInfos and their positions need not match rounds.
-                    var sigongTag = item.SiGongInfos.FirstOrDefault(a => a.Name == scoreInfo1.TagNo);
+                    var sigongTag = roundScore.SiGongInfos.FirstOrDefault(a => a.Name == tagScoreInfo.TagNo);
                     if (sigongTag != null)
                     {
                         // A non-zero CorrectionScore replaces SystemScore. The result is a
                         // percentage of TotalScore, and a zero TotalScore gives 0 rather than
                         // dividing by zero. For example, correction 0, system 18 and total 20
                         // gives 90.
-                        decimal score = scoreInfo1.TotalScore == decimal.Zero ? decimal.Zero : (scoreInfo1.CorrectionScore == decimal.Zero ? scoreInfo1.SystemScore : scoreInfo1.CorrectionScore) * 100 / scoreInfo1.TotalScore;
+                        decimal score = tagScoreInfo.TotalScore == decimal.Zero ? decimal.Zero : (tagScoreInfo.CorrectionScore == decimal.Zero ? tagScoreInfo.SystemScore : tagScoreInfo.CorrectionScore) * 100 / tagScoreInfo.TotalScore;
                         // The percentage is capped at 100 because the score used can exceed
                         // TotalScore.
                         score = score > 100 ? 100 : score;
                         score = Convert.ToDecimal(score.ToString("0.00"));
                         sigongTag.TagScoreInfos.Add(score);
                     }
-                    var wuliTag = item.WuLiInfos.FirstOrDefault(a => a.Name == scoreInfo1.TagNo);
+                    var wuliTag = roundScore.WuLiInfos.FirstOrDefault(a => a.Name == tagScoreInfo.TagNo);
                     if (wuliTag != null)
                     {
 
-                        decimal score = scoreInfo1.TotalScore == decimal.Zero ? decimal.Zero : (scoreInfo1.CorrectionScore == decimal.Zero ? scoreInfo1.SystemScore : scoreInfo1.CorrectionScore) * 100 / scoreInfo1.TotalScore;
+                        decimal score = tagScoreInfo.TotalScore == decimal.Zero ? decimal.Zero : (tagScoreInfo.CorrectionScore == decimal.Zero ? tagScoreInfo.SystemScore : tagScoreInfo.CorrectionScore) * 100 / tagScoreInfo.TotalScore;
                         score = score > 100 ? 100 : score;
                         score = Convert.ToDecimal(score.ToString("0.00"));
                         wuliTag.TagScoreInfos.Add(score);
                     }
                 }
             }
-            return item;
+            return roundScore;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace WeOnlineApp.TrainingCampPlay
         /// </summary>
         async Task NewPlayLog(int? logType, CampPlayInfo play, string cmd, string logMsg, string role, byte[] screenShot, decimal score)
         {
-            // A null logType becomes 1. With no session user, UserId is stored as 0.
+            // A null logType becomes RecordSuccess. With no session user, UserId is stored as 0.
             var log = new CampPlayLogInfo()
             {
                 CampNo = play.CampNo,
@@ -41,7 +41,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 LogCommand = cmd,
                 LogMessage = logMsg,
                 RoleName = role,
-                LogType = logType ?? 1,
+                LogType = logType ?? (int)CampPlayLogType.RecordSuccess,
                 LogScore = score,
                 UserId = AbpSession.UserId ?? 0,
                 UserName = AbpSession.UserName

@@ -25,8 +25,8 @@ namespace WeOnlineApp.TrainingCampPlay
         {
             // The caller must have joined drill no; otherwise CheckErrors reports it and nothing
             // changes.
-            var play = await PuRepository.FirstOrDefaultAsync(a => a.PlayNo == no && a.PlayUserId == AbpSession.UserId);
-            if (play == null)
+            var player = await PuRepository.FirstOrDefaultAsync(a => a.PlayNo == no && a.PlayUserId == AbpSession.UserId);
+            if (player == null)
             {
                 CheckErrors("您还未参加演练！");
                 return;
@@ -39,7 +39,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 return;
             }
 
-            if (play.PlayerType == (int)PlayUserType.Creator)
+            if (player.PlayerType == (int)PlayUserType.Creator)
             {
                 if (playInfo.PlayState == (int) PlayStateType.Ready)
                 {
@@ -52,9 +52,9 @@ namespace WeOnlineApp.TrainingCampPlay
                     IwbHubContext.Clients.Group(playInfo.InvitationCode).getCreatorExit(new
                     {
                         PlayId = playInfo.Id,
-                        UserId = play.Id,
-                        UserName = play.UserName,
-                        PlayUserId = play.PlayUserId
+                        UserId = player.Id,
+                        UserName = player.UserName,
+                        PlayUserId = player.PlayUserId
                     }.Obj2String());
                 }
                 else
@@ -62,22 +62,22 @@ namespace WeOnlineApp.TrainingCampPlay
                     // A running drill is not deleted when its organiser leaves; it is ended
                     // through Stop and the method returns here, so the leave notice below is never
                     // sent to the group.
-                    await Stop(playInfo, (int)PlayStateType.Run);
+                    await Stop(playInfo, 2);
                 }
                 return;
             }
             else
             {
-                // A participant who was still preparing when the drill ended keeps the row, marked
-                // Exit; in every other state the row is deleted.
-                if (playInfo.PlayState == (int) PlayStateType.Run && play.PlayerState == (int) PlayUserStateType.Ready)
+                // A participant who is Ready while the drill runs keeps the row, marked End; in
+                // every other state the row is deleted.
+                if (playInfo.PlayState == (int) PlayStateType.Run && player.PlayerState == (int) PlayUserStateType.Ready)
                 {
-                    play.PlayerState = (int) PlayUserStateType.End;
-                    await PuRepository.UpdateAsync(play);
+                    player.PlayerState = (int) PlayUserStateType.End;
+                    await PuRepository.UpdateAsync(player);
                 }
                 else
                 {
-                    await PuRepository.DeleteAsync(play);
+                    await PuRepository.DeleteAsync(player);
                 }
             }
             // Changes are saved before the group is notified, so clients that reload on the notice
@@ -86,9 +86,9 @@ namespace WeOnlineApp.TrainingCampPlay
             IwbHubContext.Clients.Group(playInfo.InvitationCode).getUserExit(new
             {
                 PlayId = playInfo.Id,
-                UserId = play.Id,
-                UserName = play.UserName,
-                PlayUserId = play.PlayUserId
+                UserId = player.Id,
+                UserName = player.UserName,
+                PlayUserId = player.PlayUserId
             }.Obj2String());
         }
 

@@ -58,7 +58,7 @@ namespace WeOnlineApp.TrainingCampPlay
 				PlayUserId = AbpSession.UserId.GetValueOrDefault(),
 				PlayNo = result.Id,
 				PlayerState = (int)PlayUserStateType.Play,
-				PlayerType = 1,
+				PlayerType = (int)PlayUserType.Creator,
 				Role = "房主",
 			};
 			await PuRepository.InsertAsync(playUserInfo);

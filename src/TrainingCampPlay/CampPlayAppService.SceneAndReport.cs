@@ -31,8 +31,8 @@ namespace WeOnlineApp.TrainingCampPlay
         [Microsoft.AspNetCore.Mvc.HttpPost] // the run node (variables are Hashtables) comes in the body
         public async Task<ReportSceneDto> GetScene(string no, string scenePath, PackageDataNode fullRunNode)
         {
-            var info = await Repository.FirstOrDefaultAsync(a => a.Id == no);
-            if (info == null)
+            var play = await Repository.FirstOrDefaultAsync(a => a.Id == no);
+            if (play == null)
             {
                 // When the session is not found, the error is reported through CheckErrors, and
                 // null is returned if that call does not throw.
@@ -41,8 +41,8 @@ namespace WeOnlineApp.TrainingCampPlay
             }
             try
             {
-                var packages = await CacheMangerEx.GetCampPackageDetail(CacheManager, info.CampNo, DataCenterUrl, CampRepository);
-                var scene = packages?.Scenes.FirstOrDefault(a => a.Path == scenePath);
+                var packageDetail = await CacheMangerEx.GetCampPackageDetail(CacheManager, play.CampNo, DataCenterUrl, CampRepository);
+                var scene = packageDetail?.Scenes.FirstOrDefault(a => a.Path == scenePath);
                 if (scene == null)
                     return null;
                 // The scene's run node may be absent when the scene was not reached in this run.
@@ -63,11 +63,11 @@ namespace WeOnlineApp.TrainingCampPlay
                             // Steps are matched to the package by Path. When a step is not found
                             // in the package, it is still returned, but without a name or
                             // description.
-                            var b = packages.Behaviors?.FirstOrDefault(a => a.Path == behavior.Path);
-                            if (b != null)
+                            var packageBehavior = packageDetail.Behaviors?.FirstOrDefault(a => a.Path == behavior.Path);
+                            if (packageBehavior != null)
                             {
-                                behaviorDto.Name = b.Name;
-                                behaviorDto.Description = b.Description;
+                                behaviorDto.Name = packageBehavior.Name;
+                                behaviorDto.Description = packageBehavior.Description;
                             }
                             behaviorDtos.Add(behaviorDto);
                         }
@@ -96,7 +96,7 @@ namespace WeOnlineApp.TrainingCampPlay
         {
             // Camp fields are read through the CampInfo navigation inside the query projection. An
             // unknown Id yields null, not an error.
-            var info = await Repository.GetAllIncluding(a => a.CampInfo).Where(a => a.Id == no).Select(a => new PlayReportDto
+            return await Repository.GetAllIncluding(a => a.CampInfo).Where(a => a.Id == no).Select(a => new PlayReportDto
             {
                 Id = a.Id,
                 Name = a.Name,
@@ -111,7 +111,6 @@ namespace WeOnlineApp.TrainingCampPlay
                 EndDate = a.EndDate,
                 TrainingMinute = a.TrainingMinute
             }).FirstOrDefaultAsync();
-            return info;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace WeOnlineApp.TrainingCampPlay
     {
       
 
-        #region IWeCompanyAppService 成员
+        #region 演练开始与完成
 
         /// <summary>
         /// 写角色处置情景日志
@@ -38,15 +38,15 @@ namespace WeOnlineApp.TrainingCampPlay
         /// <returns></returns>
         private async Task<CampPlayLogInfo> WriteOperationLog(CampPlayInfo play, RunOperationDto input)
         {
-            // Scene operations use type 2, and PlayNo comes from the input's GroupNo rather than
-            // the play id. UserId falls back to 0 without a session.
+            // Scene operations are RoleCmd logs, and PlayNo comes from the input's GroupNo rather
+            // than the play id. UserId falls back to 0 without a session.
             CampPlayLogInfo log = new CampPlayLogInfo()
             {
                 CampNo = play.CampNo,
                 PlayNo = input.GroupNo,
-                LogType = 2,
+                LogType = (int)CampPlayLogType.RoleCmd,
                 LogCommand = "角色处置情景",
-                LogState = 1,
+                LogState = (int)LogStateType.Draft,
                 LogScore = 0,
                 ScenePath = input.ScenePath,
                 RoleName = input.BehaviorRole,
@@ -74,7 +74,7 @@ namespace WeOnlineApp.TrainingCampPlay
                 CheckErrors("未查询到演练！");
                 return;
             }
-            if (play.PlayState != 1)
+            if (play.PlayState != (int)PlayStateType.Ready)
             {
                 CheckErrors("演练已运行或结束！");
             }
@@ -130,10 +130,10 @@ namespace WeOnlineApp.TrainingCampPlay
         }
         /// <summary>
         /// 完成演练
-        /// </summary>,
+        /// </summary>
         public async Task Finsh(CampPlayInfo entity,int type)
         {
-            entity.PlayState = type==1?8:9;
+            entity.PlayState = type == 1 ? (int)PlayStateType.OverTime : (int)PlayStateType.Interrupt;
             DateTime now = DateTime.Now;
             entity.EndDate = now;
             // With no StartDate the training time is 0. Otherwise it is the minutes from StartDate
@@ -141,12 +141,12 @@ namespace WeOnlineApp.TrainingCampPlay
             entity.TrainingMinute = entity.StartDate.HasValue ? StringHelper.GetTimeSpanMinute(entity.StartDate.Value,now) : 0;
             await Repository.UpdateAsync(entity);
             //终止所有登录者
-            List<CampPlayUserInfo> lstPlayer= await PuRepository.GetAllListAsync(a => a.PlayNo ==entity.Id && a.PlayerState == 4);
-            if (lstPlayer.Any()) 
+            List<CampPlayUserInfo> playingUsers = await PuRepository.GetAllListAsync(a => a.PlayNo ==entity.Id && a.PlayerState == (int)PlayUserStateType.Playing);
+            if (playingUsers.Any()) 
             {
-                foreach (var item in lstPlayer)
+                foreach (var item in playingUsers)
                 {
-                    item.PlayerState = type ==2?8:9;
+                    item.PlayerState = type == 2 ? (int)PlayUserStateType.End : (int)PlayUserStateType.OverTime;
                     await PuRepository.UpdateAsync(item);
                 }
             }
@@ -159,14 +159,14 @@ namespace WeOnlineApp.TrainingCampPlay
         [Abp.Application.Services.RemoteService(false)]
         public async Task<CampPlayLogInfo> SubmitCMD(CampPlayLogInfo log, CampPlayInfo play, string scenePath)
         {
-            // State 2 marks the log as submitted before the scene command is sent.
-            log.LogState = 2;
+            // The Submit state marks the log as submitted before the scene command is sent.
+            log.LogState = (int)LogStateType.Submit;
             log.ScenePath = scenePath;
             log = await PlRepository.UpdateAsync(log);
-            string chr = await SettingManager.GetSettingValueAsync("EVALCHECKROLE");
+            string checkRoleSetting = await SettingManager.GetSettingValueAsync("EVALCHECKROLE");
             // Evaluation checking needs both the EVALCHECKROLE setting equal to "Y" after UAndT
             // and non-empty assess role names on the camp. CampInfo must be loaded on the play.
-            bool evalCheck = chr.UAndT() == "Y" && play.CampInfo.AssessRoleNames.IsNotEmpty();
+            bool evalCheck = checkRoleSetting.UAndT() == "Y" && play.CampInfo.AssessRoleNames.IsNotEmpty();
             await SubmitPlaySceneCmd(log, play, scenePath, evalCheck);
             return log;
         }

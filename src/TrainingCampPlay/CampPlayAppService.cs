@@ -257,10 +257,9 @@ namespace WeOnlineApp.TrainingCampPlay
         /// <returns></returns>
         public async Task<string> GetRunPlay()
         {
-            var result = (await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserStateType.End &&
-                                                                      m.PlayerState != (int)PlayUserStateType.OverTime &&
-                                                                      m.PlayUserId == AbpSession.UserId))?.PlayNo;
-            return result;
+            return (await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserStateType.End &&
+                                                                m.PlayerState != (int)PlayUserStateType.OverTime &&
+                                                                m.PlayUserId == AbpSession.UserId))?.PlayNo;
         }
 
         /// <summary>
@@ -329,11 +328,11 @@ namespace WeOnlineApp.TrainingCampPlay
                 CheckErrors("未查询到演练！");
                 return;
             }
-            var hasUser =
+            var unfinishedPlayUser =
                 await PuRepository.FirstOrDefaultAsync(m => m.PlayerState != (int)PlayUserStateType.End &&
                                                             m.PlayerState != (int)PlayUserStateType.OverTime &&
                                                             m.PlayUserId == AbpSession.UserId);
-            if (hasUser != null)
+            if (unfinishedPlayUser != null)
             {
                 CheckErrors(
                     "您还有未退出的演练，不能加入新演练！");
@@ -401,10 +400,9 @@ namespace WeOnlineApp.TrainingCampPlay
             NoteUserChange(play.InvitationCode, playUser);
         }
 
-        private void NoteUserChange(string code, CampPlayUserInfo input)
+        private void NoteUserChange(string code, CampPlayUserInfo playUser)
         {
-            var result = MapPlayUser(input);
-            IwbHubContext.Clients.Group(code).GetUserChange(result.Obj2StringCamelCase());
+            IwbHubContext.Clients.Group(code).GetUserChange(MapPlayUser(playUser).Obj2StringCamelCase());
         }
 
         #endregion
