@@ -1,6 +1,6 @@
 namespace WeOnlineApp
 {
-    /// <summary>Kinds of record for which AppGuidManager issues ids (each has its own prefix).</summary>
+    /// <summary>Kinds of record for which AppGuidManager issues ids, each with a prefix.</summary>
     public enum DataLibType
     {
         Bas = 1,

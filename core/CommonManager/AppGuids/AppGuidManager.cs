@@ -28,7 +28,7 @@ namespace WeOnlineApp.CommonManager.AppGuids
             { DataLibType.Question, "QUES" },
             { DataLibType.Train, "CAMP" },
             { DataLibType.CampPlayInfo, "PLAY" },
-            { DataLibType.LocalData, "PLAY" } // src issues play ids from both CampPlayInfo and LocalData
+            { DataLibType.LocalData, "PLAY" } // the application issues play ids from both CampPlayInfo and LocalData
         };
 
         private readonly Dictionary<string, (string Stamp, int Seq)> _last = new Dictionary<string, (string, int)>();

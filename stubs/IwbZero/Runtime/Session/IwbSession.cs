@@ -27,9 +27,9 @@ namespace IwbZero.Runtime.Session
 
         public string AvatarImagePath => Claim(IwbClaimTypes.AvatarImagePath);
 
-        public int? UserType => int.TryParse(Claim(IwbClaimTypes.UserType), out var v) ? v : (int?)null;
+        public int? UserType => int.TryParse(Claim(IwbClaimTypes.UserType), out var v) ? v : null;
 
-        public int? AccountType => int.TryParse(Claim(IwbClaimTypes.AccountType), out var v) ? v : (int?)null;
+        public int? AccountType => int.TryParse(Claim(IwbClaimTypes.AccountType), out var v) ? v : null;
 
         public string AccountNo => Claim(IwbClaimTypes.AccountNo);
 

@@ -68,11 +68,11 @@ namespace Abp.EntityFramework
 
         public override void Delete(TPrimaryKey id)
         {
-            var entity = Table.Local.FirstOrDefault(e => EqualityComparer(e.Id, id)) ?? FirstOrDefault(id);
+            var entity = Table.Local.FirstOrDefault(e => IdEquals(e.Id, id)) ?? FirstOrDefault(id);
             if (entity != null) Delete(entity);
         }
 
-        private static bool EqualityComparer(TPrimaryKey a, TPrimaryKey b) =>
+        private static bool IdEquals(TPrimaryKey a, TPrimaryKey b) =>
             System.Collections.Generic.EqualityComparer<TPrimaryKey>.Default.Equals(a, b);
 
         protected virtual void AttachIfNot(TEntity entity)
